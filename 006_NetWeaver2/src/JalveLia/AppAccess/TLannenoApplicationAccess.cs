@@ -1,0 +1,31 @@
+using System.Reflection;
+
+
+namespace JalveLia.AppAccess
+{
+  public class TLannenoApplicationAccess
+  {
+
+    public static string AppExeName()
+    {
+      // Location of the assembly running this code, which may be this library rather than the host
+      // program.
+      return Assembly.GetExecutingAssembly().Location;
+    }
+
+    public static string AppTitle()
+    {
+      return Assembly.GetExecutingAssembly().GetName().Name;
+    }
+
+    /// <summary>
+    /// Always returns false without launching anything.
+    /// </summary>
+    public static bool ShellExecute(string command, string fileName, string parameters, string path, int showCmd)
+    {
+      bool ok = false;
+      return ok;
+    }
+
+  }
+}

@@ -1,0 +1,7 @@
+namespace JalveLia.Lists
+{
+    /// <summary>
+    /// in Pascal we have TDuplicates, in C# this is our counterpart...
+    /// </summary>
+    public enum TDuplicates { dupIgnore, dupAccept, dupError }
+}
