@@ -181,8 +181,8 @@ public class ClsMappingTable
             int dfc = 0;
             foreach (EMDSParameter_VALNEVIK p in emdsValnevikParameters)
             {
-                // Only HBlock parameters become rows; other parameter types are skipped.
-                if ((int)p.ParemType == (int)EMDSCDPparamTypes.cdppt_hblock)
+                // Only mapping-table parameters become rows; other parameter types are skipped.
+                if ((int)p.ParemType == (int)cdpparamtypes.cdppt_mappingtable)
                 {
                     DataRow dr = dtMappingtable.NewRow();
                     // The HBlock id fills both the key column and ModelFieldID, so

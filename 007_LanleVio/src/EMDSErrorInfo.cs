@@ -83,6 +83,11 @@ namespace LanleVio
 
         eeModelNotFound,
 
-        eeModelNotLoaded
+        eeModelNotLoaded,
+
+        /// <summary>
+        /// The library was called with no model loaded (same value as eeModelNotLoaded)
+        /// </summary>
+        LibraryValnevikModel = eeModelNotLoaded
     }
 }

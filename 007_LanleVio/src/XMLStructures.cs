@@ -14,7 +14,9 @@ namespace LanleVio
         eST_Graphic = 0,
         eST_Numeric = 1,
         eST_Verbal = 2,
-        eST_Pairwise = 3
+        eST_Pairwise = 3,
+        eST_None = 4,
+        eST_Undefined = 5
     }
     enum RuleTypes
     {
