@@ -1677,6 +1677,8 @@ namespace LanleVio
                                 //
                                 var thishbname =
                                     mappingrow[mt.TagModelFieldName].ToString();
+                                // A table from GetEmptyMappingTable names criteria "<HBlockID>__" and keeps the block name in Misc.
+                                if (!dtAlt.Columns.Contains(thishbname)) thishbname = mappingrow[mt.TagMisc].ToString();
                                 // A null flag in the mapping table counts as false.
                                 var isdisplay = mappingrow[mt.TagIsDisplayField] != DBNull.Value &&
                                                 Convert.ToBoolean(mappingrow[mt.TagIsDisplayField]);
