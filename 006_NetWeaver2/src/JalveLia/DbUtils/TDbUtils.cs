@@ -293,7 +293,7 @@ namespace JalveLia.DbUtils
                      ext == ".sqlite3")
                 result = TDbType.dbtSqlite;
             else 
-                result = (fn.ToLower() == "%memory%") ? TDbType.dbtSqlite : TDbType.dbtOther3;
+                result = (fn.ToLower() == "%memory%") ? TDbType.dbtInMemory : TDbType.dbtOther3;
             return result;
         }
         /// <summary>

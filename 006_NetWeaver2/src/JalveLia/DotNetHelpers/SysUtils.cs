@@ -21,7 +21,7 @@ namespace JalveLia.DotNetHelpers
         }
         public static int Compare(string s1, string s2, bool ignoreCase)
         {
-            return String.Compare(s1, s2, ignoreCase);
+            return System.String.Compare(s1, s2, ignoreCase);
         }
         public static int CompareStr(string s1, string s2)
         {
@@ -86,7 +86,7 @@ namespace JalveLia.DotNetHelpers
                     result = fn.Substring(0, (dc + 1));
             }
             // The separator is always appended, so a plain "file.txt" yields just the separator.
-            result += new String(Path.DirectorySeparatorChar, 1);
+            result += new System.String(Path.DirectorySeparatorChar, 1);
             return result;
         }
         /// <summary>
@@ -120,7 +120,7 @@ namespace JalveLia.DotNetHelpers
             for (int i = eqParts, j = doubleDots - 1, to = j + 1; i < to; i++)
             {
                 if (i > eqParts)
-                    newFn += new String(Path.DirectorySeparatorChar, 1);
+                    newFn += new System.String(Path.DirectorySeparatorChar, 1);
                 newFn += "..";
             }
             // With no ".." needed the path starts at "." so the result still begins with a
@@ -128,7 +128,7 @@ namespace JalveLia.DotNetHelpers
             if (newFn.Length == 0)
                 newFn = ".";
             for (int i = eqParts, j = parts.Length - 1, to = j + 1; i < to; i++)
-                newFn += new String(Path.DirectorySeparatorChar, 1) + parts[i];
+                newFn += new System.String(Path.DirectorySeparatorChar, 1) + parts[i];
             return newFn;
         }
         /// <summary>
@@ -136,7 +136,7 @@ namespace JalveLia.DotNetHelpers
         /// </summary>
         public static bool FileExists(string fn)
         {
-            return File.Exists(fn);
+            return System.IO.File.Exists(fn);
         }
         public static string FloatToStr(double x)
         {
@@ -159,7 +159,7 @@ namespace JalveLia.DotNetHelpers
         }
         public static string Format(string s, object args)
         {
-            return String.Format(s, args);
+            return System.String.Format(s, args);
         }
         public static string GetEnvironmentVariable(string envVar)
         {
@@ -174,7 +174,7 @@ namespace JalveLia.DotNetHelpers
         public static string IncludeTrailingPathDelimiter(string s)
         {
             var result = (!s.EndsWith(Convert.ToString(Path.DirectorySeparatorChar))
-                ? s + new String(Path.DirectorySeparatorChar, 1)
+                ? s + new System.String(Path.DirectorySeparatorChar, 1)
                 : s);
             return result;
         }

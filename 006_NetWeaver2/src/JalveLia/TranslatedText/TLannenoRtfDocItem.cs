@@ -81,7 +81,7 @@ namespace JalveLia.TranslatedText
 
         public void LoadRtfFromFile(string fn)
         {
-            FileStream f = new FileStream(fn, FileMode.Open);
+            System.IO.FileStream f = new System.IO.FileStream(fn, FileMode.Open);
             try
             {
                 LoadRtfFromStream(StreamToMemory(f));
@@ -127,7 +127,7 @@ namespace JalveLia.TranslatedText
         /// <summary>
         /// Reads the whole file into a memory stream and closes the file.
         /// </summary>
-        private static System.IO.Stream StreamToMemory(FileStream fileStream)
+        private static System.IO.Stream StreamToMemory(System.IO.FileStream fileStream)
         {
             var memoryStream = new MemoryStream();
             memoryStream.SetLength(fileStream.Length);
@@ -140,7 +140,7 @@ namespace JalveLia.TranslatedText
 
         public void SaveRtfToFile(string fn)
         {
-            FileStream f = new FileStream(fn, FileMode.Create, FileAccess.Write, FileShare.None);
+            System.IO.FileStream f = new System.IO.FileStream(fn, FileMode.Create, FileAccess.Write, FileShare.None);
             try
             {
                 SaveRtfToStream(f);

@@ -78,7 +78,7 @@ namespace JalveLia.TranslatedText
 
         public static TranslatedInformation CopyFrom(TranslatedInformation ts)
         {
-            Stream ms = new MemoryStream();
+            System.IO.Stream ms = new MemoryStream();
             SaveToStream(ts, ms);
             ms.Position = 0;
 

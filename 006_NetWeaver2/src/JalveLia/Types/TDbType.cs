@@ -24,6 +24,8 @@ namespace JalveLia.Types
         dbtFireBird,
         dbtInterbase,
         dbtMySql,
+        dbtOther3,
+        dbtNotAssigned,
         dbtUnknown
     };
 }

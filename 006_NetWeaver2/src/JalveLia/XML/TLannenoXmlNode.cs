@@ -208,7 +208,7 @@ namespace JalveLia.XML
             try
             {
                 FillStringList(xml);
-                File.WriteAllText(fn, string.Join(",", xml));
+                System.IO.File.WriteAllText(fn, string.Join(",", xml));
             }
             finally
             {

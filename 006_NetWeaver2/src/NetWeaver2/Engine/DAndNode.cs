@@ -23,11 +23,11 @@ namespace NetWeaver2.Engine
 
         public override double Evaluate()
         {
-            // The result is recomputed only when fEvaluationKey is nonzero. Setting it to 0 caches
+            // The result is recomputed only when u is nonzero. Setting it to 0 caches
             // fValue until something sets the key again.
-            if (fEvaluationKey != 0)
+            if (u != 0)
             {
-                fEvaluationKey = 0;
+                u = 0;
                 // -1 stands for "not yet assigned". Math.Max on a fatal child then takes that
                 // child's quality, and the check at the end turns an untouched -1 into 1.
                 fDataQuality = -1;  // force initial assignment

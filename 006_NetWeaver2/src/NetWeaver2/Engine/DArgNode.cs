@@ -1,8 +1,5 @@
 using System;
 using System.IO;
-using JalveLia.Assert;
-using JalveLia.Sets;
-using JalveLia.Log;
 using DorroDex.JalveLia.Stream;
 
 namespace NetWeaver2.Engine

@@ -1,5 +1,4 @@
 using System;
-using JalveLia.Log;
 
 namespace NetWeaver2.Engine
 {

@@ -1,8 +1,8 @@
 #nullable disable
 
 using System.IO;
-using DorroDex.JalveLia.JalveLia.DotNetHelpers;
-using DorroDex.JalveLia.JalveLia.Math;
+using JalveLia.DotNetHelpers;
+using JalveLia.Math;
 using DorroDex.JalveLia.Stream;
 
 namespace NetWeaver2.Engine;

@@ -1,6 +1,4 @@
 using System;
-using JalveLia.Assert;
-using JalveLia.Log;
 
 namespace NetWeaver2.Engine
 {

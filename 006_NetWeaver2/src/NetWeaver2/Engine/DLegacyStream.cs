@@ -1,4 +1,3 @@
-using NetWeaver2.Engine.Globals;
 using DorroDex.JalveLia.Stream;
 
 namespace NetWeaver2.Engine;

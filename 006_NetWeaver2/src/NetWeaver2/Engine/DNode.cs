@@ -1,5 +1,7 @@
 namespace NetWeaver2.Engine;
 
+using JvNwEnums = global::NetWeaver2.Engine;
+
 using DorroDex.JalveLia.Stream;
 using System.Collections.Generic;
 using System.IO;
@@ -633,7 +635,7 @@ public class DNode : DDocumentObject
                     case "p":
                     case "¹":
                     case "pi":
-                        child = global::NetWeaver2.Engine.TCreateNode.CreateNode(NW_NodeCodes.__E, this);
+                        child = global::NetWeaver2.Engine.TCreateNode.CreateNode(NW_NodeCodes.__PI, this);
                         break;
                     case "e":
                         child = global::NetWeaver2.Engine.TCreateNode.CreateNode(NW_NodeCodes.__E, this);

@@ -38,9 +38,9 @@ namespace NetWeaver2.Engine
         public override double Evaluate()
         {
             // Recomputes only when the node is dirty. Otherwise the cached value is returned.
-            if (fDirt != 0)
+            if (u != 0)
             {
-                fDirt = 0;
+                u = 0;
                 // If there are no children, or the child is ignored, the result is 0 with data
                 // quality 1.
                 fValue = 0;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DorroDex.JalveLia.Stream;
-using JalveLia.Log;
-using JalveLia.Assert;
 using JalveLia.Types;
 
 namespace NetWeaver2.Engine

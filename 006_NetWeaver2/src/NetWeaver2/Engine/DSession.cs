@@ -317,7 +317,7 @@ namespace NetWeaver2.Engine
           Stream memstream = new MemoryStream();
           stream.gZipStream.Position = 0;
           stream.gZipStream.CopyTo ( memstream );
-          // memstream has not been rewound before ReadBin.
+          memstream.Position = 0;
           KB.ReadBin ( memstream );
           return KB;
         }

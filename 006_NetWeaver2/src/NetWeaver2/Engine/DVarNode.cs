@@ -68,7 +68,7 @@ namespace NetWeaver2.Engine
             if (this.fProxies is not null)
             {
                 DProxyNode node;
-                DProxyNodeList.DProxyNodeEnumerator en = this.fProxies.GetEnumerator();
+                List<DProxyNode>.Enumerator en = this.fProxies.GetEnumerator();
                 while (en.MoveNext())
                 {
                     node = en.Current;
@@ -222,7 +222,7 @@ namespace NetWeaver2.Engine
             DNode? proofNode;
             // A dirty node has not been evaluated since its last change, so it has not fired and
             // is not collected.
-            if (fDirty != 0U)
+            if (u != 0U)
             {
                 return;
             }
@@ -257,7 +257,7 @@ namespace NetWeaver2.Engine
         //---------------
         public void SetDirty(uint Value)
         {
-            fDirty = Value;
+            u = Value;
         }
         //---------------
         public virtual DNode? Equation()
@@ -270,9 +270,9 @@ namespace NetWeaver2.Engine
             // Recomputes only when dirty, otherwise it returns the cached value. The flag is
             // cleared first, and fValue is reset to "no value" before being set again.
             DChoiceItem? selection = null;
-            if (fDirty != 0U)
+            if (u != 0U)
             {
-                fDirty = 0U;
+                u = 0U;
                 this.fValue = double.MaxValue;
                 if (fValueItem is not null)
                 {

@@ -8,6 +8,10 @@ namespace NetWeaver2.Engine
         /// </summary>
         _BOGUS = -1, //_BOGUS        
         _TEXT, //_TEXT
+        /// <summary>
+        /// Slot 0 of the DLegacyCodes tables, where the keyword search starts; the same code as _TEXT.
+        /// </summary>
+        _UNDEFINED = _TEXT,
         _NEQ, //_NEQ
         _SCRIPT_COMMENT, //_SCRIPT_COMMENT
         _BEGIN, //_BEGIN
@@ -103,6 +107,12 @@ namespace NetWeaver2.Engine
         /// <summary>
         /// Kept last, so its value is one more than the final real code.
         /// </summary>
-        _LAST //_LAST
+        _LAST, //_LAST
+        /// <summary>
+        /// Keywords of older files that FindKeyWord still accepts. They lie past _LAST, outside the
+        /// DLegacyCodes tables, so they name no node.
+        /// </summary>
+        _RESTART, _SHAPETYPE, _OPERATOR, _STATEMENT, _TERM, _DOMAIN, _VARIABLE, _INCOMING, _CONSTANT,
+        _FIRED, _PASSED, _EVOKED
     }
 }

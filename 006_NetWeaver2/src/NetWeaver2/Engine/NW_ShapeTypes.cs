@@ -12,6 +12,8 @@ namespace NetWeaver2.Engine
         NW_GOAL_OVAL,
         NW_FUZZY_CURVE,
         NW_SWITCH_RECT,
-        NW_COMPARE_RECT
+        NW_COMPARE_RECT,
+        nws_arrow_right,
+        nws_diamond
     }
 }

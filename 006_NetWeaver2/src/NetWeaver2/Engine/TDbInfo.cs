@@ -114,13 +114,13 @@ namespace NetWeaver2.Engine
       Dirty = false;
       if (iniSection != null)
       {
-        TLannenoMemIniFileSection.WriteString("Uid", fUid);
-        TLannenoMemIniFileSection.WriteString("Pwd", fPwd);
-        TLannenoMemIniFileSection.WriteString("DbName", DbName);
-        TLannenoMemIniFileSection.WriteString("Filename", FileName);
-        TLannenoMemIniFileSection.WriteString("relPathToFile", relPathToFile);
-        TLannenoMemIniFileSection.WriteBool("NeedsLogin", fNeedsLogin);
-        TLannenoMemIniFileSection.WriteBool("Remember", fRemember);
+        iniSection.WriteString("Uid", fUid);
+        iniSection.WriteString("Pwd", fPwd);
+        iniSection.WriteString("DbName", DbName);
+        iniSection.WriteString("Filename", FileName);
+        iniSection.WriteString("relPathToFile", relPathToFile);
+        iniSection.WriteBool("NeedsLogin", fNeedsLogin);
+        iniSection.WriteBool("Remember", fRemember);
       }
     }
 

@@ -119,11 +119,11 @@ namespace NetWeaver2.Engine
 	    /// </summary>
 	    public void SaveToStream(Stream? stream, TLannenoMemIniFileSection? iniSection)
 	    {
-		    _ = stream.WriteString(fMasterTableName);
-		    _ = stream.WriteString(fMasterFieldName);
-		    _ = stream.WriteString(fSlaveTableName);
-		    _ = stream.WriteString(fSlaveFieldName);
-		    _ = stream.WriteInt(0);
+		    stream.WriteString(fMasterTableName);
+		    stream.WriteString(fMasterFieldName);
+		    stream.WriteString(fSlaveTableName);
+		    stream.WriteString(fSlaveFieldName);
+		    stream.WriteInt(0);
 		    Dirty = false;
 		    if (iniSection != null)
 		    {

@@ -691,20 +691,20 @@ namespace NetWeaver2.Engine
             if (iniSection != null)
             {
                 if ((string.Equals(fSqlText, null) ? 0 : fSqlText.Length) > 0)
-                    JalveLia.IniFiles.TLannenoMemIniFileSection.WriteString(
+                    iniSection.WriteString(
                         "TableName", "sql::" + tableName + "::" + fSqlText);
                 else
-                    JalveLia.IniFiles.TLannenoMemIniFileSection.WriteString(
+                    iniSection.WriteString(
                         "TableName", tableName);
-                JalveLia.IniFiles.TLannenoMemIniFileSection.WriteString(
+                iniSection.WriteString(
                     "Alias", Alias);
-                JalveLia.IniFiles.TLannenoMemIniFileSection.WriteString(
+                iniSection.WriteString(
                     "DisplayName", fDisplayName);
-                JalveLia.IniFiles.TLannenoMemIniFileSection.WriteString(
+                iniSection.WriteString(
                     "IdFieldName", fIdFieldName);
-                JalveLia.IniFiles.TLannenoMemIniFileSection.WriteString(
+                iniSection.WriteString(
                     "Hint", fHint);
-                JalveLia.IniFiles.TLannenoMemIniFileSection.WriteString(
+                iniSection.WriteString(
                     "Link", fLink);
             }
         }

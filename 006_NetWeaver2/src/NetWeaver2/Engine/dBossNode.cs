@@ -1,7 +1,6 @@
 using ICSharpCode.SharpZipLib.BZip2;
 using DorroDex;
 using DorroDex.JalveLia.Stream;
-using JalveLia.Knowledge.Navigation;
 using JalveLia.Lists;
 using JalveLia.TranslatedText;
 using JalveLia.Math;
@@ -928,12 +927,11 @@ namespace NetWeaver2.Engine
 
             if (versionAsInt > 0)
             {
-                // Translated blocks are consumed so the stream stays aligned; what they return is
-                // never assigned to hint, display name or units here.
-                TranslatedInformation.LoadFromStream(stream);
-                TranslatedInformation.LoadFromStream(stream);
+                // The translated hint, display name and units, in the order WriteBin writes them.
+                fHint = TranslatedInformation.LoadFromStream(stream);
+                fDisplayName = TranslatedInformation.LoadFromStream(stream);
                 if (versionAsInt > 1)
-                    TranslatedInformation.LoadFromStream(stream);
+                    fUnits = TranslatedInformation.LoadFromStream(stream);
                 StreamExtensions.ReadVersion(stream, 0, $"DBossNode.ReadBin (2) (\"{GetName()}\")");
             }
         }
