@@ -128,7 +128,7 @@ namespace JalveLia.TranslatedText
         public static void SaveToStream(TranslatedInformation inputString, System.IO.Stream stream)
         {
             StreamExt.WriteInt(stream, 0);
-            StreamExt.WriteString(stream, inputString.GetOriginal());
+            StreamExt.WriteString(stream, inputString.GetOriginal() ?? "");
 
             int count = inputString.GetTranslations() != null ? inputString.GetTranslations().Count : 0;
             StreamExt.WriteInt(stream, count);
