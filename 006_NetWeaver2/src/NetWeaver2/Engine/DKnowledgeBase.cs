@@ -166,7 +166,7 @@ namespace NetWeaver2.Engine
         /// </summary>
         public void LoadKbFromStream(Stream stream, string fileName)
         {
-            TLannenoFileUtils.gFilePath = Path.GetDirectoryName(Path.GetFullPath(fileName)) ?? "";
+            TLannenoFileUtils.gFilePath = Path.GetDirectoryName(fileName) ?? "";
             ReadBin(stream);
         }
 
