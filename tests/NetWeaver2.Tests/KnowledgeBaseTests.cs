@@ -6,13 +6,16 @@ using NetWeaver2.Engine;
 
 namespace NetWeaver2.Tests;
 
+// The engine keeps session state (reading flag, dirt counter) in statics, so these tests do not
+// run in parallel.
+[Collection("Session")]
 public class KnowledgeBaseTests
 {
     // Goal G = AND(a "< 5", b on the fuzzy curve (0,-1)-(10,1)); goal H = OR(c ">= 2", s "> 8"),
     // with s = a + b calculated; group T holds G and H.
-    private static DKnowledgeBase Build()
+    internal static DKnowledgeBase Build(DKnowledgeBase? into = null)
     {
-        var kb = new DKnowledgeBase();
+        var kb = into ?? new DKnowledgeBase();
         kb.SetName("Sample");
         var a = new DSimpleVarNode(kb, "a");
         var b = new DSimpleVarNode(kb, "b");
@@ -64,7 +67,7 @@ public class KnowledgeBaseTests
         return ms;
     }
 
-    private static void Row(DKnowledgeBase kb, double? a, double? b, double? c)
+    internal static void Row(DKnowledgeBase kb, double? a, double? b, double? c)
     {
         foreach (var (name, v) in new[] { ("a", a), ("b", b), ("c", c) })
         {
@@ -74,7 +77,7 @@ public class KnowledgeBaseTests
         }
     }
 
-    private static double Eval(DKnowledgeBase kb, string name) => kb.GetNamedObject(name).Evaluate();
+    internal static double Eval(DKnowledgeBase kb, string name) => kb.GetNamedObject(name).Evaluate();
 
     [Fact]
     public void EvaluatesGoalsForRowsIncludingMissingData()
