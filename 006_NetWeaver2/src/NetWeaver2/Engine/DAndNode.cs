@@ -24,7 +24,7 @@ namespace NetWeaver2.Engine
         public override double Evaluate()
         {
             // The result is recomputed only when u is nonzero. Setting it to 0 caches
-            // fValue until something sets the key again.
+            // fValue until a change raises u again.
             if (u != 0)
             {
                 u = 0;
