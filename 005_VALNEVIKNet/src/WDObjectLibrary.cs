@@ -203,9 +203,10 @@ namespace VALNEVIKNet
         /// <param name="emdsParameters"></param>
         public WdObjectLibrary(Stream stream, List<EMDSParameter_VALNEVIK> emdsParameters)
         {
-            // IsModelLoaded is not set in this constructor, so it keeps its default of false
-            // whatever the load does.
+            // As in the file-name constructors, the engine gets an empty parameter list and
+            // IsModelLoaded takes the load outcome at the end.
             EmdsParameters = emdsParameters;
+            Engine.Parameters = new List<EMDSParameter_VALNEVIK>();
             try
             {
                 // The source stream is copied whole into memory from its current position, so the
@@ -220,6 +221,7 @@ namespace VALNEVIKNet
             {
             }
 
+            IsModelLoaded = Engine.IsModelLoaded;
         }
 
         /// <summary>
@@ -445,10 +447,13 @@ namespace VALNEVIKNet
         public DataTable ExecuteAgainstDataTable(DataTable emdsDataTable)
         {
             // With no model loaded, the library-model error is written into Engine.error, since
-            // Error returns that object, and null is returned rather than an empty table.
+            // Error returns that object, and null is returned rather than an empty table. A table
+            // built by ConvertParametersToMappingTable is used in place of the engine's own mapping.
             if (IsModelLoaded)
             {
-                return Engine.ExecuteAgainstDataTable(emdsDataTable);
+                return _dtMappingTable?.Rows.Count > 0
+                    ? Engine.ExecuteAgainstDataTable(emdsDataTable, _dtMappingTable)
+                    : Engine.ExecuteAgainstDataTable(emdsDataTable);
             }
 
             // VALNEVIK not initialized

@@ -41,8 +41,8 @@ namespace LanleVio
             // 2901. Only the keys must be unique; the error numbers can repeat across entries.
             try
             {
-                _dictValnevikErrors.Add(Convert.ToInt32(EnValnevikErrCodes.CercUnknownError), SetError(-2, "This function not yet implemented - {0}"));
-                _dictValnevikErrors.Add(Convert.ToInt32(EnValnevikErrCodes.CercNotYetImplementedS1), SetError(-1, "An unknown error was encountered."));
+                _dictValnevikErrors.Add(Convert.ToInt32(EnValnevikErrCodes.CercNotYetImplementedS1), SetError(-2, "This function not yet implemented - {0}"));
+                _dictValnevikErrors.Add(Convert.ToInt32(EnValnevikErrCodes.CercUnknownError), SetError(-1, "An unknown error was encountered."));
                 _dictValnevikErrors.Add(Convert.ToInt32(EnValnevikErrCodes.CercNoError), SetError(0, "No error has occured."));
                 _dictValnevikErrors.Add(Convert.ToInt32(EnValnevikErrCodes.CercErrorValnevikErrorFailure), SetError(2901, "The VALNEVIK Error reporting system has itself failed."));
                 _dictValnevikErrors.Add(Convert.ToInt32(EnValnevikErrCodes.CercErrorValnevikErrCodeUnkownS1), SetError(2904, "The error code supplied - {0} - is not recognized by the VALNEVIKError system"));

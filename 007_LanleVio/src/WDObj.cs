@@ -484,6 +484,11 @@ namespace LanleVio
                     return false;
                 }
 
+                // The goal is the topmost block without parents; weights are walked down from it.
+                var goalBlock = g_HBlocks.GetList_AllCriteria(-1, g_HRC).First(x => x.ParentCount == 0);
+                g_HRC.GoalHBlockID = goalBlock.HbLockId;
+                g_HRC.GoalLevelIndex = goalBlock.HbLockCell.Level;
+
                 var xnLlCriteria = xmlVALNEVIK.SelectSingleNode(@"//VALNEVIK//LLCriteria");
                 g_LLCriteria = new colLLCriteria(xnLlCriteria);
                 if (g_LLCriteria.error.ErrorNumber != 0)
@@ -495,9 +500,9 @@ namespace LanleVio
                 var xnAlternatives =
                     xmlVALNEVIK.SelectSingleNode(@"//VALNEVIK//" + g_Alternatives.XmltagAlternativesTag);
                 g_Alternatives = new ColAlternatives(xnAlternatives, g_HBlocks, g_Levels);
-                if (g_LLCriteria.error.ErrorNumber != 0)
+                if (g_Alternatives.Error.ErrorNumber != 0)
                 {
-                    error = g_LLCriteria.error;
+                    error = g_Alternatives.Error;
                     return false;
                 }
 
@@ -650,9 +655,9 @@ namespace LanleVio
                     .ScaleIndex;
                 var name = string.Empty;
                 var scale = g_Scales.GetScale(PrimaryType, PrimaryIndex);
-                // "Not Found" is written when the scale lookup reports an error. The scale object
-                // returned is still used for the details below.
-                name = g_Scales.error.ErrorNumber != 0 ? "Not Found" : scale.Name;
+                // Pairwise criteria have no scale entry and are listed as in RetrieveAllCriteria;
+                // "Not Found" is written when any other scale lookup reports an error.
+                name = PrimaryType == ScalesType.eST_Pairwise ? "(pairwise)" : g_Scales.error.ErrorNumber != 0 ? "Not Found" : scale.Name;
 
                 thisrow["PrimaryScaleName"] = name;
 
@@ -660,12 +665,12 @@ namespace LanleVio
                 var e = scale;
                 // Numeric scales are shown as their range, for example "[0 - 100]". Invariant
                 // culture keeps the decimal point independent of the machine locale.
-                if (e.ScaleType == ScalesType.eST_Numeric)
+                if (e?.ScaleType == ScalesType.eST_Numeric)
                 {
                     details =
                         $"[{e.Min.ToString(CultureInfo.InvariantCulture)} - {e.Max.ToString(CultureInfo.InvariantCulture)}]";
                 }
-                else if (e.ScaleType == ScalesType.eST_Verbal)
+                else if (e?.ScaleType == ScalesType.eST_Verbal)
                 {
                     // Verbal items are joined with "|", and the trailing separator is removed.
                     // Items Low, Med and High give "Low|Med|High".
@@ -1223,8 +1228,9 @@ namespace LanleVio
 
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercMethodFailedEx, ex);
                 return false;
             }
         }
@@ -2049,7 +2055,7 @@ namespace LanleVio
         /// <summary>
         /// The ref parameter is replaced by the first lowest criterion when it does not name a
         /// lowest criterion, and the new value is returned to the caller. The tradeoffs object is
-        /// built with the value as passed in, before any replacement.
+        /// built with the value after any replacement.
         /// </summary>
         public DataTable RetrieveTradeOffs(ref int ReferenceLCriterionHBLockID)
         {
@@ -2062,8 +2068,6 @@ namespace LanleVio
             }
 
             error = new EMDSErrorInfo();
-            var theTradeoffs = new ColTradeOffs(g_HRC, g_HBlocks, g_LLCriteria, g_Scales,
-                ReferenceLCriterionHBLockID);
             var
                 stMessage = string.Empty; // confirm first block is low cirtierion -- o.w. check level
             var firstLowestCriterionHBlocked = g_HBlocks.GetList_LowestCriteria()[0].HbLockId;
@@ -2090,6 +2094,8 @@ namespace LanleVio
             // The reference is stored in the calculation parameters, and GetTradeoffs reads it
             // from there.
             g_CalParamaters.TradeoffsReferenceLcIndex = ReferenceLCriterionHBLockID;
+            var theTradeoffs = new ColTradeOffs(g_HRC, g_HBlocks, g_LLCriteria, g_Scales,
+                ReferenceLCriterionHBLockID);
             mtTradeoffs = theTradeoffs.GetTradeoffs(g_CalParamaters);
             return mtTradeoffs;
         }

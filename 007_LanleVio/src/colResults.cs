@@ -1053,12 +1053,11 @@ namespace LanleVio
                 }
                 for (int i = 0; i < LstResults.Count; i++)
                 {
-                    // Assuming that the original alternatives row 0 is always the target oid:
-                    DataRow dr = dtAlternatives.Rows[i + 1];
+                    // The row is found by its AltCounter, so header rows and sorted tables both work:
+                    DataRow dr = dtAlternatives.Select(lr.TagAltCounter + " = " + i)[0];
                     int iOutValue;
                     ClsResult lresult = GetResult_ByAltCounter(i);
-                    // Uses the external id when it is numeric, otherwise the counter. Data row i +
-                    // 1 must belong to AltCounter i.
+                    // Uses the external id when it is numeric, otherwise the counter.
                     dr[IdMappingTable.TagOid] = int.TryParse(lresult.AltXid, out iOutValue)? iOutValue: i;
                 }
                 if (oUseNonNumericColumnNames) // NOTE: THis executable will not properly execute if oUseNonNumericColumnNames = true!!
