@@ -7,6 +7,7 @@ using Apache.Arrow;
 using Apache.Arrow.Ipc;
 using Apache.Arrow.Memory;
 using NetWeaver2.Engine;
+using EMDS.API;
 
 namespace NetWeaverCLI
 {
@@ -526,7 +527,7 @@ namespace NetWeaverCLI
                 "DMultNode" => "x",
                 "DMultiNode" => "*",
                 "DDivNode" => "/",
-                "DPINode" => "PI",
+                "DPiNode" => "PI",
                 "DIfNode" => "if",
                 "DSorNode" => "SOR",
                 "DCoordinatePairNode" => "xy",
@@ -541,31 +542,31 @@ namespace NetWeaverCLI
 
             return funcNode.fFuncCode switch
             {
-                NW_NodeCodes.NW_Code_MIN => "MIN",
-                NW_NodeCodes.NW_Code_MAX => "MAX",
-                NW_NodeCodes.NW_Code_AVE => "AVE",
-                NW_NodeCodes.NW_Code_AVENZ => "AVENZ",
-                NW_NodeCodes.NW_Code_COS => "COS",
-                NW_NodeCodes.NW_Code_SIN => "SIN",
-                NW_NodeCodes.NW_Code_TAN => "TAN",
-                NW_NodeCodes.NW_Code_COSH => "COSH",
-                NW_NodeCodes.NW_Code_SINH => "SINH",
-                NW_NodeCodes.NW_Code_TANH => "TANH",
-                NW_NodeCodes.NW_Code_ACOS => "ACOS",
-                NW_NodeCodes.NW_Code_ASIN => "ASIN",
-                NW_NodeCodes.NW_Code_LN => "LN",
-                NW_NodeCodes.NW_Code_EXP => "EXP",
-                NW_NodeCodes.NW_Code_SQRT => "SQRT",
-                NW_NodeCodes.NW_Code_ABS => "ABS",
-                NW_NodeCodes.NW_Code_CEIL => "CEIL",
-                NW_NodeCodes.NW_Code_FLOOR => "FLOOR",
-                NW_NodeCodes.NW_Code_ROUND => "ROUND",
-                NW_NodeCodes.NW_Code_D2R => "D2R",
-                NW_NodeCodes.NW_Code_R2D => "R2D",
-                NW_NodeCodes.NW_Code_ATAN => "ATAN",
-                NW_NodeCodes.NW_Code_LOG => "LOG",
-                NW_NodeCodes.NW_Code_POW => "POW",
-                NW_NodeCodes.NW_Code_MOD => "MOD",
+                NW_NodeCodes.__MIN => "MIN",
+                NW_NodeCodes.__MAX => "MAX",
+                NW_NodeCodes.__AVE => "AVE",
+                NW_NodeCodes.__AVENZ => "AVENZ",
+                NW_NodeCodes.__COS => "COS",
+                NW_NodeCodes.__SIN => "SIN",
+                NW_NodeCodes.__TAN => "TAN",
+                NW_NodeCodes.__COSH => "COSH",
+                NW_NodeCodes.__SINH => "SINH",
+                NW_NodeCodes.__TANH => "TANH",
+                NW_NodeCodes.__ACOS => "ACOS",
+                NW_NodeCodes.__ASIN => "ASIN",
+                NW_NodeCodes.__LN => "LN",
+                NW_NodeCodes.__EXP => "EXP",
+                NW_NodeCodes.__SQRT => "SQRT",
+                NW_NodeCodes.__ABS => "ABS",
+                NW_NodeCodes.__CEIL => "CEIL",
+                NW_NodeCodes.__FLOOR => "FLOOR",
+                NW_NodeCodes.__ROUND => "ROUND",
+                NW_NodeCodes.__D2R => "D2R",
+                NW_NodeCodes.__R2D => "R2D",
+                NW_NodeCodes.__ATAN => "ATAN",
+                NW_NodeCodes.__LOG => "LOG",
+                NW_NodeCodes.__POW => "POW",
+                NW_NodeCodes.__MOD => "MOD",
                 _ => "FUNC"
             };
         }

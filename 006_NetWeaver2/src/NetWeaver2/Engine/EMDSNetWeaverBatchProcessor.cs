@@ -229,12 +229,12 @@ public class EMDSNetWeaverBatchProcessor
             try
             {
                 fKB.SaveKbToStream(ref stream);
+                var bytes = ((MemoryStream)stream).ToArray();
                 for (var i = fKBList.Count; i < ThreadCount; ++i)
                 {
-                    // The stream is rewound before each open because every copy reads the same
-                    // saved bytes from the start.
-                    stream.Position = 0;
-                    fKBList.Add(DSession.OpenKnowledgeBaseFromStream(stream));
+                    // Each copy reads the same saved bytes from a stream of its own, because
+                    // OpenKnowledgeBaseFromStream closes the stream it reads.
+                    fKBList.Add(DSession.OpenKnowledgeBaseFromStream(new MemoryStream(bytes)));
                 }
             }
             finally
@@ -269,7 +269,7 @@ public class EMDSNetWeaverBatchProcessor
     /// </summary>
     private void PopulateStatsTables()
     {
-        if (fInputStatsTable != null)
+        if (fInputStats != null)
         {
             // In the input stats table, "Column Name" receives the column name and "topic"
             // receives the topic name, even though the local variable names are swapped.
@@ -452,11 +452,9 @@ public class EMDSNetWeaverBatchProcessor
         NWOutputTopicAggregatorList outputStats = null;
         NWInputTopicAggregatorList inputStats = null;
         if (fOutputStatsTable != null)
-        {
             outputStats = fOutputStatsList[iThread];
-            if (fInfluencesTable != null)
-                inputStats = fInputStatsList[iThread];
-        }
+        if (fInputStatsList != null)
+            inputStats = fInputStatsList[iThread];
 
         var xxRow = GetResultRow(fXXTable, iRow);
         DataRow ddRow = null, dqRow = null, influenceRow = null;
@@ -521,10 +519,10 @@ public class EMDSNetWeaverBatchProcessor
             }
 
 
-            if (fInputStatsTable != null)
+            if (inputStats != null)
             {
-                // This assumes the input stats were set up; they exist only when both the input
-                // stats and influences tables are present.
+                // The input stats exist only when both the input stats and influences tables are
+                // present.
                 inputStats[i].XX.Accumulate(inputNodes[i].Evaluate(), weight);
                 inputStats[i].Influence.Accumulate(v, weight);
             }
