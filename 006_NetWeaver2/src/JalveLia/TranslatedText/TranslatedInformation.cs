@@ -78,7 +78,7 @@ namespace JalveLia.TranslatedText
 
         public static TranslatedInformation CopyFrom(TranslatedInformation ts)
         {
-            Stream ms = new MemoryStream();
+            System.IO.Stream ms = new MemoryStream();
             SaveToStream(ts, ms);
             ms.Position = 0;
 
@@ -128,7 +128,7 @@ namespace JalveLia.TranslatedText
         public static void SaveToStream(TranslatedInformation inputString, System.IO.Stream stream)
         {
             StreamExt.WriteInt(stream, 0);
-            StreamExt.WriteString(stream, inputString.GetOriginal());
+            StreamExt.WriteString(stream, inputString.GetOriginal() ?? "");
 
             int count = inputString.GetTranslations() != null ? inputString.GetTranslations().Count : 0;
             StreamExt.WriteInt(stream, count);
