@@ -212,6 +212,11 @@ public class EMDSNetWeaverBatchProcessor
                     }
                 }
             }
+
+        // The tables open on their first row; taking them off record makes the move to row 1
+        // apply that row's values as well.
+        foreach (var tableInfo in fInputTableInfos)
+            tableInfo.MoveTo(0);
     }
 
     /// <summary>
