@@ -1,8 +1,9 @@
 using System.Data;
+using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using EMDS.API;
 using NetWeaver2.Engine;
 
-public class BatchTests
+public class EngineTests
 {
     [Fact]
     public void Execute_TwoThreads_ScoresEveryRow_InputStatsWithoutInfluences()
@@ -57,5 +58,46 @@ public class BatchTests
         // Input statistics need the influences table, so without it none are gathered.
         Assert.Empty(tables[(int)EMDSTableTypes.input_stats].Rows);
         Assert.Equal(100, engine.Progress);
+    }
+
+    [Fact]
+    public void Values_SaveModel_Statistics()
+    {
+        var engine = new NetWeaverEngine();
+        using (var file = new InflaterInputStream(File.OpenRead(Path.Combine(AppContext.BaseDirectory, SampleModel.File))))
+            engine.KB.LoadKbFromStream(file, SampleModel.File);
+
+        Assert.True(engine.SetValue("Depth", 80.0) && engine.SetValue("Slope", 5) && engine.SetValue("Cover", "forest"));
+        Assert.False(engine.SetValue("Nope", 1.0));
+        Assert.Equal((1.0, 85.0, "forest"), ((double)engine.GetValue("Deep and gentle"), (double)engine.GetValue("Depth plus slope"), engine.GetValue("Cover")));
+        Assert.True(engine.ClearValue("Cover"));
+        Assert.Null(engine.GetValue("Cover"));
+
+        // Saved zlib-compressed as model files are read; the reloaded model has its topics, not the values.
+        var saved = new MemoryStream();
+        Assert.True(engine.SaveModel(saved));
+        var reloaded = new NetWeaverEngine();
+        reloaded.KB.LoadKbFromStream(new InflaterInputStream(new MemoryStream(saved.ToArray())), "site.nw2");
+        Assert.Equal("Site suitability 2", reloaded.KB.GetName() + " " + reloaded.KB.GoalCount());
+        Assert.Null(reloaded.GetValue("Depth"));
+
+        var results = new DataTable();
+        results.Columns.Add("a");
+        results.Columns.Add("b");
+        var weights = new DataTable();
+        weights.Columns.Add("w", typeof(double));
+        foreach (double w in new[] { 1.0, 3.0, 2.0 })
+        {
+            results.Rows.Add(results.NewRow());
+            weights.Rows.Add(w);
+        }
+        var stats = new DataTable();
+        foreach (string name in new[] { "RowCount", "ColumnCount", "HighestWeightedRow" })
+            stats.Columns.Add(name, typeof(int));
+        Assert.Null(engine.CalculateStatistics(new DataTableDictionary
+        {
+            [(int)EMDSTableTypes.results_normalized] = results, [(int)EMDSTableTypes.weights] = weights, [(int)EMDSTableTypes.results_stats] = stats
+        }));
+        Assert.Equal("3 2 1", string.Join(" ", stats.Rows[0].ItemArray));
     }
 }
