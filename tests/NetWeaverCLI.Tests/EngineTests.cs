@@ -81,14 +81,14 @@ public class EngineTests
         Assert.Equal("Site suitability 2", reloaded.KB.GetName() + " " + reloaded.KB.GoalCount());
         Assert.Null(reloaded.GetValue("Depth"));
 
-        var results = new DataTable();
-        results.Columns.Add("a");
-        results.Columns.Add("b");
+        var input = new DataTable();
+        input.Columns.Add("a");
+        input.Columns.Add("b");
         var weights = new DataTable();
         weights.Columns.Add("w", typeof(double));
         foreach (double w in new[] { 1.0, 3.0, 2.0 })
         {
-            results.Rows.Add(results.NewRow());
+            input.Rows.Add(input.NewRow());
             weights.Rows.Add(w);
         }
         var stats = new DataTable();
@@ -96,7 +96,7 @@ public class EngineTests
             stats.Columns.Add(name, typeof(int));
         Assert.Null(engine.CalculateStatistics(new DataTableDictionary
         {
-            [(int)EMDSTableTypes.results_normalized] = results, [(int)EMDSTableTypes.weights] = weights, [(int)EMDSTableTypes.results_stats] = stats
+            [(int)EMDSTableTypes.input] = input, [(int)EMDSTableTypes.weights] = weights, [(int)EMDSTableTypes.results_stats] = stats
         }));
         Assert.Equal("3 2 1", string.Join(" ", stats.Rows[0].ItemArray));
     }

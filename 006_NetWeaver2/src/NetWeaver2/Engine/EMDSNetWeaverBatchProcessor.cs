@@ -213,8 +213,8 @@ public class EMDSNetWeaverBatchProcessor
                 }
             }
 
-        // The tables open on their first row; taking them off record makes the move to row 1
-        // apply that row's values as well.
+        // The tables opened on their first row before the topics were linked; off record, every
+        // later move to a row applies it, the first row included.
         foreach (var tableInfo in fInputTableInfos)
             tableInfo.MoveTo(0);
     }
@@ -234,12 +234,11 @@ public class EMDSNetWeaverBatchProcessor
             try
             {
                 fKB.SaveKbToStream(ref stream);
-                var bytes = ((MemoryStream)stream).ToArray();
                 for (var i = fKBList.Count; i < ThreadCount; ++i)
                 {
-                    // Each copy reads the same saved bytes from a stream of its own, because
-                    // OpenKnowledgeBaseFromStream closes the stream it reads.
-                    fKBList.Add(DSession.OpenKnowledgeBaseFromStream(new MemoryStream(bytes)));
+                    // Every copy reads the saved bytes from a stream of its own, because opening
+                    // closes the stream it reads.
+                    fKBList.Add(DSession.OpenKnowledgeBaseFromStream(new MemoryStream(((MemoryStream)stream).ToArray())));
                 }
             }
             finally
@@ -274,7 +273,7 @@ public class EMDSNetWeaverBatchProcessor
     /// </summary>
     private void PopulateStatsTables()
     {
-        if (fInputStats != null)
+        if (fInputStatsTable != null && fInputStats != null)
         {
             // In the input stats table, "Column Name" receives the column name and "topic"
             // receives the topic name, even though the local variable names are swapped.

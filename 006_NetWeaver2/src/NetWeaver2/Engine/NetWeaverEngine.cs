@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
 using System.IO;
 using System.Xml.Linq;
 using EMDS.API;
@@ -10,9 +8,10 @@ using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 namespace NetWeaver2.Engine
 {
     /// <summary>
-    /// The EMDS engine over one knowledge base. Values are set and read by topic name or id;
-    /// row processing uses the bindings that InitDataBindings resolves, and Execute runs the
-    /// whole input table through EMDSNetWeaverBatchProcessor.
+    /// The EMDS engine over one knowledge base (KB). Values are set on variables by name or id. A
+    /// row is processed through the bound parameters: input parameters feed variables from the
+    /// row's columns, and output parameters name the topics whose value, data dissatisfaction and
+    /// data quality go back into the result rows under the parameter's column name.
     /// </summary>
     public class NetWeaverEngine : EMDSEngine
     {
@@ -20,12 +19,12 @@ namespace NetWeaver2.Engine
         /// RetrieveParameters list types: the model's input variables, and the topics under the
         /// topic that the constraints element names.
         /// </summary>
-        public const int ListInputs = 1001;
-        public const int ListTopicAntecedents = 1007;
+        public const int InputParameterList = 1001;
+        public const int TopicParameterList = 1007;
 
-        private readonly List<(DBossNode node, string column)> fInputs = new List<(DBossNode, string)>();
-        private readonly List<(DBossNode node, string column)> fOutputs = new List<(DBossNode, string)>();
-        private EMDSParameters fParameters = new EMDSParameters();
+        private EMDSParameters fInputs = new EMDSParameters();
+        private EMDSParameters fOutputs = new EMDSParameters();
+        private bool fBound;
 
         public NetWeaverEngine()
         {
@@ -35,66 +34,79 @@ namespace NetWeaver2.Engine
         public DKnowledgeBase KB { get; }
 
         /// <summary>
-        /// Fills the statistics columns present in the results_stats table from the
-        /// results_normalized table: RowCount, ColumnCount and HighestWeightedRow (the 0-based row
-        /// with the largest weight in the weights table, 0 without one).
+        /// Resolves each parameter's topic by name into ReferenceObject and splits the list into
+        /// inputs and outputs; the name of the first topic not in the model is returned.
+        /// </summary>
+        private string Bind(EMDSParameters parameters)
+        {
+            EMDSParameters inputs = new EMDSParameters();
+            EMDSParameters outputs = new EMDSParameters();
+            foreach (EMDSParameter parameter in parameters ?? new EMDSParameters())
+            {
+                DBossNode node = KB.GetNamedObject(parameter.modelTopicName);
+                if (node == null)
+                    return parameter.modelTopicName;
+                parameter.ReferenceObject = node;
+                if (parameter.IsInput)
+                    inputs.Add(parameter);
+                if (parameter.IsOutput)
+                    outputs.Add(parameter);
+            }
+            fInputs = inputs;
+            fOutputs = outputs;
+            return null;
+        }
+
+        /// <summary>
+        /// Fills the columns named RowCount, ColumnCount and HighestWeightedRow that the results
+        /// statistics table has: the input table's row and column counts, and the zero-based index
+        /// of the row with the highest weight in the weights table (-1 without one).
         /// </summary>
         public override EMDSErrorInfo CalculateStatistics(DataTableDictionary tables)
         {
-            try
-            {
-                if (tables == null || !tables.TryGetValue((int)EMDSTableTypes.results_stats, out DataTable stats) ||
-                    !tables.TryGetValue((int)EMDSTableTypes.results_normalized, out DataTable results))
-                    return new EMDSErrorInfo(EMDSErrorInfo.eeInvalidDataColumn, "Statistics and results tables required.", true);
-                tables.TryGetValue((int)EMDSTableTypes.weights, out DataTable weights);
-                int highest = 0;
-                double best = double.MinValue;
-                for (int i = 0; weights != null && i < weights.Rows.Count; ++i)
-                {
-                    if (double.TryParse(weights.Rows[i][0].ToString(), out double w) && w > best)
-                    {
-                        best = w;
+            if (!tables.TryGetValue((int)EMDSTableTypes.results_stats, out DataTable stats) ||
+                !tables.TryGetValue((int)EMDSTableTypes.input, out DataTable input))
+                return new EMDSErrorInfo(EMDSErrorInfo.eeInvalidDataRow, "The input and results statistics tables are needed.", false);
+            int highest = -1;
+            if (tables.TryGetValue((int)EMDSTableTypes.weights, out DataTable weights))
+                for (int i = 0; i < weights.Rows.Count; i++)
+                    if (highest < 0 || Convert.ToDouble(weights.Rows[i][0]) > Convert.ToDouble(weights.Rows[highest][0]))
                         highest = i;
-                    }
-                }
-
-                if (stats.Rows.Count == 0)
-                    stats.Rows.Add(stats.NewRow());
-                DataRow row = stats.Rows[0];
-                if (stats.Columns.Contains("RowCount")) row["RowCount"] = results.Rows.Count;
-                if (stats.Columns.Contains("ColumnCount")) row["ColumnCount"] = results.Columns.Count;
-                if (stats.Columns.Contains("HighestWeightedRow")) row["HighestWeightedRow"] = highest;
-                return null;
-            }
-            catch (Exception e)
-            {
-                return new EMDSErrorInfo(e, true);
-            }
+            if (stats.Rows.Count == 0)
+                stats.Rows.Add(stats.NewRow());
+            DataRow row = stats.Rows[0];
+            if (stats.Columns.Contains("RowCount"))
+                row["RowCount"] = input.Rows.Count;
+            if (stats.Columns.Contains("ColumnCount"))
+                row["ColumnCount"] = input.Columns.Count;
+            if (stats.Columns.Contains("HighestWeightedRow"))
+                row["HighestWeightedRow"] = highest;
+            return null;
         }
 
         public override bool ClearValue(string modelDataLinkName)
         {
-            return ClearNode(KB.GetNamedObject(modelDataLinkName));
+            DBossNode node = KB.GetNamedObject(modelDataLinkName);
+            node?.ClearValue();
+            return node != null;
         }
 
         public override bool ClearValue(int modelDataLinkID)
         {
-            return ClearNode(KB.GetNodeFromID(modelDataLinkID));
+            DBossNode node = KB.GetNodeFromID(modelDataLinkID);
+            node?.ClearValue();
+            return node != null;
         }
 
-        private static bool ClearNode(DBossNode node)
-        {
-            if (node is not DVarNode var)
-                return false;
-            var.ClearValue();
-            return true;
-        }
-
+        /// <summary>
+        /// Runs the whole input table through the batch processor, with this engine's thread
+        /// count.
+        /// </summary>
         public override EMDSErrorInfo Execute(EMDSParameters parameters, DataTableDictionary tables)
         {
             try
             {
-                var processor = new EMDSNetWeaverBatchProcessor(this, parameters ?? fParameters, tables);
+                EMDSNetWeaverBatchProcessor processor = new EMDSNetWeaverBatchProcessor(this, parameters, tables);
                 processor.ThreadCount = ThreadCount;
                 processor.InitializeProcessing();
                 processor.ProcessAll();
@@ -119,64 +131,49 @@ namespace NetWeaver2.Engine
             return node == null ? null : new EMDSParameter_NWTopic(node).Value;
         }
 
-        /// <summary>
-        /// Resolves each input and output parameter to its node; the column is the parameter's
-        /// ColumnName, or its topic name when that is empty. Without parameters the set kept by
-        /// UpdateEMDSParameters is bound.
-        /// </summary>
         public override EMDSErrorInfo InitDataBindings(EMDSParameters parameters)
         {
-            fInputs.Clear();
-            fOutputs.Clear();
-            foreach (EMDSParameter parameter in parameters ?? fParameters)
-            {
-                DBossNode node = KB.GetNamedObject(parameter.modelTopicName);
-                if (node == null)
-                    return new EMDSErrorInfo(EMDSErrorInfo.eeTopicsNotFoundInParameterList,
-                        "Topic \"" + parameter.modelTopicName + "\" not found in the knowledgebase.", true);
-                string column = string.IsNullOrEmpty(parameter.ColumnName) ? parameter.modelTopicName : parameter.ColumnName;
-                if (parameter.IsInput)
-                    fInputs.Add((node, column));
-                if (parameter.IsOutput)
-                    fOutputs.Add((node, column));
-            }
-            return null;
+            string missing = Bind(parameters);
+            fBound = missing == null;
+            return fBound ? null : new EMDSErrorInfo(EMDSErrorInfo.eeTopicsNotFoundInParameterList,
+                $"Topic \"{missing}\" is not in the model.", true);
         }
 
         /// <summary>
-        /// Sets each bound input from the source row (its data quality from the input_dq row when
-        /// that has the column, else 1), then writes each output topic's value, data
-        /// dissatisfaction (negative reported as 0) and data quality to the result rows given.
+        /// Sets the input variables from the source row (1101) with the qualities in the input
+        /// data-quality row (1102); an empty cell clears the variable. Each output topic's value
+        /// goes to row 1105, its data dissatisfaction to 1106 and its data quality to 1107; a topic
+        /// without a value is written as DBNull.
         /// </summary>
         public override EMDSErrorInfo ProcessRow(DataRowDictionary rows, double Weight = 1)
         {
+            if (!fBound)
+                return new EMDSErrorInfo(EMDSErrorInfo.eeProcessingNotInitialized, "InitDataBindings has not succeeded.", false);
+            if (!rows.TryGetValue((int)EMDSTableTypes.input, out DataRow source) || source == null)
+                return new EMDSErrorInfo(EMDSErrorInfo.eeInvalidDataRow, "There is no source row.", false);
             try
             {
-                if (rows == null || !rows.TryGetValue((int)EMDSTableTypes.input, out DataRow source) || source == null)
-                    return new EMDSErrorInfo(EMDSErrorInfo.eeInvalidDataRow, "No input data row.", true);
-                rows.TryGetValue((int)EMDSTableTypes.input_dq, out DataRow inputDQ);
-                rows.TryGetValue((int)EMDSTableTypes.results_normalized, out DataRow xx);
-                rows.TryGetValue((int)EMDSTableTypes.results_dd, out DataRow dd);
-                rows.TryGetValue((int)EMDSTableTypes.results_dq, out DataRow dq);
-
-                foreach (var (node, column) in fInputs)
+                rows.TryGetValue((int)EMDSTableTypes.input_dq, out DataRow quality);
+                foreach (EMDSParameter input in fInputs)
                 {
-                    if (!source.Table.Columns.Contains(column))
-                        return new EMDSErrorInfo(EMDSErrorInfo.eeInvalidDataColumn, "Column \"" + column + "\" not in input row.", false);
-                    double quality = 1;
-                    if (inputDQ != null && inputDQ.Table.Columns.Contains(column) &&
-                        !double.TryParse(Convert.ToString(inputDQ[column], CultureInfo.InvariantCulture),
-                            NumberStyles.Float, CultureInfo.InvariantCulture, out quality))
-                        quality = 1;
-                    SetNode(node, source[column], quality);
+                    if (!source.Table.Columns.Contains(input.ColumnName))
+                        return new EMDSErrorInfo(EMDSErrorInfo.eeInvalidDataColumn, $"There is no column \"{input.ColumnName}\".", false);
+                    object cell = source[input.ColumnName];
+                    double dq = 1.0;
+                    if (quality != null && quality.Table.Columns.Contains(input.ColumnName) && !quality.IsNull(input.ColumnName))
+                        dq = Convert.ToDouble(quality[input.ColumnName]);
+                    if (cell == DBNull.Value || string.IsNullOrWhiteSpace(cell.ToString()))
+                        ((DBossNode)input.ReferenceObject).ClearValue();
+                    else
+                        SetValue(input.modelTopicName, cell, dq);
                 }
-
-                foreach (var (node, column) in fOutputs)
+                foreach (EMDSParameter output in fOutputs)
                 {
+                    DBossNode node = (DBossNode)output.ReferenceObject;
                     double v = node.Evaluate();
-                    if (xx != null) xx[column] = v;
-                    if (dd != null) dd[column] = Math.Max(0.0, node.DataDissatisfaction());
-                    if (dq != null) dq[column] = node.DataQuality;
+                    Put(rows, EMDSTableTypes.results_normalized, output.ColumnName, v == double.MaxValue ? DBNull.Value : v);
+                    Put(rows, EMDSTableTypes.results_dd, output.ColumnName, Math.Max(0.0, node.DataDissatisfaction()));
+                    Put(rows, EMDSTableTypes.results_dq, output.ColumnName, node.DataQuality);
                 }
                 return null;
             }
@@ -186,167 +183,106 @@ namespace NetWeaver2.Engine
             }
         }
 
+        private static void Put(DataRowDictionary rows, EMDSTableTypes key, string column, object value)
+        {
+            if (rows.TryGetValue((int)key, out DataRow row) && row != null && row.Table.Columns.Contains(column))
+                row[column] = value;
+        }
+
         /// <summary>
-        /// ListInputs gives the simple variables, marked as inputs; ListTopicAntecedents the topics
-        /// under the topic named by the constraints' ModelTopicName (none when it is not found);
-        /// any other list type gives every topic, goals marked as outputs.
+        /// InputParameterList gives every simple variable as an input; TopicParameterList gives
+        /// the topics under the topic the constraints element names. Other lists are empty.
         /// </summary>
         public override EMDSParameters RetrieveParameters(int listType, XElement Constraints = null)
         {
-            var result = new EMDSParameters();
-            var topics = new DBossNodeList();
-            if (listType == ListInputs)
+            EMDSParameters result = new EMDSParameters();
+            if (listType == InputParameterList)
             {
-                for (int i = 0; i < KB.VarCount(); ++i)
-                    topics.Add(KB.GetVar(i));
+                for (int i = 0; i < KB.VarCount(); i++)
+                    result.Add(new EMDSParameter_NWTopic(KB.GetVar(i)) { IsInput = true });
             }
-            else if (listType == ListTopicAntecedents)
+            else if (listType == TopicParameterList && Constraints != null)
             {
-                DBossNode topic = Constraints == null ? null : KB.GetNamedObject(new EMDSParameter(Constraints).modelTopicName);
+                DBossNode topic = KB.GetNamedObject(new EMDSParameter(Constraints).modelTopicName);
                 if (topic != null)
                 {
-                    topic.CollectAntecedents(topics, 0, true);
-                    topics.Remove(topic);
+                    DBossNodeList under = new DBossNodeList();
+                    topic.CollectAntecedents(under);
+                    under.Remove(topic);
+                    foreach (DBossNode node in under)
+                        result.Add(new EMDSParameter_NWTopic(node));
                 }
-            }
-            else
-                KB.CollectTopics(topics);
-
-            foreach (DBossNode topic in topics)
-            {
-                var parameter = new EMDSParameter_NWTopic(topic);
-                parameter.IsInput = topic is DSimpleVarNode;
-                parameter.IsOutput = topic is DGoalNode;
-                result.Add(parameter);
             }
             return result;
         }
 
         /// <summary>
-        /// Writes the knowledge base zlib-compressed, as model files are read; the stream stays open.
+        /// Writes the knowledge base zlib-compressed, as model files are kept.
         /// </summary>
         public override bool SaveModel(Stream stream)
         {
-            try
+            using (DeflaterOutputStream deflater = new DeflaterOutputStream(stream) { IsStreamOwner = false })
             {
-                var deflater = new DeflaterOutputStream(stream) { IsStreamOwner = false };
-                Stream saveStream = deflater;
-                KB.SaveKbToStream(ref saveStream);
+                Stream kbStream = deflater;
+                KB.SaveKbToStream(ref kbStream);
                 deflater.Finish();
-                return true;
             }
-            catch (Exception)
-            {
-                return false;
-            }
+            return true;
         }
 
         public override bool SaveModel(string filename)
         {
-            using (var file = new FileStream(filename, FileMode.Create))
+            using (FileStream file = new FileStream(filename, FileMode.Create))
                 return SaveModel(file);
         }
 
-        public override bool SetValue(string modelDataLinkName, string inputValue, double inputDataQuality = 1)
-        {
-            return SetNode(KB.GetNamedObject(modelDataLinkName), inputValue, inputDataQuality);
-        }
-
-        public override bool SetValue(string modelDataLinkName, bool inputValue, double inputDataQuality = 1)
-        {
-            return SetNode(KB.GetNamedObject(modelDataLinkName), inputValue, inputDataQuality);
-        }
-
-        public override bool SetValue(string modelDataLinkName, int inputValue, double inputDataQuality = 1)
-        {
-            return SetNode(KB.GetNamedObject(modelDataLinkName), inputValue, inputDataQuality);
-        }
-
-        public override bool SetValue(string modelDataLinkName, DateTime inputValue, double inputDataQuality = 1)
-        {
-            return SetNode(KB.GetNamedObject(modelDataLinkName), inputValue, inputDataQuality);
-        }
-
-        public override bool SetValue(string modelDataLinkName, double inputValue, double inputDataQuality = 1)
-        {
-            return SetNode(KB.GetNamedObject(modelDataLinkName), inputValue, inputDataQuality);
-        }
-
-        public override bool SetValue(int modelDataLinkID, string inputValue, double inputDataQuality = 1)
-        {
-            return SetNode(KB.GetNodeFromID(modelDataLinkID), inputValue, inputDataQuality);
-        }
-
-        public override bool SetValue(int modelDataLinkID, bool inputValue, double inputDataQuality = 1)
-        {
-            return SetNode(KB.GetNodeFromID(modelDataLinkID), inputValue, inputDataQuality);
-        }
-
-        public override bool SetValue(int modelDataLinkID, int inputValue, double inputDataQuality = 1)
-        {
-            return SetNode(KB.GetNodeFromID(modelDataLinkID), inputValue, inputDataQuality);
-        }
-
-        public override bool SetValue(int modelDataLinkID, DateTime inputValue, double inputDataQuality = 1)
-        {
-            return SetNode(KB.GetNodeFromID(modelDataLinkID), inputValue, inputDataQuality);
-        }
-
-        public override bool SetValue(int modelDataLinkID, double inputValue, double inputDataQuality = 1)
-        {
-            return SetNode(KB.GetNodeFromID(modelDataLinkID), inputValue, inputDataQuality);
-        }
-
-        public override bool SetValue(string modelDataLinkName, object inputValue, double inputDataQuality = 1)
-        {
-            return SetNode(KB.GetNamedObject(modelDataLinkName), inputValue, inputDataQuality);
-        }
-
-        public override bool SetValue(int modelDataLinkID, object inputValue, double inputDataQuality = 1)
-        {
-            return SetNode(KB.GetNodeFromID(modelDataLinkID), inputValue, inputDataQuality);
-        }
-
         /// <summary>
-        /// Sets a variable's value: null or DBNull clears it, numbers are set as numbers, anything
-        /// else as text (bool as the session's true or false string), taking a copy of the
-        /// variable's own choice of that text when it has one. Only variables take values.
+        /// Gives the variable the value with this data quality; false when there is no such
+        /// variable. Null or DBNull clears it.
         /// </summary>
-        private static bool SetNode(DBossNode node, object value, double dataQuality)
+        private bool SetVarValue(DBossNode node, object value, double dataQuality)
         {
-            if (node is not DVarNode var)
+            if (!(node is DVarNode aVar))
                 return false;
-            if (value == null || value is DBNull)
-                return ClearNode(node);
             DChoiceItem item;
-            switch (value)
+            if (value == null || value == DBNull.Value)
             {
-                case double or float or decimal or int or long or short or byte:
-                    item = new DChoiceItem(Convert.ToDouble(value, CultureInfo.InvariantCulture), "", "", NW_ArgumentOperators.EQ);
-                    break;
-                default:
-                    string s = value is bool b ? (b ? DSession.gTrueString : DSession.gFalseString)
-                        : Convert.ToString(value, CultureInfo.InvariantCulture) ?? "";
-                    DChoiceItem choice = var.GetChoice(s);
-                    item = choice != null ? new DChoiceItem(choice, null) : new DChoiceItem(s, "", "", false, NW_ArgumentOperators.EQ, false);
-                    break;
+                aVar.ClearValue();
+                return true;
             }
+            if (value is string s)
+                item = new DChoiceItem(s, "", "", false, NW_ArgumentOperators.EQ, false);
+            else if (value is bool b)
+                item = new DChoiceItem(b ? DSession.gTrueString : DSession.gFalseString, "", "", false, NW_ArgumentOperators.EQ, false);
+            else if (value is DateTime d)
+                item = new DChoiceItem(d.ToOADate(), "", "", NW_ArgumentOperators.EQ);
+            else
+                item = new DChoiceItem(Convert.ToDouble(value), "", "", NW_ArgumentOperators.EQ);
             item.DataQuality = dataQuality;
-            var.SetValue(item);
+            aVar.SetValue(item);
             return true;
         }
 
+        public override bool SetValue(string modelDataLinkName, string inputValue, double inputDataQuality = 1) => SetVarValue(KB.GetNamedObject(modelDataLinkName), inputValue, inputDataQuality);
+        public override bool SetValue(string modelDataLinkName, bool inputValue, double inputDataQuality = 1) => SetVarValue(KB.GetNamedObject(modelDataLinkName), inputValue, inputDataQuality);
+        public override bool SetValue(string modelDataLinkName, int inputValue, double inputDataQuality = 1) => SetVarValue(KB.GetNamedObject(modelDataLinkName), inputValue, inputDataQuality);
+        public override bool SetValue(string modelDataLinkName, DateTime inputValue, double inputDataQuality = 1) => SetVarValue(KB.GetNamedObject(modelDataLinkName), inputValue, inputDataQuality);
+        public override bool SetValue(string modelDataLinkName, double inputValue, double inputDataQuality = 1) => SetVarValue(KB.GetNamedObject(modelDataLinkName), inputValue, inputDataQuality);
+        public override bool SetValue(string modelDataLinkName, object inputValue, double inputDataQuality = 1) => SetVarValue(KB.GetNamedObject(modelDataLinkName), inputValue, inputDataQuality);
+        public override bool SetValue(int modelDataLinkID, string inputValue, double inputDataQuality = 1) => SetVarValue(KB.GetNodeFromID(modelDataLinkID), inputValue, inputDataQuality);
+        public override bool SetValue(int modelDataLinkID, bool inputValue, double inputDataQuality = 1) => SetVarValue(KB.GetNodeFromID(modelDataLinkID), inputValue, inputDataQuality);
+        public override bool SetValue(int modelDataLinkID, int inputValue, double inputDataQuality = 1) => SetVarValue(KB.GetNodeFromID(modelDataLinkID), inputValue, inputDataQuality);
+        public override bool SetValue(int modelDataLinkID, DateTime inputValue, double inputDataQuality = 1) => SetVarValue(KB.GetNodeFromID(modelDataLinkID), inputValue, inputDataQuality);
+        public override bool SetValue(int modelDataLinkID, double inputValue, double inputDataQuality = 1) => SetVarValue(KB.GetNodeFromID(modelDataLinkID), inputValue, inputDataQuality);
+        public override bool SetValue(int modelDataLinkID, object inputValue, double inputDataQuality = 1) => SetVarValue(KB.GetNodeFromID(modelDataLinkID), inputValue, inputDataQuality);
+
         /// <summary>
-        /// Keeps the parameter set that Execute and InitDataBindings use when given none; false
-        /// when a parameter names a topic the knowledge base does not have.
+        /// Binds the parameters as InitDataBindings does; false when a topic is not in the model.
         /// </summary>
         public override bool UpdateEMDSParameters(EMDSParameters parameters)
         {
-            fParameters = new EMDSParameters(parameters ?? new EMDSParameters());
-            foreach (EMDSParameter parameter in fParameters)
-                if (KB.GetNamedObject(parameter.modelTopicName) == null)
-                    return false;
-            return true;
+            fBound = Bind(parameters) == null;
+            return fBound;
         }
     }
 }
