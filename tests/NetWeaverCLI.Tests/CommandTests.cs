@@ -3,11 +3,13 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using Apache.Arrow;
 using Apache.Arrow.Ipc;
+using NetWeaver2.Engine;
 
 /// <summary>
 /// Each command through the program's Main: one request on standard input, one response line out.
 /// Values are those of the sample model (see SampleModel) worked out by hand.
 /// </summary>
+[Collection("Session")]
 public class CommandTests
 {
     static readonly string Dir = AppContext.BaseDirectory;
@@ -183,6 +185,20 @@ public class CommandTests
             string.Join(" ", info.GetProperty("nodes").EnumerateArray().Select(n =>
                 $"{n.GetProperty("name")}:{n.GetProperty("label")}:{string.Join(",", n.GetProperty("children").EnumerateArray())}")));
         Assert.Equal("soil_depth", info.GetProperty("nodes")[2].GetProperty("db_field").GetString());
+    }
+
+    [Fact]
+    public void GetNodeNetwork_LabelsPiNodes()
+    {
+        var engine = new NetWeaverEngine();
+        var pi = new DCalcedVarNode(engine.KB, "Half turn");
+        engine.KB.AddObject(pi);
+        TCreateNode.CreateNode(NW_NodeCodes.__PI, pi.Equation());
+        string file = Path.Combine(Dir, "pi.nw2");
+        Assert.True(engine.SaveModel(file));
+
+        var nodes = Ok(Request("get_node_network", new { topic_name = "Half turn" }, file)).GetProperty("ModelInfo").GetProperty("nodes");
+        Assert.Equal("DPiNode PI", nodes[2].GetProperty("type") + " " + nodes[2].GetProperty("label"));
     }
 
     [Fact]

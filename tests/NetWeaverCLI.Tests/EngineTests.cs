@@ -3,6 +3,7 @@ using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using EMDS.API;
 using NetWeaver2.Engine;
 
+[Collection("Session")]
 public class EngineTests
 {
     [Fact]
