@@ -10,10 +10,7 @@ public class EngineTests
     public void Execute_TwoThreads_ScoresEveryRow_InputStatsWithoutInfluences()
     {
         var engine = new NetWeaverEngine { ThreadCount = 2 };
-        Stream saved = new MemoryStream();
-        SampleModel.Build().SaveKbToStream(ref saved);
-        saved.Position = 0;
-        engine.KB.ReadBin(saved);
+        SampleModel.Build(engine.KB);
 
         var input = new DataTable("input");
         input.Columns.Add("soil_depth", typeof(double));

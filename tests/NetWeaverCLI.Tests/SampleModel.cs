@@ -1,7 +1,8 @@
 using NetWeaver2.Engine;
 
 /// <summary>
-/// The sample model of tests/data/netweaver/site.nw2, built with the engine's own classes:
+/// The sample model of tests/data/netweaver/site.nw2 (built into a NetWeaverEngine's KB and written
+/// with its SaveModel), made with the engine's own classes:
 /// goal "Deep and gentle" = AND(Depth >= 50, Slope < 10); goal "Accessible" = OR(Cover = forest,
 /// "Depth plus slope" > 60), where "Depth plus slope" is calculated as Depth + Slope; group "Site"
 /// holds both goals. Depth, Slope and Cover link to the columns soil_depth, slope_pct and cover.
@@ -10,9 +11,8 @@ static class SampleModel
 {
     public const string File = "data/netweaver/site.nw2";
 
-    public static DKnowledgeBase Build()
+    public static void Build(DKnowledgeBase kb)
     {
-        var kb = new DKnowledgeBase();
         kb.SetName("Site suitability");
         kb.SetHyperlink("https://example.org/site");
         kb.SetDoc("overview", "", "Scores sites for planting.");
@@ -42,7 +42,6 @@ static class SampleModel
         kb.AddObject(site);
         ((DProxyNode)TCreateNode.CreateNode(NW_NodeCodes.__GOALH, site)).SetItsBoss(deep);
         ((DProxyNode)TCreateNode.CreateNode(NW_NodeCodes.__GOALH, site)).SetItsBoss(open);
-        return kb;
     }
 
     static DSimpleVarNode Var(DKnowledgeBase kb, string name, string field)
