@@ -34,7 +34,7 @@ public sealed record InsertLevelCommand : ValnevikCommand
         // turns old 2 and 3 into 3 and 4.
         var newLevels = model.Levels
             .Select(l => l.Index < Index ? l : l with { Index = l.Index + 1 })
-            .Append(new ValnevikLevel(Index, Name.Trim()))
+            .Append(new ValnevikLevel(Index, Name.Trim(), 0, 0))
             .OrderBy(l => l.Index)
             .ToImmutableArray();
 

@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using Valnevik.Core.Modeling.Projectors;
-using Valnevik.Core.Modeling.Validation;
 
 namespace Valnevik.Core.Modeling.Commands;
 

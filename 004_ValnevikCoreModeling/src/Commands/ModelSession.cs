@@ -779,7 +779,7 @@ public sealed class ModelSession : IDisposable
         var result = await _service.ApplyAndProjectAsync(command, projector, ct);
         // StateChanged fires only for a valid result; the dirty flag and the cached issues are not
         // changed here.
-        if (result.IsValid)
+        if (result.Success)
             StateChanged?.Invoke(this, EventArgs.Empty);
         return result;
     }
@@ -1016,7 +1016,7 @@ public sealed class ModelSession : IDisposable
             return new HierarchyNode(
                 block.Id, block.Name, block.Level, pVector, rawWeight,
                 block.Note, block.Question, block.Xid,
-                IsLeaf: block.Level == featuresLevelIdx,
+                IsLowestLevel: block.Level == featuresLevelIdx,
                 Children: children);
         }
     }

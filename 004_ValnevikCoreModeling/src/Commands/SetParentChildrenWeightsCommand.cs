@@ -112,19 +112,19 @@ public sealed record SetParentChildrenWeightsCommand : ValnevikCommand
                 })
                 .ToImmutableArray();
 
-            var withParentSettings = block with { Children = newChildren };
-            // Assigning on the copy made by with leaves the block in the input model unchanged.
+            // The with copy leaves the block in the input model unchanged.
             // The scale preset is replaced only in slider mode and is otherwise kept.
-            withParentSettings.ParentWeightScalePreset =
+            var withParentSettings = block with { Children = newChildren,
+            ParentWeightScalePreset =
                 WeightingMode == ValnevikChildWeightingMode.SliderComparison
                     ? ScalePreset
-                    : block.ParentWeightScalePreset;
-            withParentSettings.ChildWeightingMode = WeightingMode;
+                    : block.ParentWeightScalePreset,
+            ChildWeightingMode = WeightingMode,
             // A missing index is stored as 0 in pairwise mode, and any other mode clears it.
-            withParentSettings.ChildPairwiseScaleIndex =
+            ChildPairwiseScaleIndex =
                 WeightingMode == ValnevikChildWeightingMode.PairwiseComparison
                     ? (int?)(PairwiseScaleIndex ?? 0)
-                    : null;
+                    : null };
             return withParentSettings;
         }).ToImmutableArray();
 

@@ -341,7 +341,7 @@ public sealed class EngineIxrovikExporter
                 b.AppendLine("          <UncertaintyIndex>-99</UncertaintyIndex>");
                 var u = altRating?.Uncertainty;
                 // An unspecified uncertainty is not written at all.
-                if (u is not null && u.Type != cptUncertaintyType.cptUncertaintyType_Unspecified_0)
+                if (u is not null && u.Type != ValnevikDistributionType.None)
                 {
                     b.Append("          <Uncertainty><Type>").Append(u.Type).Append("</Type>")
                         .Append("<Mean>").Append(Inv(u.Mean)).Append("</Mean>")

@@ -240,11 +240,11 @@ public sealed class IxrovikImporter : IIxrovikImporter
         var metadata = new ValnevikImportMetadata(
             SourceFormat: ".ixrovik",
             SourceFileName: fileName,
-            HasUncertaintyData: hasUncertainty || classicCount > 0,
-            HasPairwiseMatrices: false,
-            HasValueFunctions: valueFunctions.Count > 0,
-            UnmappedFeatures: unmapped.ToImmutableArray(),
-            ImportLimitationsSummary: string.Join(" | ", notes));
+            HadUncertaintyData: hasUncertainty || classicCount > 0,
+            HadComplexPairwiseMatrices: false,
+            HadValueFunctions: valueFunctions.Count > 0,
+            OmittedFeatures: unmapped.ToImmutableArray(),
+            Warnings: string.Join(" | ", notes));
 
         // Screening rules are extracted last so that their block names resolve against the final
         // block list.
@@ -789,10 +789,10 @@ public sealed class IxrovikImporter : IIxrovikImporter
                     IsDefined: true,
                     Slope: isPositive == -1 ? ValnevikValueSlope.Increasing : ValnevikValueSlope.Declining,
                     CurveType: curveType,
-                    Points: points,
-                    A: a,
-                    B: b,
-                    C: c
+                    CustomPoints: points,
+                    ExpReferenceX: a,
+                    ExpCoefficient: b,
+                    ExpReferenceValue: c
                 );
             }
         }

@@ -68,7 +68,7 @@ public static class RatingCellResolver
                 double veNorm = pos;                              //  0..pg-1
                 double ev     = pg > 1 ? (double)pos / (pg - 1) : 0; // 0..1
                 if (!verbalOrientationNoted) { warnings.Add("Verbal values mapped by scale position (assumed ordered worst→best). Reverse the scale's items if a label scored the wrong direction."); verbalOrientationNoted = true; }
-                return new ValnevikAlternativeRating(leaf.Id, altId, SetValue: ev, RawValue: veNorm, unc);
+                return new ValnevikAlternativeRating(leaf.Id, altId, PVector: ev, RawWeight: veNorm, unc);
             }
             // A numeric verbal cell is clamped to [0,1] without a warning.
             if (TryNum(raw, out double raw2)) { var c2 = Math.Clamp(raw2, 0, 1); return new ValnevikAlternativeRating(leaf.Id, altId, c2, c2, unc); }

@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using Valnevik.Core.Modeling.Models;
 using Valnevik.Core.Modeling.Scenarios;
 using ClosedXML.Excel;
 

@@ -42,7 +42,7 @@ public static class ValnevikModelSummary
 
         // Each getter is wrapped separately, so one failing table empties only its own section and
         // the summary is still produced.
-        var criteria = SafeTable(() => engine.RetrieveAllCriteria(temp: -1, simulation: true));
+        var criteria = SafeTable(() => engine.RetrieveAllCriteria(iLevelIndex: -1, suppressPhantoms: true));
         var lowest   = SafeTable(() => engine.RetrieveLowestCriteria());
         var weights  = SafeTable(() => engine.RetrieveWeights());
         var alts     = SafeTable(() => engine.RetrieveAlternatives());

@@ -269,7 +269,7 @@ VALUES($id,$m,$v,$blob,$sha,$sf,$schema,$tool,$toolv,$sum,$notes,$c,$by);";
         {
             TryBackup();
         }
-        return new PublishResult(model, version, Deduplicated: deduplicated);
+        return new PublishResult(model, version, ReusedExisting: deduplicated);
     }
 
     public string? TryBackup()

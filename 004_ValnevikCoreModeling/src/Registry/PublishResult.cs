@@ -1,4 +1,3 @@
-using Valnevik.Core.Modeling.Common;
 
 namespace Valnevik.Core.Modeling.Registry;
 

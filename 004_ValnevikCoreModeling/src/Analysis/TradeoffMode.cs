@@ -1,0 +1,6 @@
+namespace Valnevik.Core.Modeling.Analysis;
+
+/// <summary>
+/// Reference point of a tradeoff analysis.
+/// </summary>
+public enum TradeoffMode { ModelMidpoint, Alternative }
