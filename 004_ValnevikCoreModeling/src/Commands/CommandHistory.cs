@@ -23,12 +23,22 @@ public sealed class CommandHistory
 
     public IReadOnlyList<HistoryEntry> GetAllAppliedEntries() => _entries.ToImmutableArray();
 
-    public string ToJson() => JsonSerializer.Serialize(_entries);
+    /// <summary>
+    /// Tuple arrays such as SetParentChildrenWeightsCommand.Weights are fields to the serializer,
+    /// and absent uncertainty bounds are NaN, so both need options beyond the defaults.
+    /// </summary>
+    private static readonly JsonSerializerOptions Options = new()
+    {
+        IncludeFields = true,
+        NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals
+    };
+
+    public string ToJson() => JsonSerializer.Serialize(_entries, Options);
 
     /// <summary>Replaces the entries with those read from <paramref name="json"/>.</summary>
     public void LoadFromJson(string json)
     {
-        var entries = JsonSerializer.Deserialize<List<HistoryEntry>>(json) ?? new();
+        var entries = JsonSerializer.Deserialize<List<HistoryEntry>>(json, Options) ?? new();
         _entries.Clear();
         _entries.AddRange(entries);
     }

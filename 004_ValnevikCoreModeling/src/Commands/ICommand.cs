@@ -68,6 +68,14 @@ public interface ICommand
 [JsonDerivedType(typeof(ApplyRatingsImportCommand), "ApplyRatingsImportCommand")]
 [JsonDerivedType(typeof(UpdateNumericScaleCommand), "UpdateNumericScaleCommand")]
 [JsonDerivedType(typeof(CreateNumericScaleCommand), "CreateNumericScaleCommand")]
+[JsonDerivedType(typeof(SetValueFunctionCommand), "SetValueFunctionCommand")]
+[JsonDerivedType(typeof(SetUncertaintyCommand), "SetUncertaintyCommand")]
+[JsonDerivedType(typeof(SetBulkUncertaintyCommand), "SetBulkUncertaintyCommand")]
+[JsonDerivedType(typeof(ImportRatingsCommand), "ImportRatingsCommand")]
+[JsonDerivedType(typeof(ImportRatingsWithScaleUpdatesCommand), "ImportRatingsWithScaleUpdatesCommand")]
+[JsonDerivedType(typeof(UpdateRatingCommand), "UpdateRatingCommand")]
+[JsonDerivedType(typeof(RemoveRatingCommand), "RemoveRatingCommand")]
+[JsonDerivedType(typeof(BatchCommand), "BatchCommand")]
 public abstract record ValnevikCommand : ICommand
 {
     public abstract string Description { get; }

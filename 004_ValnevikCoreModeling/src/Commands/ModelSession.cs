@@ -91,8 +91,8 @@ public sealed class ModelSession : IDisposable
         get
         {
             var undo = _service.GetUndoHistory();
-            // The most recent undoable command is the last entry of the undo history.
-            return undo.Count > 0 ? undo.Last().Description : null;
+            // The most recent undoable command is the first entry of the undo history (newest first).
+            return undo.Count > 0 ? undo.First().Description : null;
         }
     }
 
@@ -101,8 +101,8 @@ public sealed class ModelSession : IDisposable
         get
         {
             var redo = _service.GetRedoHistory();
-            // The redo description is likewise read from the last entry.
-            return redo.Count > 0 ? redo.Last().Description : null;
+            // The redo description is likewise read from the first entry.
+            return redo.Count > 0 ? redo.First().Description : null;
         }
     }
 
@@ -826,7 +826,6 @@ public sealed class ModelSession : IDisposable
         // and are listed newest first.
         return _service.GetUndoHistory()
             .Select(cmd => new HistoryEntry(DateTimeOffset.UtcNow, cmd, cmd.Description))
-            .Reverse()
             .ToImmutableArray();
     }
 

@@ -93,7 +93,7 @@ public sealed class ModelWorkspace
         return _openEntries.Values.FirstOrDefault(e => e.Session == session)?.Session.History;
     }
 
-    public bool HasUnsavedChanges => _openEntries.Values.Any(e => e.Service.NeedsRecalculation);
+    public bool HasUnsavedChanges => _openEntries.Values.Any(e => e.Session.HasUnsavedChanges);
 
     public DateTimeOffset? LastModifiedUtc
     {

@@ -183,14 +183,13 @@ public sealed class ValnevikModelEditor
 
         ValnevikModel targetModel;
 
-        // Reversible commands are undone by applying their inverse to the current model; if the
-        // inverse throws, the stored snapshot is restored instead.
+        // Reversible commands are undone by applying their inverse to the current model; if building
+        // or applying the inverse throws, the stored snapshot is restored instead.
         if (command is IReversibleCommand reversible)
         {
-            var inverse = reversible.GetInverse();
             try
             {
-                targetModel = inverse.Apply(current);
+                targetModel = reversible.GetInverse().Apply(current);
             }
             catch
             {

@@ -88,6 +88,9 @@ public sealed class EngineProjector : IEngineProjector
         if (engine == null || !engine.IsModelLoaded)
             return FromStoredScores(model, "Engine session not valid; showing stored scores.");
 
+        // The engine reads external alternatives' results unless told otherwise; this run scores
+        // the model's own alternatives, so results must come from them.
+        engine.SetModelParameters(new System.Collections.Generic.Dictionary<string, string> { ["Results_UseExternalAlts"] = "false" });
         var status = engine.Execute(false);
         // A null status counts as success.
         if (status != null && status.ErrorNumber != 0)
