@@ -48,7 +48,9 @@ public class ImportExportTests
     {
         var dir = TestModels.TempDir();
         var enginePath = Path.Combine(dir, "car-engine.ixrovik");
-        new EngineIxrovikExporter().Write(TestModels.Car(), enginePath);
+        var s = TestModels.CarSession();
+        Assert.True(s.UpdateBlockNote(1, "Total cost"));
+        new EngineIxrovikExporter().Write(s.CurrentModel, enginePath);
         var (fromEngine, _) = await new IxrovikImporter().ImportAsync(enginePath);
 
         var legacyPath = Path.Combine(dir, "car.valnevik");
@@ -60,6 +62,7 @@ public class ImportExportTests
         {
             Assert.Equal("Car", m.Name);
             Assert.Equal(new[] { "Best car", "Cost", "Quality" }, m.Blocks.Select(b => b.Name));
+            Assert.Equal("Total cost", m.Blocks[1].Note);
             Assert.Equal(new[] { "A", "B" }, m.Alternatives.Select(a => a.Name));
             Assert.Equal(new[] { 0.6, 0.4 }, m.Blocks[0].Children.Select(c => Math.Round(c.PVector, 6)));
             Assert.Equal(new[] { (1, 0, 20.0), (1, 1, 60.0), (2, 0, 4.0), (2, 1, 9.0) },
