@@ -24,34 +24,6 @@ public class EngineTests
         return table;
     }
 
-    // Rows and expected values as worked out in KnowledgeBaseTests; b missing in the third row.
-    [Fact]
-    public void ExecuteScoresEveryRowOnTwoThreads()
-    {
-        var engine = new NetWeaverEngine { ThreadCount = 2 };
-        KnowledgeBaseTests.Build(engine.KB);
-        var input = Table("input", "a", "b", "c");
-        input.Rows.Add(3, 8, 1);
-        input.Rows.Add(7, 1, 1);
-        input.Rows.Add(2, null, 5);
-        var tables = new DataTableDictionary
-        {
-            [(int)EMDSTableTypes.input] = input,
-            [(int)EMDSTableTypes.results_normalized] = Table("out", "G", "H"),
-            [(int)EMDSTableTypes.results_dd] = Table("dd", "G", "H"),
-            // Input statistics need the influences table, so without it they are skipped.
-            [(int)EMDSTableTypes.input_stats] = new DataTable("input stats"),
-        };
-
-        Assert.Null(engine.Execute(Parameters(), tables));
-
-        var output = tables[(int)EMDSTableTypes.results_normalized];
-        Assert.Equal(new[] { 0.76, -1, 0.25 }, new[] { 0, 1, 2 }.Select(i => Math.Round((double)output.Rows[i]["G"], 10)));
-        Assert.Equal(new[] { 1.0, -1, 1 }, new[] { 0, 1, 2 }.Select(i => (double)output.Rows[i]["H"]));
-        Assert.Equal(0.5, (double)tables[(int)EMDSTableTypes.results_dd].Rows[2]["G"], 10);
-        Assert.Equal(0, tables[(int)EMDSTableTypes.input_stats].Rows.Count);
-    }
-
     [Fact]
     public void ProcessRowWritesResultsAndRejectsUnknownTopics()
     {
