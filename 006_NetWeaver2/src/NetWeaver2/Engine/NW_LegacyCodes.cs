@@ -109,8 +109,8 @@ namespace NetWeaver2.Engine
         /// </summary>
         _LAST, //_LAST
         /// <summary>
-        /// Keywords of older files that FindKeyWord still accepts. They lie past _LAST, outside the
-        /// DLegacyCodes tables, so they name no node.
+        /// Keywords of older files that FindKeyWord's switch names. They lie past _LAST, outside the
+        /// DLegacyCodes tables, so GetFuncIndex never returns them and they name no node.
         /// </summary>
         _RESTART, _SHAPETYPE, _OPERATOR, _STATEMENT, _TERM, _DOMAIN, _VARIABLE, _INCOMING, _CONSTANT,
         _FIRED, _PASSED, _EVOKED
