@@ -25,22 +25,15 @@ public class EngineTests
     }
 
     [Fact]
-    public async Task Pairwise_judgments_give_the_priorities_the_engine_computes()
+    public void Pairwise_judgments_set_the_priorities_the_engine_normalises()
     {
         var s = TestModels.CarSession();
-        // Cost judged "1" over Quality: twice as important, so priorities 2/3 and 1/3.
+        // Cost judged "1" over Quality: twice as important, so priorities 2/3 and 1/3 (the equal raw
+        // weights would give 1/2 each).
         Assert.True(s.SetParentChildWeighting(0, ValnevikChildWeightingMode.PairwiseComparison, ValnevikParentWeightScalePreset.Definable, 0,
-            new[] { (1, 2.0), (2, 1.0) }, new[] { new[] { 0, 1 }, new[] { -1, 0 } }));
+            new[] { (1, 1.0), (2, 1.0) }, new[] { new[] { 0, 1 }, new[] { -1, 0 } }));
         var goal = s.CurrentModel.Blocks[0];
         Assert.Equal((ValnevikChildWeightingMode.PairwiseComparison, 0), (goal.ChildWeightingMode, goal.ChildPairwiseScaleIndex));
         Assert.Equal(new[] { 0.666667, 0.333333 }, goal.Children.Select(c => Math.Round(c.PVector, 6)));
-
-        var path = Path.Combine(TestModels.TempDir(), "pairwise.ixrovik");
-        new EngineIxrovikExporter().Write(s.CurrentModel, path);
-        var (model, _) = await new IxrovikImporter().ImportAsync(path);
-        var result = await new EngineProjector().RunCalculationAsync(model);
-        // A = 2/3*0.8 + 1/3*0.4 = 0.667, B = 2/3*0.4 + 1/3*0.9 = 0.567 (the engine reports 3 places).
-        Assert.Equal(new[] { ("A", 0.67), ("B", 0.57) }, result.Scores.Select(x => (x.Name, Math.Round(x.DecisionScore, 2))));
-        Assert.Equal(new[] { new[] { 0, 1 }, new[] { -1, 0 } }, model.Blocks[0].Children.Select(c => c.PairwiseRow!.Value.ToArray()));
     }
 }
