@@ -57,8 +57,8 @@ public class WdObjectLibraryTests
         return t;
     }
 
-    [Fact] // job 1 (the Stream constructor used to leave IsModelLoaded false)
-    public void Job1_LoadsFromFileXmlDocumentAndStream()
+    [Fact] // jobs 1 and 4, the 005/007 test of issue 2 (the Stream constructor used to leave IsModelLoaded false)
+    public void Job1And4_LoadsFromFileXmlDocumentAndStream_AndScoresTheOwnAlternatives()
     {
         using var stream = File.OpenRead(ModelPath);
         var loads = new[]
@@ -125,9 +125,6 @@ public class WdObjectLibraryTests
         Assert.Equal("Pick a car", lib.HierarchyNote);
         Assert.Equal("LanleVio 6.0e", lib.GetWdObjVersion());
     }
-
-    [Fact] // job 4 and the 005/007 test of issue 2
-    public void Job4_ScoresTheModelsOwnAlternatives() => Assert.Equal(Expected, Score(new WdObjectLibrary(ModelPath)));
 
     [Fact] // job 5
     public void Job5_ContributionsTradeOffsAndSensitivity()
