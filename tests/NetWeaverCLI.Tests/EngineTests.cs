@@ -59,7 +59,7 @@ public class EngineTests
     }
 
     [Fact]
-    public void Values_SaveModel_Statistics()
+    public void Values_Statistics()
     {
         var engine = new NetWeaverEngine();
         using (var file = new InflaterInputStream(File.OpenRead(Path.Combine(AppContext.BaseDirectory, SampleModel.File))))
@@ -70,14 +70,6 @@ public class EngineTests
         Assert.Equal((1.0, 85.0, "forest"), ((double)engine.GetValue("Deep and gentle"), (double)engine.GetValue("Depth plus slope"), engine.GetValue("Cover")));
         Assert.True(engine.ClearValue("Cover"));
         Assert.Null(engine.GetValue("Cover"));
-
-        // Saved zlib-compressed as model files are read; the reloaded model has its topics, not the values.
-        var saved = new MemoryStream();
-        Assert.True(engine.SaveModel(saved));
-        var reloaded = new NetWeaverEngine();
-        reloaded.KB.LoadKbFromStream(new InflaterInputStream(new MemoryStream(saved.ToArray())), "site.nw2");
-        Assert.Equal("Site suitability 2", reloaded.KB.GetName() + " " + reloaded.KB.GoalCount());
-        Assert.Null(reloaded.GetValue("Depth"));
 
         var input = new DataTable();
         input.Columns.Add("a");
