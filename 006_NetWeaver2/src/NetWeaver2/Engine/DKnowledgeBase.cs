@@ -68,13 +68,9 @@ namespace NetWeaver2.Engine
         /// <summary>
         /// Groups, goals, calculated variables, then variables: the order they are saved in.
         /// </summary>
-        private DBossNodeList AllObjects()
+        private IEnumerable<DBossNode> AllObjects()
         {
-            DBossNodeList all = new DBossNodeList(fGroups);
-            all.AddRange(fGoals);
-            all.AddRange(fCalcs);
-            all.AddRange(fVars);
-            return all;
+            return fGroups.Cast<DBossNode>().Concat(fGoals).Concat(fCalcs).Concat(fVars);
         }
 
         public int CalcCount() { return fCalcs.Count; }
@@ -142,7 +138,7 @@ namespace NetWeaver2.Engine
         /// </summary>
         public DBossNode GetNamedObject(string aName)
         {
-            return AllObjects().Find(n => n.GetName() == aName);
+            return AllObjects().FirstOrDefault(n => n.GetName() == aName);
         }
 
         public int GetNextNodeID()
@@ -152,12 +148,12 @@ namespace NetWeaver2.Engine
 
         public DBossNode GetNodeFromID(int anID)
         {
-            return AllObjects().Find(n => n.ID == anID);
+            return AllObjects().FirstOrDefault(n => n.ID == anID);
         }
 
         public bool Includes(DBossNode aNode)
         {
-            return AllObjects().Includes(aNode);
+            return AllObjects().Contains(aNode);
         }
 
         /// <summary>
@@ -255,7 +251,7 @@ namespace NetWeaver2.Engine
         /// </summary>
         public override void WriteBin(ref Stream stream)
         {
-            DBossNodeList all = AllObjects();
+            List<DBossNode> all = AllObjects().ToList();
             stream.WriteString(TCoreVars.NW_KB_BINARY_STR);
             stream.WriteInt(TNW_Constants.CURRENT_BINARY_FILE_VERS);
             stream.WriteString(fName);
