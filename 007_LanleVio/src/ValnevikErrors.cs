@@ -272,8 +272,8 @@ namespace LanleVio
             return emdsError;
         }
         /// <summary>
-        /// ex and ex.TargetSite must be non-null. The formatting below is outside the try, so a
-        /// null raises NullReferenceException to the caller.
+        /// An exception that was created but never thrown has no TargetSite; SaveEx writes the
+        /// placeholder text for it.
         /// </summary>
         public static EMDSErrorInfo GetEmdsErrorInfo(EnValnevikErrCodes ec, Exception ex)
         {
@@ -289,10 +289,13 @@ namespace LanleVio
                 cdpe = _valnevikErrorsSystemFailure;
             }
 
+            string sFunction = string.Empty;
+            string sMessage = string.Empty;
+            SaveEx(ex, ref sFunction, ref sMessage);
             emdsError = new EMDSErrorInfo
             {
                 ErrorNumber = cdpe.Errnum,
-                ErrorDescription = string.Format(cdpe.Desc, ex.TargetSite.ToString(), ex.Message),
+                ErrorDescription = string.Format(cdpe.Desc, sFunction, sMessage),
                 DoesInvalidateEntireResults = true
             };
 

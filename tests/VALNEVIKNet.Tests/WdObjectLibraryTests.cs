@@ -186,6 +186,15 @@ public class WdObjectLibraryTests
         }
     }
 
+    [Fact] // the engine's input checks build their error from an exception that is never thrown (no TargetSite)
+    public void EmptyFileNameIsReportedNotThrown()
+    {
+        var lib = new WdObjectLibrary("");
+        Assert.False(lib.IsModelLoaded);
+        Assert.Equal((2300, "Problem in call to Public Method UNKNOWN FUNCTION; Error: Model file name was not supplied. (Parameter 'FileName')"),
+            (lib.Error.ErrorNumber, lib.Error.ErrorDescription));
+    }
+
     [Fact] // a failed alternatives section fails the load; a pairwise lowest criterion is listed, not thrown
     public void ModelVariants()
     {
