@@ -143,6 +143,28 @@ public class KnowledgeBaseTests
         Assert.Throws<NetWeaverCorruptFileException>(() => new DKnowledgeBase().ReadBin(new MemoryStream(file.ToArray())));
     }
 
+    [Fact] // a clean curve used to return 0 (its local result was set only on a recompute)
+    public void FuzzyCurveGoalKeepsItsValueWhenEvaluatedAgain()
+    {
+        var kb = new DKnowledgeBase();
+        var flow = new DSimpleVarNode(kb, "Flow");
+        var goal = new DGoalNode(kb, "Flow suitable");
+        kb.AddObject(flow);
+        kb.AddObject(goal);
+        var curve = (DProxyNode)TCreateNode.CreateNode(NW_NodeCodes.__FCURVE, goal);
+        curve.SetItsBoss(flow);
+        foreach (var (x, y) in new[] { ("0.5", "-1"), ("2", "1"), ("8", "1"), ("12", "-1") })
+        {
+            DNode pair = TCreateNode.CreateNode(NW_NodeCodes.__COORPAIR, curve);
+            TCreateNode.CreateNode(NW_NodeCodes.__K, pair).SetName(x);
+            TCreateNode.CreateNode(NW_NodeCodes.__K, pair).SetName(y);
+        }
+        flow.SetValue(new DChoiceItem(3, "", "", NW_ArgumentOperators.EQ));
+        Assert.Equal(1, goal.Evaluate());
+        goal.SetDirty(true);
+        Assert.Equal(1, goal.Evaluate());
+    }
+
     [Fact]
     public void LegacyPiConstantIsPi()
     {

@@ -58,6 +58,40 @@ public class EngineTests
         Assert.Equal(100, engine.Progress);
     }
 
+    [Fact] // rows were read outside the table's lock, and data quality was written under the row's lock
+    public void Execute_FourThreads_GivesTheOneThreadTables()
+    {
+        string Run(int threads)
+        {
+            var engine = new NetWeaverEngine { ThreadCount = threads };
+            SampleModel.Build(engine.KB);
+            var input = new DataTable("input");
+            input.Columns.Add("soil_depth", typeof(double));
+            input.Columns.Add("slope_pct", typeof(double));
+            input.Columns.Add("cover", typeof(string));
+            for (int i = 0; i < 40000; i++)
+                input.Rows.Add(i % 7 == 0 ? DBNull.Value : i % 100, i % 13, i % 3 == 0 ? "forest" : "grass");
+            var tables = new DataTableDictionary { [(int)EMDSTableTypes.input] = input };
+            int[] outputs = { (int)EMDSTableTypes.results_normalized, (int)EMDSTableTypes.results_dd, (int)EMDSTableTypes.results_dq };
+            foreach (int key in outputs)
+            {
+                tables[key] = new DataTable();
+                tables[key].Columns.Add("deep", typeof(double));
+                tables[key].Columns.Add("open", typeof(double));
+            }
+            EMDSParameter Topic(string name, string column, bool isInput) =>
+                new EMDSParameter_NWTopic(engine.KB, name) { ColumnName = column, IsInput = isInput, IsOutput = !isInput };
+            Assert.Null(engine.Execute(new EMDSParameters
+            {
+                Topic("Depth", "soil_depth", true), Topic("Slope", "slope_pct", true), Topic("Cover", "cover", true),
+                Topic("Deep and gentle", "deep", false), Topic("Accessible", "open", false)
+            }, tables));
+            return string.Join("\n", outputs.SelectMany(key => tables[key].Rows.Cast<DataRow>()).Select(r => string.Join(" ", r.ItemArray)));
+        }
+
+        Assert.Equal(Run(1), Run(4));
+    }
+
     [Fact]
     public void Values_Statistics()
     {

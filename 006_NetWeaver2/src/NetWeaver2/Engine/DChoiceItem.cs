@@ -77,11 +77,6 @@ namespace NetWeaver2.Engine
         public NW_ArgumentOperators Op { get; set; }
         public NW_UseFlags Use { get; set; }
 
-        public bool AsBoolean()
-        {
-            return fValue != double.MaxValue ? fValue > 0.0 : Array.IndexOf(DSession.gTrueStrings, fText.ToLower()) >= 0 && fText.Length > 0;
-        }
-
         public double AsFloat()
         {
             return fValue;
@@ -90,11 +85,6 @@ namespace NetWeaver2.Engine
         public string AsString()
         {
             return fText;
-        }
-
-        public string AsStringWithHint()
-        {
-            return fHint.Length == 0 ? fText : fText + " (" + fHint + ")";
         }
 
         public bool HasValue()

@@ -43,7 +43,7 @@ namespace NetWeaver2.Engine
 
         public double Evaluate(TLannenoTripletList<DNode> list, bool mustBuildList)
         {
-            double key = 0.0, result = 0.0;
+            double key = 0.0;
             // u != 0 marks a stale value; mustBuildList forces a rebuild even when the value is
             // cached.
             if ((u != 0) || mustBuildList)
@@ -130,9 +130,8 @@ namespace NetWeaver2.Engine
                 }
                 // The result can never be of better quality than the boss's input.
                 fDataQuality = Math.Min(fDataQuality, ItsBoss().DataQuality);
-                result = fValue;
             }
-            return result;
+            return fValue;
         }
         public override NW_ShapeTypes ShapeCode()
         {

@@ -102,7 +102,7 @@ public class EMDSNetWeaverBatchProcessor
 
     /// <summary>
     /// Grows the table with blank rows up to iRow so threads finishing rows out of order can each
-    /// write to their own row index. The lock covers only the growth, not the later read of Rows.
+    /// write to their own row index. The lock covers the growth and the read of Rows.
     /// </summary>
     private static DataRow GetResultRow(DataTable table, int iRow)
     {
@@ -110,9 +110,8 @@ public class EMDSNetWeaverBatchProcessor
         {
             while (iRow >= table.Rows.Count)
                 table.Rows.Add(table.NewRow());
+            return table.Rows[iRow];
         }
-
-        return table.Rows[iRow];
     }
 
     private static DataRow GetRow(DataTable table, int iRow)
@@ -495,8 +494,7 @@ public class EMDSNetWeaverBatchProcessor
             if (dqRow != null)
             {
                 dd = outputNode.DataQuality;
-                // The lock here is taken on the row, not the table as it is for the other results.
-                lock (dqRow)
+                lock (fOutputDQTable)
                 {
                     dqRow[fOutputDQColumnIndex[i]] = dd;
                 }
