@@ -22,6 +22,10 @@ public class EngineTests
         Assert.Empty(result!.Warnings);
         Assert.Equal(new[] { ("A", 0.64), ("B", 0.6) }, result.Scores.Select(s => (s.Name, Math.Round(s.DecisionScore, 4))));
         Assert.False(session.NeedsRecalculation);
+
+        // The engine scores the edited model, not the file: B's cost 0 is worth 1, 0.6 + 0.36.
+        var edited = await session.ApplyAndRecalculateAsync(new UpdateRatingCommand { CriterionBlockId = 1, AlternativeId = 1, RawWeight = 0 }, new EngineProjector());
+        Assert.Equal(new[] { ("B", 0.96), ("A", 0.64) }, edited.Result!.Scores.Select(s => (s.Name, Math.Round(s.DecisionScore, 4))));
     }
 
     [Fact]

@@ -69,6 +69,8 @@ public class ImportExportTests
                 m.Ratings.Select(r => (r.CriterionBlockId, r.AlternativeId, r.RawWeight)).OrderBy(x => x));
             var quality = m.Scales.OfType<ValnevikNumericScale>().Single(x => x.Index == 1);
             Assert.Equal((10.0, 0.0), (quality.BestValue, quality.WorstValue));
+            // Cost is on scale 0, which counts as assigned.
+            Assert.Equal((0, "Numeric"), (m.Blocks[1].ScaleIndex, m.Blocks[1].ScaleType));
         }
     }
 }

@@ -76,6 +76,18 @@ public class SessionTests
     }
 
     [Fact]
+    public void Removed_alternatives_and_blocks_take_their_ratings_along()
+    {
+        var s = TestModels.CarSession();
+        Assert.True(s.RemoveAlternative(1));
+        Assert.True(s.AddAlternative("C"));
+        Assert.True(s.RemoveBlock(2));
+        Assert.True(s.AddChildCriterion(0, "Speed"));
+        // C and Speed take the freed ids 1 and 2, unrated.
+        Assert.Equal(new[] { (1, 0) }, s.CurrentModel.Ratings.Select(r => (r.CriterionBlockId, r.AlternativeId)));
+    }
+
+    [Fact]
     public void Undo_and_redo_labels_name_the_newest_command()
     {
         var s = TestModels.CarSession();

@@ -47,8 +47,12 @@ namespace Valnevik.Core.Modeling.Commands
                 .ToImmutableArray();
 
             // The with expression builds a new model, leaving the passed-in model's alternatives
-            // as they were.
-            return WithUpdatedTimestamp(model with { Alternatives = alternatives });
+            // and ratings as they were; the removed alternative's ratings go with it.
+            return WithUpdatedTimestamp(model with
+            {
+                Alternatives = alternatives,
+                Ratings = model.Ratings.Where(r => r.AlternativeId != AlternativeId).ToImmutableArray()
+            });
         }
     }
 }

@@ -43,7 +43,12 @@ public sealed record RemoveBlockCommand : ValnevikCommand, IReversibleCommand
             })
             .ToImmutableArray();
 
-        return WithUpdatedTimestamp(model with { Blocks = blocksWithRemovedRefs });
+        // The ratings of the removed criteria go with them.
+        return WithUpdatedTimestamp(model with
+        {
+            Blocks = blocksWithRemovedRefs,
+            Ratings = model.Ratings.Where(r => !toRemove.Contains(r.CriterionBlockId)).ToImmutableArray()
+        });
     }
 
     /// <inheritdoc/>

@@ -135,7 +135,7 @@ public sealed class IxrovikImporter : IIxrovikImporter
 
         // PR2 step 5: apply scale assignments extracted from HBlocks
         var scales = ExtractScalesFromRawXml(fileName);
-        var scaleAssignments = ExtractScaleAssignmentsFromRawXml(fileName, useOrdinalIds);
+        var scaleAssignments = ExtractScaleAssignmentsFromRawXml(fileName, useOrdinalIds, scales);
         if (scaleAssignments.Count > 0)
         {
             // This compares the scale's runtime type name with "Valnevik" and "Scale" removed. For
@@ -804,12 +804,14 @@ public sealed class IxrovikImporter : IIxrovikImporter
         return result;
     }
 
-    private Dictionary<int, (int Index, string Type)> ExtractScaleAssignmentsFromRawXml(string sourceFileName, bool useOrdinalIds)
+    private Dictionary<int, (int Index, string Type)> ExtractScaleAssignmentsFromRawXml(string sourceFileName, bool useOrdinalIds, ImmutableArray<ValnevikScale> scales)
     {
-        int ScaleIdx(XElement r, string name)
+        // An index counts when the model has a scale of that type with that index; 0 is a real
+        // index.
+        int? ScaleIdx(XElement r, string name, string type)
         {
             var v = r.Element(name)?.Value;
-            return int.TryParse(v, out var i) ? i : 0;
+            return int.TryParse(v, out var i) && scales.Any(s => s.Index == i && s.GetType().Name.Replace("Valnevik", "").Replace("Scale", "") == type) ? i : null;
         }
 
         var result = new Dictionary<int, (int, string)>();
@@ -862,22 +864,20 @@ public sealed class IxrovikImporter : IIxrovikImporter
                     continue;
                 }
 
-                var numIdx = ScaleIdx(hb, "NumericScaleIndex");
-                var verIdx = ScaleIdx(hb, "VerbalScaleIndex");
-                var pairIdx = ScaleIdx(hb, "PairwiseScaleIndex");
+                var numIdx = ScaleIdx(hb, "NumericScaleIndex", "Numeric");
+                var verIdx = ScaleIdx(hb, "VerbalScaleIndex", "Verbal");
+                var pairIdx = ScaleIdx(hb, "PairwiseScaleIndex", "Pairwise");
 
-                // An index of 0 means unassigned here, so a scale stored at index 0 can only be
-                // assigned explicitly.
-                if (numIdx == 0 && verIdx == 0 && pairIdx == 0)
+                if (numIdx == null && verIdx == null && pairIdx == null)
                 {
                     continue;
                 }
 
                 // Numeric takes priority over verbal, and verbal over pairwise, when more than one
                 // is set.
-                var (idx, type) = numIdx != 0 ? (numIdx, "Numeric")
-                                  : verIdx != 0 ? (verIdx, "Verbal")
-                                  : (pairIdx, "Pairwise");
+                var (idx, type) = numIdx != null ? (numIdx.Value, "Numeric")
+                                  : verIdx != null ? (verIdx.Value, "Verbal")
+                                  : (pairIdx!.Value, "Pairwise");
 
                 result[blockId] = (idx, type);
             }

@@ -1,3 +1,4 @@
+using Valnevik.Core.Modeling.Exporters;
 using Valnevik.Core.Modeling.Provenance;
 using VALNEVIKNet;
 using System;
@@ -23,13 +24,21 @@ public sealed class EngineProjector : IEngineProjector
                 "EngineProjector currently requires a model that was imported from a .ixrovik file (with valid ImportMetadata.SourceFileName). Native JSON projection will be supported after PR4.");
 
         WdObjectLibrary engine;
+        // The model as it is now, edits included, is written to a temporary .ixrovik and loaded
+        // from there, as LegacyValnevikExporter does.
+        string tempPath = Path.Combine(Path.GetTempPath(), "valnevik_calc_" + Guid.NewGuid().ToString("N") + ".ixrovik");
         try
         {
-            engine = new WdObjectLibrary(filePath);
+            new EngineIxrovikExporter().Write(model, tempPath);
+            engine = new WdObjectLibrary(tempPath);
         }
         catch (FileNotFoundException fe) when (fe.Message.Contains("VALNEVIKNet") || fe.Message.Contains("LanleVio"))
         {
             throw new InvalidOperationException("Engine assemblies (VALNEVIKNet / LanleVio) could not be loaded at runtime. This is an environment/DLL deployment issue, not a code problem. In a real consuming application the DLLs would be present next to the executable.");
+        }
+        finally
+        {
+            File.Delete(tempPath);
         }
 
         if (!engine.IsModelLoaded)
