@@ -135,15 +135,15 @@ public sealed class IxrovikImporter : IIxrovikImporter
 
         // PR2 step 5: apply scale assignments extracted from HBlocks
         var scales = ExtractScalesFromRawXml(fileName);
-        var scaleAssignments = ExtractScaleAssignmentsFromRawXml(fileName, useOrdinalIds, scales);
+        // This compares the scale's runtime type name with "Valnevik" and "Scale" removed. For
+        // example, ValnevikNumericScale becomes "Numeric". An assignment naming an index or type
+        // that no extracted scale has is dropped, and the block keeps its own scale fields.
+        bool IsValidAssignment(int idx, string type) => scales.Any(s =>
+            s.Index == idx &&
+            s.GetType().Name.Replace("Valnevik", "").Replace("Scale", "") == type);
+        var scaleAssignments = ExtractScaleAssignmentsFromRawXml(fileName, useOrdinalIds, IsValidAssignment);
         if (scaleAssignments.Count > 0)
         {
-            // This compares the scale's runtime type name with "Valnevik" and "Scale" removed. For
-            // example, ValnevikNumericScale becomes "Numeric". An assignment naming an index or type
-            // that no extracted scale has is dropped, and the block keeps its own scale fields.
-            bool IsValidAssignment(int idx, string type) => scales.Any(s =>
-                s.Index == idx &&
-                s.GetType().Name.Replace("Valnevik", "").Replace("Scale", "") == type);
             blocks = blocks.Select(b =>
             {
                 if (!scaleAssignments.TryGetValue(b.Id, out var assignment))
@@ -804,14 +804,14 @@ public sealed class IxrovikImporter : IIxrovikImporter
         return result;
     }
 
-    private Dictionary<int, (int Index, string Type)> ExtractScaleAssignmentsFromRawXml(string sourceFileName, bool useOrdinalIds, ImmutableArray<ValnevikScale> scales)
+    private Dictionary<int, (int Index, string Type)> ExtractScaleAssignmentsFromRawXml(string sourceFileName, bool useOrdinalIds, Func<int, string, bool> hasScale)
     {
         // An index counts when the model has a scale of that type with that index; 0 is a real
         // index.
         int? ScaleIdx(XElement r, string name, string type)
         {
             var v = r.Element(name)?.Value;
-            return int.TryParse(v, out var i) && scales.Any(s => s.Index == i && s.GetType().Name.Replace("Valnevik", "").Replace("Scale", "") == type) ? i : null;
+            return int.TryParse(v, out var i) && hasScale(i, type) ? i : null;
         }
 
         var result = new Dictionary<int, (int, string)>();
