@@ -2659,16 +2659,20 @@ namespace NetWeaverCLI
                 dataTable.Columns.Add(field.Name, dataType);
             }
 
-            // Copy data from batch
-            for (int i = 0; i < batch.Length; i++)
+            // Copy data from every batch
+            while (batch != null)
             {
-                var row = dataTable.NewRow();
-                for (int col = 0; col < batch.ColumnCount; col++)
+                for (int i = 0; i < batch.Length; i++)
                 {
-                    var array = batch.Column(col);
-                    row[col] = GetValue(array, i);
+                    var row = dataTable.NewRow();
+                    for (int col = 0; col < batch.ColumnCount; col++)
+                    {
+                        var array = batch.Column(col);
+                        row[col] = GetValue(array, i);
+                    }
+                    dataTable.Rows.Add(row);
                 }
-                dataTable.Rows.Add(row);
+                batch = reader.ReadNextRecordBatch();
             }
 
             return dataTable;
@@ -2831,12 +2835,14 @@ namespace NetWeaverCLI
                 return dataTable;
             }
 
-            var firstRow = firstElement[0];
-
-            // Build columns from first row
-            foreach (var prop in firstRow.EnumerateObject())
+            // Build columns from every row, starting with the first row's keys
+            foreach (var rowElement in firstElement)
             {
-                dataTable.Columns.Add(prop.Name, typeof(object));
+                foreach (var prop in rowElement.EnumerateObject())
+                {
+                    if (!dataTable.Columns.Contains(prop.Name))
+                        dataTable.Columns.Add(prop.Name, typeof(object));
+                }
             }
 
             // Build rows

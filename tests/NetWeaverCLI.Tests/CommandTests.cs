@@ -117,6 +117,50 @@ public class CommandTests
     }
 
     [Fact]
+    public void Process_ReadsEveryArrowBatch_AndKeysFirstSeenInALaterJsonRow()
+    {
+        var schema = new Schema.Builder()
+            .Field(f => f.Name("soil_depth").DataType(Apache.Arrow.Types.DoubleType.Default))
+            .Field(f => f.Name("slope_pct").DataType(Apache.Arrow.Types.Int32Type.Default))
+            .Field(f => f.Name("cover").DataType(Apache.Arrow.Types.StringType.Default)).Build();
+        using var input = new MemoryStream();
+        using (var writer = new ArrowStreamWriter(input, schema, leaveOpen: true))
+        {
+            // One row a batch: accessible gives 1 for 80 + 5 and -1 for 30 + 20 on grass.
+            foreach (var (depth, slope) in new[] { (80.0, 5), (30.0, 20) })
+                writer.WriteRecordBatch(new RecordBatch(schema, new IArrowArray[]
+                {
+                    new DoubleArray.Builder().Append(depth).Build(),
+                    new Int32Array.Builder().Append(slope).Build(),
+                    new StringArray.Builder().Append("grass").Build()
+                }, 1));
+            writer.WriteEnd();
+        }
+        var mappings = new
+        {
+            field_mappings = new[]
+            {
+                new { source_column = "soil_depth", target_variable = "Depth" },
+                new { source_column = "slope_pct", target_variable = "Slope" },
+                new { source_column = "cover", target_variable = "Cover" }
+            }
+        };
+        var arrow = Ok(new { Command = "process", ModelFilePath = SampleModel.File, DataArrowBase64 = Convert.ToBase64String(input.ToArray()), Parameters = mappings });
+        using var reader = new ArrowStreamReader(new MemoryStream(Convert.FromBase64String(arrow.GetProperty("ResultArrowBase64").GetString()!)));
+        Assert.Equal(new double?[] { 1, -1 }, ((DoubleArray)reader.ReadNextRecordBatch().Column("nw_accessible")).ToArray());
+
+        // The first row has no soil_depth, so its depth is missing as in the sample's row 2.
+        var json = Ok(new
+        {
+            Command = "process", ModelFilePath = SampleModel.File, Parameters = new { result_format = "json", mappings.field_mappings },
+            DataJson = new object[] { new { RowID = 1, slope_pct = 5, cover = "grass" }, new { RowID = 2, soil_depth = 80, slope_pct = 5, cover = "grass" } }
+        });
+        var rows = json.GetProperty("ResultJson").EnumerateArray().ToList();
+        Assert.Equal("1 0.25 0.5", Row(rows[0], "RowID", "nw_deep_and_gentle", "nw_deep_and_gentle__dd"));
+        Assert.Equal("2 1 0", Row(rows[1], "RowID", "nw_deep_and_gentle", "nw_deep_and_gentle__dd"));
+    }
+
+    [Fact]
     public void ValidateModel_CountsGoalsAndVariables()
     {
         Assert.Equal("Model 'Site suitability' is valid: 2 goals, 3 variables", Ok(Request("validate_model")).GetProperty("Message").GetString());
