@@ -87,5 +87,9 @@ public class AnalysisTests
         Assert.Equal(0.25, DistributionDensity.Pdf(new ValnevikUncertainty(ValnevikDistributionType.Uniform, Lower: 0, Upper: 4), 1));
         Assert.Equal(0.25, DistributionDensity.Pdf(new ValnevikUncertainty(ValnevikDistributionType.Triangle, 2, Lower: 0, Upper: 4), 1));
         Assert.Equal(0, DistributionDensity.Pdf(new ValnevikUncertainty(ValnevikDistributionType.Uniform, Lower: 0, Upper: 4), 5));
+        // A lower bound alone cuts the normal density below it and narrows the plot range to it.
+        var lowerOnly = new ValnevikUncertainty(ValnevikDistributionType.Normal, 0, 1, Lower: 0.5);
+        Assert.Equal(0, DistributionDensity.Pdf(lowerOnly, 0));
+        Assert.Equal((0.5, 4.0), DistributionDensity.PlotRange(lowerOnly, -10, 10));
     }
 }

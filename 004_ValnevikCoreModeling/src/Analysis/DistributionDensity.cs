@@ -66,11 +66,11 @@ public static class DistributionDensity
             {
                 // Lower and Upper are min/maxed together, so reversed bounds still narrow the
                 // range correctly.
-                min = Math.Max(min, Math.Min(u.Lower, u.Upper));
+                min = Math.Max(min, u.HasUpper ? Math.Min(u.Lower, u.Upper) : u.Lower);
             }
             if (u.HasUpper)
             {
-                max = Math.Min(max, Math.Max(u.Lower, u.Upper));
+                max = Math.Min(max, u.HasLower ? Math.Max(u.Lower, u.Upper) : u.Upper);
             }
         }
 
@@ -209,8 +209,8 @@ public static class DistributionDensity
         double f = Math.Exp(-0.5 * z * z) / (s * Math.Sqrt(2 * Math.PI));
         // Density is truncated to the bounds but not renormalised, so its height stays the plain
         // normal value.
-        if ((u.HasLower || u.HasUpper) && (x < (u.HasLower ? Math.Min(u.Lower, u.Upper) : double.NegativeInfinity)
-            || x > (u.HasUpper ? Math.Max(u.Lower, u.Upper) : double.PositiveInfinity)))
+        if ((u.HasLower || u.HasUpper) && (x < (u.HasLower ? (u.HasUpper ? Math.Min(u.Lower, u.Upper) : u.Lower) : double.NegativeInfinity)
+            || x > (u.HasUpper ? (u.HasLower ? Math.Max(u.Lower, u.Upper) : u.Upper) : double.PositiveInfinity)))
         {
             return 0;
         }
@@ -229,8 +229,8 @@ public static class DistributionDensity
         double z = (Math.Log(x) - u.Mean) / s;
         double f = Math.Exp(-0.5 * z * z) / (x * s * Math.Sqrt(2 * Math.PI));
         // Without a lower bound the cutoff is 0, matching the x <= 0 guard above.
-        if ((u.HasLower || u.HasUpper) && (x < (u.HasLower ? Math.Min(u.Lower, u.Upper) : 0)
-            || x > (u.HasUpper ? Math.Max(u.Lower, u.Upper) : double.PositiveInfinity)))
+        if ((u.HasLower || u.HasUpper) && (x < (u.HasLower ? (u.HasUpper ? Math.Min(u.Lower, u.Upper) : u.Lower) : 0)
+            || x > (u.HasUpper ? (u.HasLower ? Math.Max(u.Lower, u.Upper) : u.Upper) : double.PositiveInfinity)))
         {
             return 0;
         }
