@@ -741,7 +741,14 @@ public sealed class ModelSession : IDisposable
 
     public bool ApplyTransaction(string name, params ValnevikCommand[] commands)
     {
-        return _service.ApplyTransaction(name, commands);
+        var result = _service.ApplyTransaction(name, commands);
+        if (result)
+        {
+            _dirty = true;
+            RefreshValidationState();
+            StateChanged?.Invoke(this, EventArgs.Empty);
+        }
+        return result;
     }
 
     // -------------------------------------------------------------------------
