@@ -88,6 +88,19 @@ public class SessionTests
     }
 
     [Fact]
+    public void Transactions_mark_the_session_unsaved_and_a_child_listed_twice_is_refused()
+    {
+        var s = TestModels.CarSession();
+        s.MarkSaved();
+        Assert.True(s.ApplyTransaction("Rename", new UpdateBlockNameCommand { BlockId = 1, NewName = "Price" }));
+        Assert.True(s.HasUnsavedChanges);
+
+        var children = s.CurrentModel.Blocks.Single(b => b.Id == 0).Children;
+        Assert.False(s.ReorderChildren(0, new[] { 1, 1 }));
+        Assert.Equal(children, s.CurrentModel.Blocks.Single(b => b.Id == 0).Children);
+    }
+
+    [Fact]
     public void Undo_and_redo_labels_name_the_newest_command()
     {
         var s = TestModels.CarSession();

@@ -47,9 +47,9 @@ public sealed record ReorderChildrenCommand : ValnevikCommand
         }
 
         // The new order must be a permutation of the existing children.
-        if (NewOrder.Length != parent.Children.Length)
+        if (NewOrder.Length != parent.Children.Length || NewOrder.Distinct().Count() != NewOrder.Length)
         {
-            // This compares counts only.
+            // This compares counts and rejects repeated ids.
             errors.Add("New order must contain exactly the same children as before (no additions or removals).");
         }
 
