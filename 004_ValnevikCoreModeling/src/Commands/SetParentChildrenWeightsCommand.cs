@@ -47,6 +47,9 @@ public sealed record SetParentChildrenWeightsCommand : ValnevikCommand
                 return CommandValidationResult.Failure($"Block {blockId} is not a child of {ParentId}.");
         }
 
+        if (Weights.Select(w => w.BlockId).Distinct().Count() != Weights.Length)
+            return CommandValidationResult.Failure("A child block is listed more than once in the weights.");
+
         // Pairwise mode needs one matrix row per weight. Row i belongs to Weights[i], not to
         // parent.Children[i].
         if (WeightingMode == ValnevikChildWeightingMode.PairwiseComparison &&
