@@ -25,6 +25,11 @@ public class CsvTests
         Assert.Equal(new[] { (1, 0, 30.0, 0.75), (1, 1, 120.0, 0.0), (2, 1, 7.0, 0.7) },
             s.CurrentModel.Ratings.Select(r => (r.CriterionBlockId, r.AlternativeId, r.RawWeight, Math.Round(r.PVector, 9))).OrderBy(x => x));
         Assert.Equal(120, s.CurrentModel.Scales.OfType<ValnevikNumericScale>().Single(x => x.Index == 0).WorstValue);
+
+        // A leaf without a scale whose values leave 0..1 is listed as scaled from its data.
+        Assert.True(s.AddChildCriterion(0, "Safety", 0.0));
+        var noScale = RatingsCsvImporter.Plan(s.CurrentModel, "Criterion,XID,A,B\nSafety,,3,4\n", new RatingsImportOptions());
+        Assert.Equal(new[] { "Safety" }, noScale.NoScaleCriteria);
     }
 
     [Fact]

@@ -269,7 +269,7 @@ public static class RatingsCsvImporter
         continue;
       }
 
-      if (!IsVerbalLeaf(d.Leaf, numericScalesEffective, verbalScales)
+      if (!IsVerbalLeaf(d.Leaf, numericScales, verbalScales)
           && double.TryParse(d.Raw.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var preview))
       {
         if (preview < 0 || preview > 1) autoScaledNonNumeric.TryAdd(d.Leaf.Id, d.Leaf.Name);
