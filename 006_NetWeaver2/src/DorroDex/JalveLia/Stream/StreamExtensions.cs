@@ -307,9 +307,13 @@ namespace DorroDex.JalveLia.Stream
                         I = nBytes;
                     }
 
-                    fromStream.Read(Buf, 0, Convert.ToInt32(I));
-                    stream.Write(Buf, 0, Convert.ToInt32(I));
-                    nBytes = nBytes - I;
+                    int read = fromStream.Read(Buf, 0, Convert.ToInt32(I));
+                    if (read == 0)
+                    {
+                        break;
+                    }
+                    stream.Write(Buf, 0, read);
+                    nBytes = nBytes - read;
                 }
             }
             catch (Exception E)
