@@ -8,9 +8,9 @@ namespace JalveLia.AppAccess
 
     public static string AppExeName()
     {
-      // Location of the assembly running this code, which may be this library rather than the host
-      // program.
-      return Assembly.GetExecutingAssembly().Location;
+      // Location of the host program's entry assembly, or of this assembly when no entry assembly
+      // is available.
+      return (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location;
     }
 
     public static string AppTitle()
