@@ -27,9 +27,11 @@ public static class TAdoConnectionStrings
             return TDbType.dbtAccess;
         if (connStr.Contains("driver={microsoft excel driver (*.xls)}"))
             return TDbType.dbtExcel;
+        if (connStr.Contains("driver={microsoft excel driver (*.xls, *.xlsx, *.xlsm, *.xlsb)}"))
+            return TDbType.dbtExcel;
         if (connStr.Contains("driver={microsoft dbase driver (*.dbf)}"))
             return TDbType.dbtDBase;
-        // This pattern has no closing brace, unlike the three driver patterns above.
+        // This pattern has no closing brace, unlike the driver patterns above.
         if (connStr.Contains("driver={microsoft paradox driver (*.db)"))
             return TDbType.dbtParadox;
         // Extension tests need the trailing ";" so a path like "x.mdb" at the very end of the
