@@ -82,6 +82,14 @@ namespace JalveLia.DbUtils
             }
             return result;
         }
+        private static char[] SetToChars(byte[] mask)
+        {
+            var chars = new List<char>();
+            for (int i = 0; i < mask.Length * 8; i++)
+                if ((mask[i >> 3] & (1 << (i & 7))) != 0)
+                    chars.Add((char)i);
+            return chars.ToArray();
+        }
         private static string ConvertToFieldname_(TDbType dbType, string candidate, List<string>? FieldNamesSoFar,
             bool disallowInteger)
         {
@@ -102,7 +110,7 @@ namespace JalveLia.DbUtils
                     // dBase names are upper-cased first and then filtered to the character set
                     // built from the byte table.
                     string stb = f.ToUpper();
-                    var tc_e_clo = Encoding.Unicode.GetChars([
+                    var tc_e_clo = SetToChars([
                         0x00, 0x00,
                         0x00, 0x00,
                         0x00, 0x00,
@@ -127,7 +135,7 @@ namespace JalveLia.DbUtils
                         0x01, 0x00,
                         0x00, 0x10
                     ];
-                    char[] tc_e_c = Encoding.Unicode.GetChars(tc_e_clo);
+                    char[] tc_e_c = SetToChars(tc_e_clo);
                     result = ReplaceTheseChars(f, new List<char>(tc_e_c));
                     break;
                 }
@@ -144,7 +152,7 @@ namespace JalveLia.DbUtils
                         0x01, 0x00,
                         0x00, 0x10
                     ];
-                    char[] tc_e_c = Encoding.Unicode.GetChars(tc_e_clo);
+                    char[] tc_e_c = SetToChars(tc_e_clo);
                     result = ReplaceTheseChars(f, new List<char>(tc_e_c));
                     break;
                 }
@@ -161,7 +169,7 @@ namespace JalveLia.DbUtils
                         0x01, 0x00,
                         0x00, 0x10
                     ];
-                    char[] tc_e_c = Encoding.Unicode.GetChars(tc_e_clo);
+                    char[] tc_e_c = SetToChars(tc_e_clo);
                     result = ReplaceTheseChars(f, new List<char>(tc_e_c));
                     break;
                 }
