@@ -4,9 +4,9 @@ namespace JalveLia.Dialog
     {
         public static void Confirm(string Msg)
         {
-            // The second argument is a format argument, not a caption; it is printed only if Msg
-            // contains "{0}", and braces in Msg can make WriteLine throw a FormatException.
-            Console.WriteLine(Msg, "Confirm");
+            // The caption is printed before the message, and Msg is written as plain text,
+            // not as a format string.
+            Console.WriteLine("{0}: {1}", "Confirm", Msg);
         }
     
         /// <summary>
@@ -15,37 +15,37 @@ namespace JalveLia.Dialog
         /// </summary>
         public static void Confirm(string Msg, int Buttons)
         {
-            Console.WriteLine(Msg, "Confirm");
+            Console.WriteLine("{0}: {1}", "Confirm", Msg);
         }
         
         public static void Confirm(string Msg, int Buttons, string DefaultButton)
         {
-            Console.WriteLine(Msg, "Confirm");
+            Console.WriteLine("{0}: {1}", "Confirm", Msg);
         }
         
         public static void Confirm(string Msg, int Buttons, string DefaultButton, int HelpCtx)
         {
-            Console.WriteLine(Msg, "Confirm");
+            Console.WriteLine("{0}: {1}", "Confirm", Msg);
         }
         
         public static void Inform(string Msg)
         {
-            Console.WriteLine(Msg, "Information");
+            Console.WriteLine("{0}: {1}", "Information", Msg);
         }
         
         public static void Inform(string Msg, int Buttons)
         {
-            Console.WriteLine(Msg, "Information");
+            Console.WriteLine("{0}: {1}", "Information", Msg);
         }
         
         public static void Inform(string Msg, int Buttons, string DefaultButton)
         {
-            Console.WriteLine(Msg, "Information");
+            Console.WriteLine("{0}: {1}", "Information", Msg);
         }
         
         public static void Inform(string Msg, int Buttons, string DefaultButton, int HelpCtx)
         {
-            Console.WriteLine(Msg, "Information");
+            Console.WriteLine("{0}: {1}", "Information", Msg);
         }
 
         /// <summary>
@@ -53,47 +53,47 @@ namespace JalveLia.Dialog
         /// </summary>
         public static void MessageDlg(TMsgDlgType MsgType, string Msg, int Buttons, string DefaultButton, int HelpCtx)
         {
-            Console.WriteLine(Msg, "Information");
+            Console.WriteLine("{0}: {1}", "Information", Msg);
         }
         
         public static void ShowError(string Msg)
         {
-            Console.WriteLine(Msg, "Error");
+            Console.WriteLine("{0}: {1}", "Error", Msg);
         }
 
         public static void ShowError(string Msg, int Buttons)        
         {
-            Console.WriteLine(Msg, "Error");
+            Console.WriteLine("{0}: {1}", "Error", Msg);
         }
         
         public static void ShowError(string Msg, int Buttons, string DefaultButton)        
         {
-            Console.WriteLine(Msg, "Error");
+            Console.WriteLine("{0}: {1}", "Error", Msg);
         }
         
         public static void ShowError(string Msg, int Buttons, string DefaultButton, int HelpCtx)        
         {
-            Console.WriteLine(Msg, "Error");
+            Console.WriteLine("{0}: {1}", "Error", Msg);
         }
 
         public static void Warn(string Msg)
         {
-            Console.WriteLine(Msg, "Warning");
+            Console.WriteLine("{0}: {1}", "Warning", Msg);
         }
         
         public static void Warn(string Msg, int Buttons)
         {
-            Console.WriteLine(Msg, "Warning");
+            Console.WriteLine("{0}: {1}", "Warning", Msg);
         }
         
         public static void Warn(string Msg, int Buttons, string DefaultButton)
         {
-            Console.WriteLine(Msg, "Warning");
+            Console.WriteLine("{0}: {1}", "Warning", Msg);
         }
         
         public static void Warn(string Msg, int Buttons, string DefaultButton, int HelpCtx)
         {
-            Console.WriteLine(Msg, "Warning");
+            Console.WriteLine("{0}: {1}", "Warning", Msg);
         }
     }
 }
