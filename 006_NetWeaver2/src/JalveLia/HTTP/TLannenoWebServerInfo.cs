@@ -76,11 +76,15 @@ namespace JalveLia.HTTP
         public string BuildUrl(string fn)
         {
             var Result = fServerURL;
+            var scheme = "http://";
             if (Result.Contains("//"))
+            {
+                scheme = Result.Substring(0, Result.IndexOf("//") + 2);
                 Result = Result.Substring(Result.IndexOf("//") + 2);
+            }
             if (!Result.EndsWith("/"))
                 Result += "/";
-            return "http://" + Result + fn;
+            return scheme + Result + fn;
         }
 
         /// <summary>
@@ -111,7 +115,7 @@ namespace JalveLia.HTTP
 
             if (fTempItems.Count > 0)
             {
-                foreach (var item in fTempFileItems) data.Add(item.Key, item.Value.ToString());
+                foreach (var item in fTempItems) data.Add(item.Key, item.Value.ToString());
             }
             // Both temporary sets are cleared before any request is made, so they are gone even
             // when every try fails.
@@ -128,11 +132,10 @@ namespace JalveLia.HTTP
                 try
                 {
                     tries++;
-                    var ms = new MemoryStream();
 
-                    HttpContent content = new StreamContent(ms);
+                    HttpContent content = new FormUrlEncodedContent(data.AllKeys.SelectMany(k => data.GetValues(k).Select(v => new KeyValuePair<string, string>(k, v))));
                     var dataReturned = fHttp.PostAsync(url, content).Result;
-                    responseData = System.Text.Encoding.UTF8.GetBytes(dataReturned.ToString());
+                    responseData = dataReturned.Content.ReadAsByteArrayAsync().Result;
                     success = true;
 
                 }
