@@ -82,7 +82,7 @@ namespace JalveLia.TranslatedText
             if (l > 0 && fDefault == result)
             {
                 result = new TLannenoRtfDocItem();
-                Translations.Add(lang, result);
+                Translations.Add(lang.ToLowerInvariant(), result);
             }
 
             return result;
