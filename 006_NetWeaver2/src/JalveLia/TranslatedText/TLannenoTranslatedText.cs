@@ -108,7 +108,7 @@ namespace JalveLia.TranslatedText
 
             if (idx)
             {
-                fDefault = value;
+                fTranslations[lang.ToLower()] = value;
             }
             else
             {
