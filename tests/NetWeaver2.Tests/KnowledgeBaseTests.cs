@@ -166,6 +166,15 @@ public class KnowledgeBaseTests
     }
 
     [Fact]
+    public void CrispArgumentKeepsTheOperatorAfterAnd()
+    {
+        var kb = new DKnowledgeBase();
+        var a = new DSimpleVarNode(kb, "a");
+        kb.AddObject(a);
+        Assert.Equal("> 2 AND < 5", new DCrispArgNode(a, "> 2 AND < 5").GetName());
+    }
+
+    [Fact]
     public void LegacyPiConstantIsPi()
     {
         var kb = new DKnowledgeBase();

@@ -44,9 +44,9 @@ namespace NetWeaver2.Engine
             j = s.IndexOf(" AND ");
             if (j > 0)
             {
-                // Skips six characters past the start of " AND ", which is one more than its
-                // length. For "<5 AND >2", the second part begins one character after ">".
-                arg2s = s.Substring(j + 5 + 1).Trim();
+                // Skips the five characters of " AND " from its start. For "<5 AND >2", the
+                // second part begins at ">".
+                arg2s = s.Substring(j + 5).Trim();
                 s = s.Substring(0, j).Trim();
             }
             if ( string.IsNullOrEmpty(s) == false )
