@@ -175,6 +175,14 @@ public class KnowledgeBaseTests
     }
 
     [Fact]
+    public void LegacyKeywordAfterACommentLineIsRead()
+    {
+        var legacy = new DLegacyStream(new MemoryStream(Encoding.Unicode.GetBytes("# a note\r\n(name \"x\")")));
+        Assert.NotEqual(NW_LegacyCodes._BOGUS, legacy.FindKeyWord());
+        Assert.Equal("x", legacy.ReadBuffer);
+    }
+
+    [Fact]
     public void LegacyPiConstantIsPi()
     {
         var kb = new DKnowledgeBase();

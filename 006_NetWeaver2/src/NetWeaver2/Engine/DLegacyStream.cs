@@ -50,7 +50,9 @@ public class DLegacyStream
         while (chunkType == NW_LegacyCodes._SCRIPT_COMMENT)
         {
             int lineNum = LineNumber;
-            while (LineNumber == lineNum) ReadChar();
+            char lineChar = '\0';
+            while (LineNumber == lineNum && lineChar != '\xff') lineChar = ReadChar();
+            if (lineChar != '\xff') ReplaceChar();
 
             chunkType = ReadMore();
         }
@@ -180,8 +182,10 @@ public class DLegacyStream
 
     public string? ReadLongString()
     {
-        while (ReadChar() != '"')
+        char quoteChar = ReadChar();
+        while (quoteChar != '"' && quoteChar != '\xff')
         {
+            quoteChar = ReadChar();
         }
 
         char tempChar = '\0';
