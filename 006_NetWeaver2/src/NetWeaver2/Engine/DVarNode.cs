@@ -525,7 +525,7 @@ namespace NetWeaver2.Engine
             removedArgs = new DArgNodeList();
             try
             {
-                // The inner bound is re-read on each outer pass because ArgCount can drop once an
+                // Both bounds are refreshed after each unbond because ArgCount can drop once an
                 // argument is unbonded.
                 int last = this.ArgCount() - 1;
                 for (int t = 0; t < last; t++)
@@ -544,6 +544,13 @@ namespace NetWeaver2.Engine
                             while (arg.ParentCount() > 0)
                             {
                                 arg.UnBond(null);
+                            }
+                            int newCount = this.ArgCount();
+                            if (newCount < count)
+                            {
+                                t2--;
+                                count = newCount;
+                                last = count - 1;
                             }
                         }
                     }
