@@ -12,12 +12,12 @@ namespace NetWeaver2.Engine {
     /// This constructor leaves the topic and extra properties unset, so stream and topic calls on
     /// such an item would hit nulls.
     /// </summary>
-    public TNwRuntimeItem(TNwRuntimeModule aModule) {
+    public TNwRuntimeItem(TNwRuntimeModule aModule) : base(aModule) {
       TNwRuntimeSection? b = null;
       this.itsSection = b;
     }
 
-    public TNwRuntimeItem(TNwRuntimeSection aSection) {
+    public TNwRuntimeItem(TNwRuntimeSection aSection) : base(aSection != null ? aSection.itsModule : null) {
       TNwRuntimeModule? b = null;
       if (aSection != null)
         b = aSection.itsModule;
