@@ -163,11 +163,10 @@ namespace NetWeaver2.Engine
             }
             else
             {
-                // The keys decide the output order: an empty key for unsorted modes, or the
-                // evaluated value or dissatisfaction formatted as text. SortedDictionary.Add
-                // throws on a duplicate key, so two unsorted items, or two items with the same key
-                // text, make this method throw.
-                SortedDictionary<String, Object> sortedDataDissatisfaction = new SortedDictionary<String, Object>();
+                // The keys decide the output order: negative infinity for unsorted modes, or the
+                // evaluated value or dissatisfaction, paired with the item index so that every
+                // key is unique.
+                SortedDictionary<Tuple<double, int>, Object> sortedDataDissatisfaction = new SortedDictionary<Tuple<double, int>, Object>();
                 try
                 {
                     int orderType = propSortOrder.AsInteger;
@@ -193,10 +192,10 @@ namespace NetWeaver2.Engine
                             {
                                 switch (orderType)
                                 {
-                                    // Sort order 0 gives every item the empty key, so only one
-                                    // item can be added this way.
+                                    // Sort order 0 gives every item the lowest value, so items
+                                    // keep their list order.
                                     case 0:
-                                        sortedDataDissatisfaction.Add("", runtimeSummaryItem);
+                                        sortedDataDissatisfaction.Add(Tuple.Create(double.NegativeInfinity, iii), runtimeSummaryItem);
                                         break;
                                     // Orders 1 and 2 sort on the topic's value. Topics that
                                     // evaluate to double.MaxValue, which means no result, are left
@@ -208,7 +207,7 @@ namespace NetWeaver2.Engine
                                         {
                                             dataDissatisfaction = boss.Evaluate();
                                             if (dataDissatisfaction != double.MaxValue)
-                                                sortedDataDissatisfaction.Add(SysUtils.FloatToStr(dataDissatisfaction), runtimeSummaryItem);
+                                                sortedDataDissatisfaction.Add(Tuple.Create(dataDissatisfaction, iii), runtimeSummaryItem);
                                         }
                                         break;
                                     // Orders 3 and 4 sort on data dissatisfaction, with negative
@@ -221,21 +220,20 @@ namespace NetWeaver2.Engine
                                             boss.Evaluate();
                                             dataDissatisfaction = boss.DataDissatisfaction();
                                             if (dataDissatisfaction < 0) dataDissatisfaction = 0;
-                                            sortedDataDissatisfaction.Add(SysUtils.FloatToStr(dataDissatisfaction), runtimeSummaryItem);
+                                            sortedDataDissatisfaction.Add(Tuple.Create(dataDissatisfaction, iii), runtimeSummaryItem);
                                         }
                                         break;
                                 }
                             }
                             else
-                                sortedDataDissatisfaction.Add("", runtimeSummaryItem);
+                                sortedDataDissatisfaction.Add(Tuple.Create(double.NegativeInfinity, iii), runtimeSummaryItem);
 
                         }
                     }
-                    // Keys are text, so the order is by string comparison and not by number; for
-                    // example "10" sorts before "9".
-                    foreach (KeyValuePair<String, Object> item in sortedDataDissatisfaction)
+                    // Keys are numbers, so the order is numeric, with ties kept in list order.
+                    foreach (KeyValuePair<Tuple<double, int>, Object> item in sortedDataDissatisfaction)
                     {
-                        key = (item.Key == null ? 0 : item.Key.Length);
+                        key = (item.Key == null ? 0 : item.Key.Item2);
                         if (key > -1)
                         {
                             runtimeSummaryItem = item.Value as TNwRuntimeSummaryItem;
@@ -244,10 +242,6 @@ namespace NetWeaver2.Engine
                                 jjj = (runtimeSummaryItem.propAntiContent.AsWideString == null ? 0 : runtimeSummaryItem.propAntiContent.AsWideString.Length);
                                 if (jjj > 0)
                                 {
-                                    // contents is cleared before each row is added, so only the
-                                    // last rendered row survives, and the opening table tag is
-                                    // dropped along with the rest.
-                                    contents.Clear();
                                     // The item is made current while its page tags are processed,
                                     // so tags resolve against that item.
                                     itsModule.MakeCurrent(runtimeSummaryItem);
@@ -259,7 +253,6 @@ namespace NetWeaver2.Engine
                             }
                             else
                             {
-                                contents.Clear();
                                 itsModule.MakeCurrent(runtimeSummaryItem);
                                 contents.AppendLine("<tr><td>");
                                 contents.AppendLine(itsModule.ProcessPageTag(runtimeSummaryItem.propContent.AsWideString));
