@@ -251,9 +251,17 @@ public class ClsMappingTable
                 if (int.TryParse(dr[TagModelFieldId].ToString(), out int tbid) && hblockid == tbid)
                 {
                     bFound = true;
-                    // Add throws on a repeated column name, for example two rows with the same
-                    // column for one criterion, or names differing only in case.
-                    dictIdLookup.Add(sKeyField.ToLower(System.Globalization.CultureInfo.InvariantCulture), hblockid);
+                    // A repeated column name, for example two rows with the same column for one
+                    // criterion, or names differing only in case, is reported rather than added.
+                    string sLookupKey = sKeyField.ToLower(System.Globalization.CultureInfo.InvariantCulture);
+                    if (dictIdLookup.ContainsKey(sLookupKey))
+                    {
+                        sErr = sErr + "Column " + sKeyField + " is mapped more than once.  \n";
+                    }
+                    else
+                    {
+                        dictIdLookup.Add(sLookupKey, hblockid);
+                    }
                 }
             }
 
