@@ -29,7 +29,7 @@ namespace LanleVio
                 // Add runs before the type update, so a duplicate key throws and leaves
                 // AllCurvesType unchanged.
                 Curves.Add(fkid, newcurve);
-                if (AllCurvesType == CurveTypes.Undefined)
+                if (Curves.Count == 1)
                 {
                     AllCurvesType = newcurve.CurveType;
                 }
