@@ -408,7 +408,7 @@ namespace LanleVio
                         cl.MiniAccWeight = 0.0;
                     }
                 }
-                return Walk_Hierarchy_Down_Set_AWs(rootHBlockId, hierarchy, preftech, useMiniAWs, rootHBlockId);
+                return Walk_Hierarchy_Down_Set_AWs(rootHBlockId, hierarchy, preftech, useMiniAWs, rootHBlockId, gCONST.PV_MAX);
             }
             catch (Exception ex)
             {
@@ -417,12 +417,12 @@ namespace LanleVio
 
             }
         }
-        private bool Walk_Hierarchy_Down_Set_AWs(int hbLockId, clsHierarchy hierarchy, enPreferenceTechnique preftech, bool useMiniAWs, int rootHBlockId)
+        private bool Walk_Hierarchy_Down_Set_AWs(int hbLockId, clsHierarchy hierarchy, enPreferenceTechnique preftech, bool useMiniAWs, int rootHBlockId, double share)
         {
             ClsHBlock currentcrit = GetCriterion(hbLockId);
             // The root is set to PV_MAX (1.0) and never receives a share from a parent. Each child
-            // then gets parent weight × local PV. Example: a root of 1.0, a child with PV 0.4 and
-            // a grandchild with PV 0.5 give the grandchild 0.2.
+            // then gets the share that reached its parent on this path × local PV. Example: a root
+            // of 1.0, a child with PV 0.4 and a grandchild with PV 0.5 give the grandchild 0.2.
             if (hbLockId == rootHBlockId)
             {
                 // JUST IN CASE WE HAVE A MULTI-LINK HIERARCHY, WE NEED TO SET THE AW OF THE ROOT SO THAT IT PROPAGATES DOWN THE HIERARCHY
@@ -454,15 +454,17 @@ namespace LanleVio
                         // The share is added rather than assigned. A child reached from more than
                         // one parent therefore sums the contributions from all of them, which is
                         // why every weight is reset to zero first.
-                        crit.AccumulatedWeight = crit.AccumulatedWeight + (currentcrit.AccumulatedWeight * currentcrit.WPriorities.GetSubCriterionPriority(crit.HbLockId).Pv);
+                        crit.AccumulatedWeight = crit.AccumulatedWeight + (share * currentcrit.WPriorities.GetSubCriterionPriority(crit.HbLockId).Pv);
                     }
                     else
                     {
-                        crit.MiniAccWeight = crit.MiniAccWeight + (currentcrit.MiniAccWeight * currentcrit.WPriorities.GetSubCriterionPriority(crit.HbLockId).Pv);
+                        crit.MiniAccWeight = crit.MiniAccWeight + (share * currentcrit.WPriorities.GetSubCriterionPriority(crit.HbLockId).Pv);
                     }
-                    // The recursive result is ignored, and the method always returns true unless
-                    // an exception is thrown, which RecalculateAccumulatedWeights catches.
-                    Walk_Hierarchy_Down_Set_AWs(crit.HbLockId, hierarchy, preftech, useMiniAWs, rootHBlockId);
+                    // Only the share that arrived along this path is passed on, so a block reached
+                    // from several parents passes each contribution down once. The recursive
+                    // result is ignored, and the method always returns true unless an exception
+                    // is thrown, which RecalculateAccumulatedWeights catches.
+                    Walk_Hierarchy_Down_Set_AWs(crit.HbLockId, hierarchy, preftech, useMiniAWs, rootHBlockId, share * currentcrit.WPriorities.GetSubCriterionPriority(crit.HbLockId).Pv);
                 }
             }
             return true;

@@ -174,6 +174,16 @@ public class WdObjectLibraryTests
         Assert.Equal("X=0.6 Y=0.4 Z=0.5", string.Join(" ", scored.Select().Select(r => $"{r["DisplayName"]}={r["PriorityScores"]}")));
     }
 
+    [Fact] // a block under two parents passes each parent's share down once
+    public void SharedBlockPassesEachParentsShareDownOnce()
+    {
+        // Goal: Near and Safe 50/50. Near: Ground and Dry 50/50; Safe: Ground alone. Ground weighs
+        // 0.25 + 0.5 = 0.75 and splits 50/50 into Soil and Slope; Dry (0.25) leads to Damp.
+        var lib = new WdObjectLibrary(Path.Combine(AppContext.BaseDirectory, "data", "valnevik", "shared-block.ixrovik"));
+        Assert.Equal("Soil=0.375 Slope=0.375 Damp=0.25",
+            string.Join(" ", lib.RetrieveLowestCriteria().Select().Select(r => $"{r["Name"]}={r["ModelWeights"]}")));
+    }
+
     [Fact] // job 7
     public void Job7_NoModelLoadedIsReported()
     {
