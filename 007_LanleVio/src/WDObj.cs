@@ -446,6 +446,8 @@ namespace LanleVio
             }
             try
             {
+                IsModelLoaded = false;
+                g_bIsModelReadyToCalc = false;
                 xmlVALNEVIK.SelectSingleNode(@"//VALNEVIK/Application");
 
                 var xnStoreH = xmlVALNEVIK.SelectSingleNode(@"//VALNEVIK/StoreHModel");
