@@ -201,9 +201,7 @@ namespace LanleVio
             }
             catch(Exception e)
             {
-                // The error is built but not assigned, so error still reports no error after a
-                // failure.
-                ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercMethodFailedEx, e);
+                error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercMethodFailedEx, e);
                 return false;
             }
         }
@@ -220,9 +218,9 @@ namespace LanleVio
                 foreach (var llc in lstLLCs2)
                 {
                     var loopindex = llc.LlIndex;
-                    // Indexes the list by LLIndex, which assumes the list is ordered so that
-                    // position equals LLIndex.
-                    var loopLLcriterion = prvListLLCriteria[loopindex];
+                    // Looks up the criterion whose LLIndex matches the block's LlIndex,
+                    // whatever its position in the list.
+                    var loopLLcriterion = prvListLLCriteria.First(ll => ll.LLIndex == loopindex);
                     var col_name = $"{loopindex:000}" + @"_" + @loopLLcriterion.LCName.Trim();
 
                     // Two blocks producing the same name would make Columns.Add throw, sending
@@ -235,7 +233,7 @@ namespace LanleVio
                 foreach (var llc in lstLLCs2)
                 {
                     var loopindex = llc.LlIndex;
-                    var loopLLcriterion = prvListLLCriteria[loopindex];
+                    var loopLLcriterion = prvListLLCriteria.First(ll => ll.LLIndex == loopindex);
                     var col_name = $"{loopindex:000}" + @"_" + @loopLLcriterion.LCName.Trim();
 
                     drModelWeights[col_name] = Math.Round(loopLLcriterion.ModelWeight, 4);
@@ -247,7 +245,7 @@ namespace LanleVio
             }
             catch (Exception e)
             {
-                ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercMethodFailedEx, e);
+                error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercMethodFailedEx, e);
                 // On failure returns a detached, empty row of whatever columns were added before
                 // the error.
                 return dtModelWeights.NewRow();
