@@ -164,7 +164,7 @@ namespace CDPCLI
         }
 
         /// <summary>
-        /// Columns come from the first row object; every column is object-typed.
+        /// Columns come from every row object, in the order first seen; every column is object-typed.
         /// </summary>
         static DataTable JsonToDataTable(JsonElement jsonData)
         {
@@ -181,9 +181,13 @@ namespace CDPCLI
                 return dataTable;
             }
 
-            foreach (var prop in rowElements[0].EnumerateObject())
+            foreach (var rowElement in rowElements)
             {
-                dataTable.Columns.Add(prop.Name, typeof(object));
+                foreach (var prop in rowElement.EnumerateObject())
+                {
+                    if (!dataTable.Columns.Contains(prop.Name))
+                        dataTable.Columns.Add(prop.Name, typeof(object));
+                }
             }
 
             foreach (var rowElement in rowElements)

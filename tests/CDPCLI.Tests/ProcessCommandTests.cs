@@ -57,6 +57,17 @@ public class ProcessCommandTests
     }
 
     [Fact]
+    public void Process_TakesAColumnFirstSeenInALaterRow()
+    {
+        var request = SampleRequest();
+        request["DataJson"]![0]!.AsObject().Remove("area");
+        var (code, response) = Run(request);
+        Assert.Equal(0, code);
+        // North's area is missing and becomes the scale average 5, as South's does: .75*.5 + .25*1.
+        Assert.Equal(0.625, response.GetProperty("ResultJson")[0].GetProperty("PriorityScores").GetDouble());
+    }
+
+    [Fact]
     public void Process_FailsOnOffScaleUnderRaiseError_AndOnUnknownCommand()
     {
         var request = SampleRequest();
