@@ -302,9 +302,8 @@ public sealed class EngineIxrovikExporter
             // With no value function, curve type 9 is written, and that type has no parameter
             // list.
             var curveType = vf?.CurveType ?? 9;
-            // The slope is truncated to an int before the check, so any slope strictly between -1
-            // and 1 writes -1 in the flag.
-            var isPositiveSlopeB = vf is null || (int)vf.Slope == 0 ? -1 : 0;
+            // No value function, or an increasing one, writes -1 in the flag; a declining one 0.
+            var isPositiveSlopeB = vf is null || vf.Slope == ValnevikValueSlope.Increasing ? -1 : 0;
             b.Append("      <ValueFunction><IsDefinedB>").Append(isDefinedB).Append("</IsDefinedB><CurveParameters>");
             b.Append("<curvetype>").Append(curveType).Append("</curvetype>");
             // Only curve types 8 and 10 carry a parameter list.

@@ -216,9 +216,8 @@ public sealed class IxrovikExporter : IIxrovikExporter
                 {
                     var defined = vf.IsDefined ? -1 : 0;
                     var curveType = vf.CurveType;
-                    // The slope is truncated before the test, so any slope strictly between -1 and
-                    // 1 counts as zero and writes -1 here.
-                    var pos = (int)vf.Slope == 0 ? -1 : 0;
+                    // An increasing value function writes -1 here, a declining one 0.
+                    var pos = vf.Slope == ValnevikValueSlope.Increasing ? -1 : 0;
                     writer.WriteLine("      <ValueFunction>");
                     writer.WriteLine($"        <IsDefinedB>{defined}</IsDefinedB>");
                     writer.WriteLine("        <CurveParameters>");
