@@ -133,7 +133,7 @@ public sealed class IxrovikImporter : IIxrovikImporter
                 })
                 .ToImmutableArray();
 
-        // PR2 step 5: apply scale assignments extracted from HBlocks
+        // Apply scale assignments extracted from HBlocks
         var scales = ExtractScalesFromRawXml(fileName);
         // This compares the scale's runtime type name with "Valnevik" and "Scale" removed. For
         // example, ValnevikNumericScale becomes "Numeric". An assignment naming an index or type
@@ -154,7 +154,7 @@ public sealed class IxrovikImporter : IIxrovikImporter
             }).ToImmutableArray();
         }
 
-        // PR2 step 7: apply child-weighting modes and pairwise child rows
+        // Apply child-weighting modes and pairwise child rows
         if (childWeighting.Count > 0)
         {
             blocks = blocks.Select(b =>
@@ -186,7 +186,7 @@ public sealed class IxrovikImporter : IIxrovikImporter
             }).ToImmutableArray();
         }
 
-        // PR2 step 8: attach value functions from LLCriterion/LCName to matching leaf blocks
+        // Attach value functions from LLCriterion/LCName to matching leaf blocks
         var valueFunctions = ExtractValueFunctionsFromRawXml(fileName);
         if (valueFunctions.Count > 0)
         {
