@@ -57,8 +57,8 @@ public class WdObjectLibraryTests
         return t;
     }
 
-    [Fact] // jobs 1 and 4, the 005/007 test of issue 2 (the Stream constructor used to leave IsModelLoaded false)
-    public void Job1And4_LoadsFromFileXmlDocumentAndStream_AndScoresTheOwnAlternatives()
+    [Fact] // the Stream constructor used to leave IsModelLoaded false
+    public void LoadsFromFileXmlDocumentAndStream_AndScoresTheOwnAlternatives()
     {
         using var stream = File.OpenRead(ModelPath);
         var loads = new[]
@@ -75,8 +75,8 @@ public class WdObjectLibraryTests
         }
     }
 
-    [Fact] // job 2, with the legacy .valnevik load
-    public void Job2_SavedModelsLoadAgainWithTheSameTables()
+    [Fact] // with the legacy .valnevik load
+    public void SavedModelsLoadAgainWithTheSameTables()
     {
         var dir = Directory.CreateTempSubdirectory().FullName;
         try
@@ -107,8 +107,8 @@ public class WdObjectLibraryTests
         finally { Directory.Delete(dir, true); }
     }
 
-    [Fact] // job 3; the goal is neither block 0 nor the first block, so weights need GoalHBlockID set on load
-    public void Job3_DescribesTheModel()
+    [Fact] // the goal is neither block 0 nor the first block, so weights need GoalHBlockID set on load
+    public void DescribesTheModel()
     {
         var lib = new WdObjectLibrary(ModelPath);
         Assert.Equal("Goal|Criteria|Cars", string.Join("|", lib.RetrieveLevels().Select().Select(r => r["Name"])));
@@ -126,8 +126,8 @@ public class WdObjectLibraryTests
         Assert.Equal("LanleVio 6.0e", lib.GetWdObjVersion());
     }
 
-    [Fact] // job 5
-    public void Job5_ContributionsTradeOffsAndSensitivity()
+    [Fact]
+    public void ContributionsTradeOffsAndSensitivity()
     {
         var lib = new WdObjectLibrary(ModelPath);
         Score(lib);
@@ -153,8 +153,8 @@ public class WdObjectLibraryTests
                 $"{r["SubCriterion"]}|{r["PriorityValue"]}|{r["Criticality%"]}|{r["UsurperName"]}|{r["CrossOverWeight"]}").OrderBy(x => x)));
     }
 
-    [Fact] // job 6; each output row carries its own key (CleanForOutputToEmds used to shift them by a row)
-    public void Job6_ScoresAnExternalTableMappedByParameters()
+    [Fact] // each output row carries its own key (CleanForOutputToEmds used to shift them by a row)
+    public void ScoresAnExternalTableMappedByParameters()
     {
         var lib = new WdObjectLibrary(ModelPath);
         Assert.True(lib.UpdateEmdsParameters(Mapping()));
@@ -184,8 +184,8 @@ public class WdObjectLibraryTests
             string.Join(" ", lib.RetrieveLowestCriteria().Select().Select(r => $"{r["Name"]}={r["ModelWeights"]}")));
     }
 
-    [Fact] // job 7
-    public void Job7_NoModelLoadedIsReported()
+    [Fact]
+    public void NoModelLoadedIsReported()
     {
         foreach (var lib in new[] { new WdObjectLibrary(new List<EMDSParameter_VALNEVIK>()), new WdObjectLibrary("missing.ixrovik") })
         {
