@@ -110,7 +110,7 @@ namespace JalveLia.DbUtils
                     // dBase names are upper-cased first and then filtered to the character set
                     // built from the byte table.
                     string stb = f.ToUpper();
-                    var tc_e_clo = SetToChars([
+                    var keptChars = SetToChars([
                         0x00, 0x00,
                         0x00, 0x00,
                         0x00, 0x00,
@@ -119,12 +119,12 @@ namespace JalveLia.DbUtils
                         0xFF, 0x87
                     ]);
                     // KeepTheseChars keeps only listed characters; every other one becomes "_".
-                    result = KeepTheseChars(stb, new List<char>(tc_e_clo));
+                    result = KeepTheseChars(stb, new List<char>(keptChars));
                     break;
                 }
                 case TDbType.dbtParadox:
                 {
-                    byte[] tc_e_clo =
+                    byte[] replacedCharSet =
                     [
                         0xFF, 0xFF,
                         0xFF, 0xFF,
@@ -135,13 +135,13 @@ namespace JalveLia.DbUtils
                         0x01, 0x00,
                         0x00, 0x10
                     ];
-                    char[] tc_e_c = SetToChars(tc_e_clo);
-                    result = ReplaceTheseChars(f, new List<char>(tc_e_c));
+                    char[] replacedChars = SetToChars(replacedCharSet);
+                    result = ReplaceTheseChars(f, new List<char>(replacedChars));
                     break;
                 }
                 case TDbType.dbtAccess:
                 {
-                    byte[] tc_e_clo =
+                    byte[] replacedCharSet =
                     [
                         0xFF, 0xFF,
                         0xFF, 0xFF,
@@ -152,13 +152,13 @@ namespace JalveLia.DbUtils
                         0x01, 0x00,
                         0x00, 0x10
                     ];
-                    char[] tc_e_c = SetToChars(tc_e_clo);
-                    result = ReplaceTheseChars(f, new List<char>(tc_e_c));
+                    char[] replacedChars = SetToChars(replacedCharSet);
+                    result = ReplaceTheseChars(f, new List<char>(replacedChars));
                     break;
                 }
                 case TDbType.dbtSql:
                 {
-                    byte[] tc_e_clo =
+                    byte[] replacedCharSet =
                     [
                         0xFF, 0xFF,
                         0xFF, 0xFF,
@@ -169,8 +169,8 @@ namespace JalveLia.DbUtils
                         0x01, 0x00,
                         0x00, 0x10
                     ];
-                    char[] tc_e_c = SetToChars(tc_e_clo);
-                    result = ReplaceTheseChars(f, new List<char>(tc_e_c));
+                    char[] replacedChars = SetToChars(replacedCharSet);
+                    result = ReplaceTheseChars(f, new List<char>(replacedChars));
                     break;
                 }
                 case TDbType.dbtXml:
@@ -207,10 +207,10 @@ namespace JalveLia.DbUtils
                     result = SysUtils.StringReplace(result, "&", "_and_", rfAll);
                     result = SysUtils.StringReplace(result, "*", "_x_", rfAll);
                     result = SysUtils.StringReplace(result, "—", "", rfAll);
-                    var tc_e_clo = Encoding.Unicode.GetChars([
+                    var replacedChars = Encoding.Unicode.GetChars([
                         0xff, 0xff, 0xff, 0xff
                     ]);
-                    result = ReplaceTheseChars(result, new List<char>(tc_e_clo));
+                    result = ReplaceTheseChars(result, new List<char>(replacedChars));
                     result = ReplaceTheseChars(result,
                         "\u001A\u001B\u001C\u001D\u001E\u001F !\"#$%&'()+,/;<=>?@[\\]^`{|}~\u007F\u0080\u0081" +
                         "\u0082\u0083\u0084\u0085\u0086\u0087\u0088\u0089\u008A\u008B\u008C\u008D\u008E" +
