@@ -48,11 +48,11 @@ public sealed class EngineIxrovikExporter
         for (var i = 0; i < criteria.Count; i++) posOfCriterion[criteria[i].Id] = i;
 
         var alternatives = model.Alternatives.ToList();
-        var idOfAltPos = new Dictionary<int, int>();   // alternative item id -> engine hblock index
+        var hblockIndexOfAlt = new Dictionary<int, int>();   // alternative item id -> engine hblock index
         // Alternatives take the hblock indices after all criteria, so with 5 criteria and 3
         // alternatives they get 5, 6 and 7. HBlockCount and LastUsedBlockID depend on this
         // numbering.
-        for (var a = 0; a < alternatives.Count; a++) idOfAltPos[alternatives[a].Id] = criteria.Count + a;
+        for (var a = 0; a < alternatives.Count; a++) hblockIndexOfAlt[alternatives[a].Id] = criteria.Count + a;
         var altPositionOfId = new Dictionary<int, int>(); // alternative item id -> 0-based alt position
         for (var a = 0; a < alternatives.Count; a++) altPositionOfId[alternatives[a].Id] = a;
 
@@ -60,7 +60,7 @@ public sealed class EngineIxrovikExporter
 
         // ------------------------------------------------------------------ levels
         // Alternatives are placed on the last level (at least level 1).
-        var manyLevel = Math.Max(1, model.Levels.Length - 1);
+        var alternativesLevel = Math.Max(1, model.Levels.Length - 1);
 
         // ---- children per parent
         var childParentOf = new Dictionary<int, int>();
@@ -107,7 +107,7 @@ public sealed class EngineIxrovikExporter
         foreach (var lv in model.Levels.OrderBy(l => l.Index))
         {
             // The alternatives' level also counts the alternatives.
-            var blocksOnLevel = lv.Index == manyLevel ? (alternatives.Count) + criteria.Count(c => c.Level == lv.Index) : criteria.Count(c => c.Level == lv.Index);
+            var blocksOnLevel = lv.Index == alternativesLevel ? (alternatives.Count) + criteria.Count(c => c.Level == lv.Index) : criteria.Count(c => c.Level == lv.Index);
             b.AppendLine("    <StoreHLevel>");
             b.AppendLine($"      <HLevelsCounter>{lv.Index}</HLevelsCounter>");
             b.AppendLine("      <valnevikRECT>");
@@ -135,18 +135,18 @@ public sealed class EngineIxrovikExporter
         foreach (var block in criteria)
         {
             var isLeaf = IsLeaf(block);
-            var lvNum = 0; var nsNum = 0; var scNum = 0;
+            var numericScaleIndex = 0; var verbalScaleIndex = 0; var pairwiseScaleIndex = 0;
             // A block fills a scale slot only if it is a leaf with a ScaleIndex. The other two
             // slots stay 0. A ScaleType outside the three names writes 0 in all slots.
             if (isLeaf && block.ScaleIndex is int idx)
             {
                 switch (block.ScaleType)
                 {
-                    // Numeric goes to lvNum, Verbal to nsNum and Pairwise to scNum. Each one is
-                    // then written into the element named after its own type below.
-                    case "Numeric": lvNum = idx; break;
-                    case "Verbal": nsNum = idx; break;
-                    case "Pairwise": scNum = idx; break;
+                    // Each type fills its own slot, and each slot is written into the element of the
+                    // same name below.
+                    case "Numeric": numericScaleIndex = idx; break;
+                    case "Verbal": verbalScaleIndex = idx; break;
+                    case "Pairwise": pairwiseScaleIndex = idx; break;
                 }
             }
             b.AppendLine("    <HBlock>");
@@ -230,33 +230,33 @@ public sealed class EngineIxrovikExporter
             b.AppendLine("      <ConnectToAlternativeB>-1</ConnectToAlternativeB>");
 
             // ratings type: 1 for a leaf, 3 for a pairwise parent, 2 otherwise.
-            var bType = isLeaf ? 1 : (isPairwiseParent ? 3 : 2);
-            b.AppendLine($"      <Ratings_Type>{bType}</Ratings_Type>");
+            var ratingsType = isLeaf ? 1 : (isPairwiseParent ? 3 : 2);
+            b.AppendLine($"      <Ratings_Type>{ratingsType}</Ratings_Type>");
             b.AppendLine("      <Ratings_Views>6</Ratings_Views>");
             b.AppendLine("      <IsRatedB>-1</IsRatedB>");
 
             // scale-item references: a pairwise parent writes its children's pairwise scale,
             // otherwise the leaf's own scale slot is used.
-            b.AppendLine($"      <PairwiseScaleIndex>{(isPairwiseParent ? block.ChildPairwiseScaleIndex ?? 0 : scNum)}</PairwiseScaleIndex>");
-            b.AppendLine($"      <VerbalScaleIndex>{nsNum}</VerbalScaleIndex>");
-            b.AppendLine($"      <NumericScaleIndex>{lvNum}</NumericScaleIndex>");
+            b.AppendLine($"      <PairwiseScaleIndex>{(isPairwiseParent ? block.ChildPairwiseScaleIndex ?? 0 : pairwiseScaleIndex)}</PairwiseScaleIndex>");
+            b.AppendLine($"      <VerbalScaleIndex>{verbalScaleIndex}</VerbalScaleIndex>");
+            b.AppendLine($"      <NumericScaleIndex>{numericScaleIndex}</NumericScaleIndex>");
 
             b.AppendLine("    </HBlock>");
         }
         // alternative blocks follow the criteria
-        var nextAltLeaf = 370 + 1;
+        var nextAltVerticalPos = 370 + 1;
         foreach (var alt in alternatives)
         {
             b.AppendLine("    <HBlock>");
             b.AppendLine($"      <Name>{Esc(alt.Name)}</Name>");
-            b.AppendLine($"      <HBlockID>{idOfAltPos[alt.Id]}</HBlockID>");
+            b.AppendLine($"      <HBlockID>{hblockIndexOfAlt[alt.Id]}</HBlockID>");
             b.AppendLine("      <NoteHandle>0</NoteHandle>");
             b.AppendLine($"      <Note>{Esc(alt.Note)}</Note>");
             b.AppendLine("      <Question></Question>");
             b.AppendLine("      <Nodebag><XID></XID></Nodebag>");
             b.AppendLine("      <Cell>");
-            b.AppendLine($"        <Level>{manyLevel}</Level>");
-            b.AppendLine($"        <VerticalPos>{nextAltLeaf++}</VerticalPos>");
+            b.AppendLine($"        <Level>{alternativesLevel}</Level>");
+            b.AppendLine($"        <VerticalPos>{nextAltVerticalPos++}</VerticalPos>");
             b.AppendLine("      </Cell>");
             b.AppendLine("      <SelectB>0</SelectB>");
             b.AppendLine("      <DeleteB>0</DeleteB>");
@@ -364,7 +364,7 @@ public sealed class EngineIxrovikExporter
         {
             b.AppendLine("    <HBAlternative>");
             b.AppendLine($"      <AltCounter>{altPositionOfId[alt.Id]}</AltCounter>");
-            b.AppendLine($"      <HBIndex>{idOfAltPos[alt.Id]}</HBIndex>");
+            b.AppendLine($"      <HBIndex>{hblockIndexOfAlt[alt.Id]}</HBIndex>");
             b.AppendLine($"      <AltHBName>{Esc(alt.Name)}</AltHBName>");
             b.AppendLine("      <NoteHandle>0</NoteHandle>");
             b.AppendLine($"      <Note>{Esc(alt.Note)}</Note>");
