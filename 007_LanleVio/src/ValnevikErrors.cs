@@ -135,8 +135,7 @@ namespace LanleVio
 
         private static ClsValnevikError SetError(int errnumber, string description)
         {
-            ClsValnevikError cdperror = new ClsValnevikError(errnumber, description);
-            return cdperror;
+            return new ClsValnevikError(errnumber, description);
         }
         #endregion Private methods
 
@@ -318,12 +317,10 @@ namespace LanleVio
             emdsError = new EMDSErrorInfo();
             emdsError.ErrorNumber = cdpe.Errnum;
 
-            string localErrMes = string.Empty;
             string localFunction = string.Empty;
-            // After this call, localErrMes holds the function and localFunction holds the message,
-            // which matches the {0} function and {1} message order used in the descriptions.
-            SaveEx(ex, ref localErrMes, ref localFunction);
-            emdsError.ErrorDescription = string.Format(cdpe.Desc, localErrMes, localFunction, s1);
+            string localErrMes = string.Empty;
+            SaveEx(ex, ref localFunction, ref localErrMes);
+            emdsError.ErrorDescription = string.Format(cdpe.Desc, localFunction, localErrMes, s1);
             emdsError.DoesInvalidateEntireResults = true;
             emdsError.errorTypeInfo = ErrorType.eeGeneralException;
             return emdsError;
@@ -373,10 +370,10 @@ namespace LanleVio
             emdsError = new EMDSErrorInfo();
             emdsError.ErrorNumber = cdpe.Errnum;
 
-            string localErrMes = string.Empty;
             string localFunction = string.Empty;
-            SaveEx(ex, ref localErrMes, ref localFunction);
-            emdsError.ErrorDescription = string.Format(cdpe.Desc, localErrMes, localFunction, s1);
+            string localErrMes = string.Empty;
+            SaveEx(ex, ref localFunction, ref localErrMes);
+            emdsError.ErrorDescription = string.Format(cdpe.Desc, localFunction, localErrMes, s1);
             emdsError.DoesInvalidateEntireResults = true;
             emdsError.errorTypeInfo = et;
             return emdsError;
@@ -402,10 +399,10 @@ namespace LanleVio
             emdsError = new EMDSErrorInfo();
             emdsError.ErrorNumber = cdpe.Errnum;
 
-            string localErrMes = string.Empty;
             string localFunction = string.Empty;
-            SaveEx(ex, ref localErrMes, ref localFunction);
-            emdsError.ErrorDescription = string.Format(cdpe.Desc, localErrMes, localFunction, s1);
+            string localErrMes = string.Empty;
+            SaveEx(ex, ref localFunction, ref localErrMes);
+            emdsError.ErrorDescription = string.Format(cdpe.Desc, localFunction, localErrMes, s1);
             emdsError.DoesInvalidateEntireResults = bInvaidatesResults;
             emdsError.errorTypeInfo = et;
             return emdsError;
