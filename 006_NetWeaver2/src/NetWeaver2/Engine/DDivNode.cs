@@ -10,40 +10,40 @@ namespace NetWeaver2.Engine
         protected override void Calc()
         {
             bool foundMaxValue = false;
-            double rebirth = 0.0;
-            double low = 0.0;
+            double numerator = 0.0;
+            double denominator = 0.0;
             fDataQuality = 1.0;
             // With the wrong child count this returns with the previous fValue kept and quality
             // set to 1.
             if (ChildrenCount() != 2) return;
-            DNode high = fChildren[0];
-            DNode numnode2 = fChildren[1];
-            if (high.Ignore)
+            DNode numeratorNode = fChildren[0];
+            DNode denominatorNode = fChildren[1];
+            if (numeratorNode.Ignore)
             {
                 foundMaxValue = true;
             }
             else
             {
-                rebirth = high.Evaluate();
-                fDataQuality = high.DataQuality;
-                if (rebirth == double.MaxValue)
+                numerator = numeratorNode.Evaluate();
+                fDataQuality = numeratorNode.DataQuality;
+                if (numerator == double.MaxValue)
                     foundMaxValue = true;
             }
-            if (numnode2.Ignore)
+            if (denominatorNode.Ignore)
             {
                 foundMaxValue = true;
             }
             else
             {
-                low = numnode2.Evaluate();
-                fDataQuality = System.Math.Min(fDataQuality, numnode2.DataQuality); // data quality is determined by the least known data data quality in the set
-                if (low == 0.0 || low == double.MaxValue)
+                denominator = denominatorNode.Evaluate();
+                fDataQuality = System.Math.Min(fDataQuality, denominatorNode.DataQuality); // data quality is determined by the least known data data quality in the set
+                if (denominator == 0.0 || denominator == double.MaxValue)
                     foundMaxValue = true;
             }
             if (foundMaxValue)
                 fValue = double.MaxValue;
             else
-                fValue = rebirth / low;
+                fValue = numerator / denominator;
         }
         protected override int ChildLimit()
         {
