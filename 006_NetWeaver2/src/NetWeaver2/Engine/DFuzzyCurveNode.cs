@@ -71,18 +71,18 @@ namespace NetWeaver2.Engine
                     if (item.ChildrenCount() == 2)
                     {
                         item.Evaluate();
-                        DNode node = item.GetChild(0);
-                        DNode node2 = item.GetChild(1);
-                        double num = node.Evaluate();
-                        double num2 = node2.Evaluate();
-                        double num3 = item.DataDissatisfaction();
-                        TTriplet<DNode, double, double> item2 = new TTriplet<DNode, double, double>();
-                        if (num3 != double.MaxValue && num != double.MaxValue && !(num2 == double.MaxValue))
+                        DNode xNode = item.GetChild(0);
+                        DNode yNode = item.GetChild(1);
+                        double x = xNode.Evaluate();
+                        double y = yNode.Evaluate();
+                        double dissatisfaction = item.DataDissatisfaction();
+                        TTriplet<DNode, double, double> point = new TTriplet<DNode, double, double>();
+                        if (dissatisfaction != double.MaxValue && x != double.MaxValue && !(y == double.MaxValue))
                         {
-                            item2.Key = node;
-                            item2.X = num;
-                            item2.Y = num2;
-                            list.Add(item2);
+                            point.Key = xNode;
+                            point.X = x;
+                            point.Y = y;
+                            list.Add(point);
                         }
                     }
                     // The interpolation runs inside the loop, so fValue is recomputed after each
@@ -113,15 +113,15 @@ namespace NetWeaver2.Engine
                             {
                                 if (key < list[n].X)
                                 {
-                                    double num4 = list[n - 1].X;
-                                    double num5 = list[n - 1].Y;
-                                    double num6 = list[n].X;
-                                    double num7 = list[n].Y;
+                                    double x0 = list[n - 1].X;
+                                    double y0 = list[n - 1].Y;
+                                    double x1 = list[n].X;
+                                    double y1 = list[n].Y;
                                     // Example: for pairs (0,0) and (10,1) with key 4, the result
                                     // is 0 + 1·4/10 = 0.4; data quality is interpolated the same
                                     // way.
-                                    fValue = num5 + (num7 - num5) * (key - num4) / (num6 - num4);
-                                    fDataQuality = list[n - 1].Key.DataQuality + (list[n].Key.DataQuality - list[n - 1].Key.DataQuality) * (key - num4) / (num6 - num4);
+                                    fValue = y0 + (y1 - y0) * (key - x0) / (x1 - x0);
+                                    fDataQuality = list[n - 1].Key.DataQuality + (list[n].Key.DataQuality - list[n - 1].Key.DataQuality) * (key - x0) / (x1 - x0);
                                     break;
                                 }
                             }
