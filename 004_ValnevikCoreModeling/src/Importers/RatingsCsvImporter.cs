@@ -158,7 +158,7 @@ public static class RatingsCsvImporter
     {
       // Only leaves whose scale does not resolve are collected. Unparseable and unrated cells
       // contribute no value.
-      if (IsVerbalLeaf(d.Leaf, numericScales, verbalScales)) continue;
+      if (HasResolvedScale(d.Leaf, numericScales, verbalScales)) continue;
       if (options.IsUnratedMarker(d.Raw)) continue;
       if (TryNum(d.Raw, out var v)) (numericLoose.TryGetValue(d.Leaf.Id, out var l) ? l : (numericLoose[d.Leaf.Id] = new List<double>())).Add(v);
     }
@@ -169,7 +169,7 @@ public static class RatingsCsvImporter
     var touchedLeafIds = data
       .Select(d => d.Leaf.Id)
       .Distinct()
-      .Where(id => !IsVerbalLeaf(leaves.First(l => l.Id == id), numericScales, verbalScales))
+      .Where(id => !HasResolvedScale(leaves.First(l => l.Id == id), numericScales, verbalScales))
       .ToList();
 
     // ---- ScaleBinding fill ------------------------------------------------
@@ -182,19 +182,19 @@ public static class RatingsCsvImporter
     {
       var leaf = leaves.First(l => l.Id == leafId);
       var values = numericLoose.TryGetValue(leafId, out var vs) ? vs : new List<double>();
-      double bma = 0.0, bmi = 100.0;
+      double worst = 0.0, best = 100.0;
       if (values.Count > 0)
       {
         double mn = values.Min(), mx = values.Max();
         // Bounds stay 0..100 unless some value falls outside that range. Then they become the data
-        // range. For example, values 3 and 250 give bmi 250 and bma 3.
-        if (mn < 0.0 || mx > 100.0) { bma = mn; bmi = mx; }
+        // range. For example, values 3 and 250 give best 250 and worst 3.
+        if (mn < 0.0 || mx > 100.0) { worst = mn; best = mx; }
         // Bounds only collapse when every value is the same and outside 0..100. For example, all
         // 250 gives pad max(1, 2.5) = 2.5, so the range is 247.5..252.5.
-        if (Math.Abs(bmi - bma) < 1e-9) { var pad = Math.Max(1.0, Math.Abs(bma) * 0.01); bma -= pad; bmi += pad; }
+        if (Math.Abs(best - worst) < 1e-9) { var pad = Math.Max(1.0, Math.Abs(worst) * 0.01); worst -= pad; best += pad; }
       }
       int newIdx = nextScaleIdx++;
-      var ns = new ValnevikNumericScale { Index = newIdx, Name = leaf.Name, BestValue = bmi, WorstValue = bma };
+      var ns = new ValnevikNumericScale { Index = newIdx, Name = leaf.Name, BestValue = best, WorstValue = worst };
       numericScalesEffective[newIdx] = ns;
       // The rebound copy lives only in data. Every later stage sees the leaf as numeric, but the
       // model's block is not changed.
@@ -203,7 +203,7 @@ public static class RatingsCsvImporter
         if (data[i].Leaf.Id == leafId) data[i] = (rebound, data[i].AltId, data[i].Raw);
       // This entry has equal old and new bounds, true, and the leaf's id. The widening entries
       // below carry false and -1 instead.
-      boundUpdates.Add(new NumericScaleBoundUpdate(newIdx, leaf.Name, bmi, bma, bmi, bma, true, leaf.Id));
+      boundUpdates.Add(new NumericScaleBoundUpdate(newIdx, leaf.Name, best, worst, best, worst, true, leaf.Id));
     }
 
     // ---- Off-scale policy -------------------------------------------------
@@ -219,14 +219,14 @@ public static class RatingsCsvImporter
         // changed here.
         if (d.Leaf.ScaleIndex is not { } sidx || !numericScales.ContainsKey(sidx)) continue;
         if (!TryNum(d.Raw, out var v)) continue;
-        var current = offScaleBounds.TryGetValue(sidx, out var key) ? key : (double.MaxValue, double.MinValue);
+        var current = offScaleBounds.TryGetValue(sidx, out var range) ? range : (double.MaxValue, double.MinValue);
         offScaleBounds[sidx] = (Math.Min(current.Item1, v), Math.Max(current.Item2, v));
       }
-      foreach (var (sidx, key) in offScaleBounds)
+      foreach (var (sidx, range) in offScaleBounds)
       {
         var ns = numericScales[sidx];
         double origLow = Math.Min(ns.BestValue, ns.WorstValue), origHigh = Math.Max(ns.BestValue, ns.WorstValue);
-        double newLow = Math.Min(origLow, key.Item1), newHigh = Math.Max(origHigh, key.Item2);
+        double newLow = Math.Min(origLow, range.Item1), newHigh = Math.Max(origHigh, range.Item2);
         if (newLow < origLow || newHigh > origHigh)
         {
           double newBest, newWorst;
@@ -269,7 +269,7 @@ public static class RatingsCsvImporter
         continue;
       }
 
-      if (!IsVerbalLeaf(d.Leaf, numericScales, verbalScales)
+      if (!HasResolvedScale(d.Leaf, numericScales, verbalScales)
           && double.TryParse(d.Raw.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var preview))
       {
         if (preview < 0 || preview > 1) autoScaledNonNumeric.TryAdd(d.Leaf.Id, d.Leaf.Name);
@@ -473,30 +473,30 @@ public static class RatingsCsvImporter
 
     var header = rows[0].Select(h => h.Trim()).ToList();
     var lower = header.Select(h => h.ToLowerInvariant()).ToList();
-    int cr = Col("criterion", "criteria", "node");
-    int ar = Col("alternative", "alt", "feature");
-    int vr = Col("value", "rating", "score");
+    int critCol = Col("criterion", "criteria", "node");
+    int altCol = Col("alternative", "alt", "feature");
+    int valueCol = Col("value", "rating", "score");
 
     var data = new List<(ValnevikHBlock Leaf, int AltId, string Value, ValnevikUncertainty? Unc)>();
     var byLeaf = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
     var byAlt = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
     // The long layout needs all three columns. Otherwise the file is read as a matrix.
-    if (cr >= 0 && ar >= 0 && vr >= 0)
+    if (critCol >= 0 && altCol >= 0 && valueCol >= 0)
     {
-      int du = Col("distribution", "dist"), dm = Col("mean"), ds = Col("stddev", "std", "sd"), dl = Col("lower", "min"), dp = Col("upper", "max");
+      int distCol = Col("distribution", "dist"), meanCol = Col("mean"), stdCol = Col("stddev", "std", "sd"), lowerCol = Col("lower", "min"), upperCol = Col("upper", "max");
       for (int r = 1; r < rows.Count; r++)
       {
         var row = rows[r];
-        string crit = Cell(row, cr).Trim();
-        string alt = Cell(row, ar).Trim();
+        string crit = Cell(row, critCol).Trim();
+        string alt = Cell(row, altCol).Trim();
         if (crit.Length == 0 && alt.Length == 0) continue;
         // The criterion is checked first, so a row with both names unknown is reported only under
         // the criterion.
         if (!leaves.TryGetValue(crit, out var leaf)) { byLeaf.Add(crit); continue; }
         if (!alts.TryGetValue(alt, out var altId)) { byAlt.Add(alt); continue; }
-        var unc = ReadUncertainty(row, du, dm, ds, dl, dp, warnings, crit, alt);
-        data.Add((leaf, altId, Cell(row, vr), unc));
+        var unc = ReadUncertainty(row, distCol, meanCol, stdCol, lowerCol, upperCol, warnings, crit, alt);
+        data.Add((leaf, altId, Cell(row, valueCol), unc));
       }
     }
     else
@@ -699,7 +699,7 @@ public static class RatingsCsvImporter
     return rows;
   }
 
-  internal static bool IsVerbalLeaf(ValnevikHBlock leaf, IReadOnlyDictionary<int, ValnevikNumericScale> numeric, IReadOnlyDictionary<int, ValnevikVerbalScale> verbal)
+  internal static bool HasResolvedScale(ValnevikHBlock leaf, IReadOnlyDictionary<int, ValnevikNumericScale> numeric, IReadOnlyDictionary<int, ValnevikVerbalScale> verbal)
   {
     // True when the leaf's scale type and index resolve to a scale in the given maps, whether
     // numeric or verbal.
