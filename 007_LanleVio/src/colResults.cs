@@ -245,10 +245,10 @@ namespace LanleVio
                 int collevel = calcParms.ContributionsLevelIndex; // The level of weights from which names should be taken.
                 int bottomLLIndex = hierarchy.LevelCount - 1;   // defines the index of the lowest level ( -1) defines the lowest-level objects.
                 int mylevel = bottomLLIndex - 1; // defines the index of the lowest line above the lowest-level.
-                bool columnsetIsLevel = true;
-                bool skipphantoms = false; // skipphantoms is defined so that it is always false in this method.
+                bool replacePhantomWithAncestorName = true;
+                bool butNoCarets = false; // butNoCarets is always false in this method.
 
-                List<ClsHBlock> columnset = hblocks.GetList_BlocksInLevel(hierarchy, mylevel, columnsetIsLevel, skipphantoms);
+                List<ClsHBlock> columnset = hblocks.GetList_BlocksInLevel(hierarchy, mylevel, replacePhantomWithAncestorName, butNoCarets);
                 mylevelBlockType = "Alternatives";
                 string nameOfDataTable = "AltPVs";
                 string altCounterTag = "AltCounter";
@@ -300,9 +300,9 @@ namespace LanleVio
             try
             {
                 AreAlternativesPVsUpToDate = false;
-                bool lIsLevel = true;
-                bool skipphantoms = true;
-                List<ClsHBlock> mylevelsBlocks = hblocks.GetList_BlocksInLevel(hierarchy, hierarchy.LevelCount - 2, lIsLevel, skipphantoms);
+                bool replacePhantomWithAncestorName = true;
+                bool butNoCarets = true;
+                List<ClsHBlock> mylevelsBlocks = hblocks.GetList_BlocksInLevel(hierarchy, hierarchy.LevelCount - 2, replacePhantomWithAncestorName, butNoCarets);
                 string nameOfDataTable = "AltPVs";
                 string mylevelBlockType = "Alternatives";  // this level will always be the one above the lowest level
                 string altCounterTag = "AltCounter";
@@ -313,16 +313,16 @@ namespace LanleVio
                 ClsResult lr = new ClsResult();
                 double mypv = 0;
                 string myverbalvalue = "";
-                double xr = 0;
+                double ratingValue = 0;
                 for (int i = 0; i < LstResults.Count; i++)
                 {
                     ClsResult result = LstResults[i];
                     DataRow dr = dtPVs.NewRow();
                     // Row i + 1 skips the header row of dtAltRatings, so ratings must be in the
                     // same order as LstResults.
-                    DataRow lrr = dtAltRatings.Rows[i + 1];
-                    dr[mylevelBlockType] = lrr[lr.TagAltName];
-                    dr[result.TagAltCounter] = lrr[lr.TagAltCounter];
+                    DataRow ratingsRow = dtAltRatings.Rows[i + 1];
+                    dr[mylevelBlockType] = ratingsRow[lr.TagAltName];
+                    dr[result.TagAltCounter] = ratingsRow[lr.TagAltCounter];
                     dr["HBlockID"] = result.HbLockId;
                     for (int j = 0; j < mylevelsBlocks.Count; j++)
                     {
@@ -332,37 +332,37 @@ namespace LanleVio
                         // The scale type comes from the nearest non-phantom ancestor, because
                         // phantom blocks carry no ratings view of their own.
                         ScalesType myscaleType = ancestor.RatingsViewsCollection().PrimaryRatingsView(ancestor.RatingsType).ScaleType;
-                        clsScale dummyScale = new clsScale();
+                        clsScale ratingScale = new clsScale();
                         if (myscaleType == ScalesType.eST_Verbal)
                         {
                             // Unrated cells get the average PV instead of being converted, so a
                             // missing rating neither rewards nor penalizes the alternative.
-                            if (Convert.ToString(lrr[j + 2]) == gCONST.WEIGHT_VERBAL_UNRATED)
+                            if (Convert.ToString(ratingsRow[j + 2]) == gCONST.WEIGHT_VERBAL_UNRATED)
                             {
                                 mypv = gCONST.PV_AVG;
                             }
                             else
                             {
-                                myverbalvalue = Convert.ToString(lrr[j + 2]);
-                                xr = 0;
-                                dummyScale = scales.GetScale(myscaleType, ancestor.ScaleIndexVerbal); // not really needed in this case.
-                                mypv = llc.CalcPV(dummyScale, xr, myverbalvalue);
+                                myverbalvalue = Convert.ToString(ratingsRow[j + 2]);
+                                ratingValue = 0;
+                                ratingScale = scales.GetScale(myscaleType, ancestor.ScaleIndexVerbal); // not really needed in this case.
+                                mypv = llc.CalcPV(ratingScale, ratingValue, myverbalvalue);
                             }
 
                         }
                         else
                         {
-                            xr = Convert.ToDouble(lrr[j + 2], CultureInfo.InvariantCulture);
-                            if (xr == gCONST.WEIGHT_DBL_UNRATED)
+                            ratingValue = Convert.ToDouble(ratingsRow[j + 2], CultureInfo.InvariantCulture);
+                            if (ratingValue == gCONST.WEIGHT_DBL_UNRATED)
                             {
                                 mypv = gCONST.PV_AVG;
                             }
                             else
                             {
                                 myverbalvalue = "";
-                                xr = Convert.ToDouble(lrr[j + 2], CultureInfo.InvariantCulture);
-                                dummyScale = scales.GetScale(myscaleType, ancestor.ScaleIndexNumeric);
-                                mypv = llc.CalcPV(dummyScale, xr, myverbalvalue);
+                                ratingValue = Convert.ToDouble(ratingsRow[j + 2], CultureInfo.InvariantCulture);
+                                ratingScale = scales.GetScale(myscaleType, ancestor.ScaleIndexNumeric);
+                                mypv = llc.CalcPV(ratingScale, ratingValue, myverbalvalue);
                             }
                         }
                         dr[j + 2] = mypv;
@@ -466,15 +466,15 @@ namespace LanleVio
                 string mylevelBlockType;
 
                 int collevel = calcParms.ContributionsLevelIndex; // The level of weights from which names should be taken.
-                bool arelevels = true;
-                List<ClsHBlock> collevelBlocks = hblocks.GetList_BlocksInLevel(hierarchy, collevel, arelevels, false);
+                bool replacePhantomWithAncestorName = true;
+                List<ClsHBlock> collevelBlocks = hblocks.GetList_BlocksInLevel(hierarchy, collevel, replacePhantomWithAncestorName, false);
 
-                bool columnIsValid = true;
+                bool useMiniAWs = true;
                 int bottomLLIndex = hierarchy.LevelCount - 1; // defines the index of lowest level objects.
                 int mylevel = bottomLLIndex - 1; // defines the index of the lowest line above the lowest-level object.
-                bool skipphantoms = false; // skipphantoms is defined so that it is always false in this method.
+                bool butNoCarets = false; // butNoCarets is always false in this method.
 
-                List <ClsHBlock> miniBlocks = hblocks.GetList_BlocksInLevel(hierarchy, mylevel, arelevels, skipphantoms);
+                List <ClsHBlock> miniBlocks = hblocks.GetList_BlocksInLevel(hierarchy, mylevel, replacePhantomWithAncestorName, butNoCarets);
                 string nameOfDataTable = "dtMiniAWs";
                 mylevelBlockType = "LevelBlocks";
                 DtMiniAWs = prv_ConfigureTableColsFromList(miniBlocks, nameOfDataTable, mylevelBlockType, typeof(double), "");
@@ -486,7 +486,7 @@ namespace LanleVio
                     // Recalculating from each column-level block fills MiniAccWeight on the mini
                     // blocks with weights relative to that block. They are copied straight away,
                     // because the next iteration overwrites them.
-                    if (!hblocks.RecalculateAccumulatedWeights(hierarchy, columnIsValid, xhb.HbLockId))
+                    if (!hblocks.RecalculateAccumulatedWeights(hierarchy, useMiniAWs, xhb.HbLockId))
                     {
                         Error = hblocks.Error;
                         return false;
@@ -597,15 +597,15 @@ namespace LanleVio
                 string mylevelBlockType;
 
                 int collevel = calcParms.ContributionsLevelIndex; // The level of weights from which names should be taken.
-                bool arelevels = true;
-                List<ClsHBlock> collevelBlocks = hblocks.GetList_BlocksInLevel(hierarchy, collevel, arelevels, false);
+                bool replacePhantomWithAncestorName = true;
+                List<ClsHBlock> collevelBlocks = hblocks.GetList_BlocksInLevel(hierarchy, collevel, replacePhantomWithAncestorName, false);
 
-                bool columnIsValid = true;
+                bool useMiniAWs = true;
                 int bottomLLIndex = hierarchy.LevelCount - 1; // defines the index of lowest level objects.
                 int mylevel = bottomLLIndex - 1; // defines the index of the lowest line above the lowest-level object.
-                bool skipphantoms = false; // skipphantoms is defined so that it is always false in this method.
+                bool butNoCarets = false; // butNoCarets is always false in this method.
  
-                List<ClsHBlock> miniBlocks = hblocks.GetList_BlocksInLevel(hierarchy, mylevel, arelevels, skipphantoms);
+                List<ClsHBlock> miniBlocks = hblocks.GetList_BlocksInLevel(hierarchy, mylevel, replacePhantomWithAncestorName, butNoCarets);
                 string nameOfDataTable = "dtMiniAWs";
                 mylevelBlockType = "LevelBlocks";
                 DtMiniAWs = prv_ConfigureTableColsFromList(miniBlocks, nameOfDataTable, mylevelBlockType, typeof(double), "");
@@ -616,7 +616,7 @@ namespace LanleVio
                 DataTable dtMyPVs;
                 foreach (ClsHBlock xhb in collevelBlocks)
                 {
-                    if (!hblocks.RecalculateAccumulatedWeights(hierarchy, columnIsValid, xhb.HbLockId))
+                    if (!hblocks.RecalculateAccumulatedWeights(hierarchy, useMiniAWs, xhb.HbLockId))
                     {
                         Error = hblocks.Error;
                         return false;
@@ -739,7 +739,7 @@ namespace LanleVio
                 // The descending sort puts rank 1 at index 0. An out-of-range rank falls back to
                 // 1. An empty LstResults throws here before the loaded check and ends in the outer
                 // catch.
-                int itop = sortedResults[altRank-1].AltCounter;// assumes list is sorted correctly!
+                int topAltCounter = sortedResults[altRank-1].AltCounter;// assumes list is sorted correctly!
 
                 if (!AreAlternativesLoaded)
                 {
@@ -780,8 +780,8 @@ namespace LanleVio
                 Console.WriteLine("Starting Calculate_SensitivityToWeights...");
 
                 //cycle through lowest-level criteria and their subcriteria:
-                List<ClsHBlock> lowestLLCriteria = hblocks.GetList_AllCriteria(-1, hierarchy, true).Where(x => x.HbLockCell.Level < hierarchy.LevelCount - 2 && x.ChildCount > 1).ToList();
-                foreach (ClsHBlock criterion in lowestLLCriteria)
+                List<ClsHBlock> parentCriteria = hblocks.GetList_AllCriteria(-1, hierarchy, true).Where(x => x.HbLockCell.Level < hierarchy.LevelCount - 2 && x.ChildCount > 1).ToList();
+                foreach (ClsHBlock criterion in parentCriteria)
                 {
                     clsScale myscale = scales.GetScale(ScalesType.eST_Numeric, criterion.ScaleIndexNumeric);
 
@@ -881,15 +881,15 @@ namespace LanleVio
                                         // are searched for llcrit.HBIndex to find which column
                                         // holds this criterion's PV.
                                         DataRow drpvs0 = DtPVs.Rows[0];
-                                        int ilk = gCONST.NOT_FOUND_INT;
+                                        int pvColumn = gCONST.NOT_FOUND_INT;
                                         double pv;
                                         for (int i=0; i< DtPVs.Columns.Count; i++)
                                         {
-                                            int ii;
-                                            int.TryParse(drpvs0[i].ToString(), out ii);
-                                            if ( ii == llcrit.HBIndex)
+                                            int headerHBIndex;
+                                            int.TryParse(drpvs0[i].ToString(), out headerHBIndex);
+                                            if ( headerHBIndex == llcrit.HBIndex)
                                             {
-                                                ilk = i;
+                                                pvColumn = i;
                                                 break;
                                             } 
                                         }
@@ -899,9 +899,9 @@ namespace LanleVio
                                             Console.WriteLine("       Model weight for i={0} and LLindex {1} [{3}] = {2}.", minmax, llcrit.LLIndex, Math.Round(weight, 3), llcrit.LCName.Trim());
                                         }
                                         
-                                        // If no header cell matched, ilk stays NOT_FOUND_INT and
+                                        // If no header cell matched, pvColumn stays NOT_FOUND_INT and
                                         // the indexer throws. The inner catch reports this.
-                                        double.TryParse(drowpvs[ilk].ToString(), out pv);
+                                        double.TryParse(drowpvs[pvColumn].ToString(), out pv);
                                         mydecScore = mydecScore + (weight * pv);
                                     }
                                     // AltCounter is used as the array index, so counters must run
@@ -918,7 +918,7 @@ namespace LanleVio
 
                         } // end for minmax 
                         // Find the intersection.
-                        // Create model for curves based on the decision scores for the itop result and other results at min and max weight values:
+                        // Create model for curves based on the decision scores for the alternative at the requested rank and other results at min and max weight values:
                         ColCurves curves = new ColCurves();
                         for (int lr = 0; lr < LstResults.Count; lr++)
                         {
@@ -928,7 +928,7 @@ namespace LanleVio
                             ClsCurve curve = new ClsCurve(lr, xmin, pvstar[0, lr], xmax, pvstar[1, lr]);
                             curves.Add(lr, curve);
                         }
-                        Dictionary<int, PointD> intersections = curves.IntersectManyLines(itop);
+                        Dictionary<int, PointD> intersections = curves.IntersectManyLines(topAltCounter);
                         Dictionary<int, double> deltaPvs = new Dictionary<int, double>();
                         double deltaPv = 0;
                         // Hold all the top candidates for corner condition:
@@ -956,7 +956,7 @@ namespace LanleVio
                         // which needs at least two alternatives.
                         mydeltaPvs.Sort((x, y) => x.Value.CompareTo(y.Value));
                         int iAltUsurper = mydeltaPvs[0].Key;
-                        if(iAltUsurper == itop)
+                        if(iAltUsurper == topAltCounter)
                         {
                             iAltUsurper = mydeltaPvs[1].Key;
                         }
