@@ -58,7 +58,7 @@ public static class ScalesCsvImporter
 
         int critCol = Col("lowest criterion name", "criterion", "criterion name", "name of criterion", "attribute");
         if (critCol < 0) critCol = 0;   // whatever the sheet was derived from, the first column is the criterion
-        int croutCol = Col("lowest criterion xid", "criterion xid", "xid");
+        int xidCol = Col("lowest criterion xid", "criterion xid", "xid");
         int nameCol = Col("name", "scale name", "scale");
         int unitsCol = Col("units", "unit");
         int slopeCol = Col("slope", "direction");
@@ -96,41 +96,41 @@ public static class ScalesCsvImporter
         {
             var row = rows[r];
             string critStr = Get(row, critCol).Trim();
-            string croutStr = croutCol >= 0 ? Get(row, croutCol).Trim() : "";
+            string xidStr = xidCol >= 0 ? Get(row, xidCol).Trim() : "";
             // Rows with neither criterion nor XID are ignored and not counted as skipped.
-            if (critStr.Length == 0 && croutStr.Length == 0) continue;
+            if (critStr.Length == 0 && xidStr.Length == 0) continue;
 
             // criterion: the lowest-level XID when it exists, otherwise the sheet's criterion Name
             ValnevikHBlock? leaf;
             // An XID with no match falls back to the name instead of skipping the row.
-            if (croutStr.Length > 0 && byXid.TryGetValue(croutStr, out var hit)) leaf = hit;
+            if (xidStr.Length > 0 && byXid.TryGetValue(xidStr, out var hit)) leaf = hit;
             else leaf = critStr.Length > 0 ? byName.GetValueOrDefault(critStr) : null;
             // Unmatched rows are only counted; no warning text is added for them.
             if (leaf is null) { skipped++; continue; }
 
             bool hasScale = false;
             ValnevikNumericScale? existing = null;
-            int ex = -1;
+            int existingIndex = -1;
             if (leaf.ScaleType == "Numeric" && leaf.ScaleIndex is int si && scalesByIndex.TryGetValue(si, out var found))
             {
                 hasScale = true;
                 existing = found;
-                ex = si;
+                existingIndex = si;
             }
 
             // parse the row's bounds up front; blank or unparseable ⇒ no range change
-            double aw = 0, ab = 0;
+            double rowMin = 0, rowMax = 0;
             // Equal Min and Max count as no range, as do blank or unparseable cells. If Min fails
-            // to parse, Max is never read and ab stays 0.
-            bool rangeChanged = hasRange && TryNum(Get(row, minCol), out aw) && TryNum(Get(row, maxCol), out ab) && aw != ab;
+            // to parse, Max is never read and rowMax stays 0.
+            bool rangeChanged = hasRange && TryNum(Get(row, minCol), out rowMin) && TryNum(Get(row, maxCol), out rowMax) && rowMin != rowMax;
             // An existing scale is left alone unless this row has a usable range, so a name, units
             // or slope given on that row are dropped too. New scales go on with the default 0–100.
             if (!rangeChanged && hasScale) { skipped++; continue; }   // existing scale with no range on this row
 
             // Min and Max may come in either order; the slope alone decides which end is best. For
             // example, Min 80, Max 20 with slope −1 gives worst 80 and best 20.
-            double lo = rangeChanged ? Math.Min(aw, ab) : 0;
-            double hi = rangeChanged ? Math.Max(aw, ab) : 100;
+            double lo = rangeChanged ? Math.Min(rowMin, rowMax) : 0;
+            double hi = rangeChanged ? Math.Max(rowMin, rowMax) : 100;
             // direction: the row's own slope, else the scale's, else +1 for a brand-new scale
             double direction = slopeCol >= 0 && TryNum(Get(row, slopeCol), out double dv) ? dv
                              : hasScale ? (existing!.BestValue >= existing.WorstValue ? +1 : -1)
@@ -160,10 +160,10 @@ public static class ScalesCsvImporter
                 double posBest = direction >= 0 ? hi : lo;
                 // Each repeat row still adds its own update, and Apply runs them in order, so the
                 // last row's values end up on the scale.
-                if (!setIndices.Add(ex)) warnings.Add($"Scale {ex} was set by more than one row — the last row wins.");
+                if (!setIndices.Add(existingIndex)) warnings.Add($"Scale {existingIndex} was set by more than one row — the last row wins.");
                 if (rangeChanged && tightens && !keepWiderBounds)
                     offRangeWarnings.Add($"\"{leaf.Name}\": new range {lo}–{hi} is tighter than the current {oldLo}–{oldHi} — existing off-range ratings may not fit.");
-                updates.Add(new(ex, leaf.Name, newName, newUnits, posBest, posWorst, existing.BestValue, existing.WorstValue, rangeChanged && tightens && !keepWiderBounds, false, LeafBlockId: leaf.Id));
+                updates.Add(new(existingIndex, leaf.Name, newName, newUnits, posBest, posWorst, existing.BestValue, existing.WorstValue, rangeChanged && tightens && !keepWiderBounds, false, LeafBlockId: leaf.Id));
                 changed++;
             }
             else if (!newLeaves.Add(leaf.Id))
