@@ -34,7 +34,6 @@ namespace LanleVio
             var Cnt = 0;
             try
             {
-                var hin_LLCriteria = new clsLLCriterion();
                 // The declared count is parsed and logged only; the loop below iterates the nodes
                 // actually found, so a mismatch is not detected.
                 var varLLCsCnt = int.Parse(xmlLLCriteriaNode.SelectSingleNode(xmltag_colLLCriteria_LLCriteriaCount).InnerText);
@@ -166,13 +165,13 @@ namespace LanleVio
         {
             error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercNoError);
 
-            var hin_EmptyLCs = prvListLLCriteria.Where(x => x.AltCount > 0).ToList();
+            var hin_LCsWithAlts = prvListLLCriteria.Where(x => x.AltCount > 0).ToList();
 
-            var hin_FilledLLCs = new List<clsLLCriterion>();
-            if (hin_EmptyLCs != null)
-                hin_FilledLLCs.AddRange(hin_EmptyLCs.OrderBy(x => x.LLIndex));
+            var hin_SortedLLCs = new List<clsLLCriterion>();
+            if (hin_LCsWithAlts != null)
+                hin_SortedLLCs.AddRange(hin_LCsWithAlts.OrderBy(x => x.LLIndex));
 
-            return hin_FilledLLCs;
+            return hin_SortedLLCs;
         }
 
         /// <summary>
