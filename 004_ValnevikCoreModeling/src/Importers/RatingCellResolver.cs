@@ -50,10 +50,9 @@ public static class RatingCellResolver
                 if (v < lo || v > hi) warnings.Add($"\"{leaf.Name}\": \"{v}\" clipped to scale range {lo}–{hi}.");
                 v = Math.Clamp(v, lo, hi);
             }
-            // SetValue is the value-function result; RawValue keeps the number itself.
-            double SetValue = ValueFunctionEvaluator.Evaluate(leaf.ValueFunction, ns.BestValue, ns.WorstValue, v);
-            double RawValue = v;
-            return new ValnevikAlternativeRating(leaf.Id, altId, SetValue, RawValue, unc);
+            // PVector is the value-function result; RawWeight keeps the number itself.
+            double pVector = ValueFunctionEvaluator.Evaluate(leaf.ValueFunction, ns.BestValue, ns.WorstValue, v);
+            return new ValnevikAlternativeRating(leaf.Id, altId, pVector, v, unc);
         }
         if (leaf.ScaleType == "Verbal" && leaf.ScaleIndex is int vi && verbalScales.TryGetValue(vi, out var vs))
         {
@@ -62,13 +61,13 @@ public static class RatingCellResolver
                 if (string.Equals(vs.Items[i], raw, StringComparison.OrdinalIgnoreCase)) { pos = i; break; }
             if (pos >= 0)
             {
-                // With 5 items, position 2 gives SetValue 0.5 and RawValue 2. A single-item scale
+                // With 5 items, position 2 gives PVector 0.5 and RawWeight 2. A single-item scale
                 // always scores 0.
-                int pg = vs.Items.Length;
-                double veNorm = pos;                              //  0..pg-1
-                double ev     = pg > 1 ? (double)pos / (pg - 1) : 0; // 0..1
+                int itemCount = vs.Items.Length;
+                double position   = pos;                                             //  0..itemCount-1
+                double normalized = itemCount > 1 ? (double)pos / (itemCount - 1) : 0; // 0..1
                 if (!verbalOrientationNoted) { warnings.Add("Verbal values mapped by scale position (assumed ordered worst→best). Reverse the scale's items if a label scored the wrong direction."); verbalOrientationNoted = true; }
-                return new ValnevikAlternativeRating(leaf.Id, altId, PVector: ev, RawWeight: veNorm, unc);
+                return new ValnevikAlternativeRating(leaf.Id, altId, PVector: normalized, RawWeight: position, unc);
             }
             // A numeric verbal cell is clamped to [0,1] without a warning.
             if (TryNum(raw, out double raw2)) { var c2 = Math.Clamp(raw2, 0, 1); return new ValnevikAlternativeRating(leaf.Id, altId, c2, c2, unc); }
