@@ -274,10 +274,8 @@ public class EMDSNetWeaverBatchProcessor
     {
         if (fInputStatsTable != null && fInputStats != null)
         {
-            // In the input stats table, "Column Name" receives the column name and "topic"
-            // receives the topic name, even though the local variable names are swapped.
-            var topicColumn = GetColumn(fInputStatsTable, "Column Name", "String");
-            var columnColumn = GetColumn(fInputStatsTable, "topic", "String");
+            var columnColumn = GetColumn(fInputStatsTable, "Column Name", "String");
+            var topicColumn = GetColumn(fInputStatsTable, "topic", "String");
             var minColumn = GetColumn(fInputStatsTable, "min", "Double");
             var maxColumn = GetColumn(fInputStatsTable, "max", "Double");
             var meanColumn = GetColumn(fInputStatsTable, "mean", "Double");
@@ -294,8 +292,8 @@ public class EMDSNetWeaverBatchProcessor
                 }
 
                 var row = fInputStatsTable.NewRow();
-                row[topicColumn] = fInputParameters[iInput].ColumnName;
-                row[columnColumn] = fInputTopicsList[0][iInput].GetName();
+                row[columnColumn] = fInputParameters[iInput].ColumnName;
+                row[topicColumn] = fInputTopicsList[0][iInput].GetName();
                 row[minColumn] = topicStats.Min;
                 row[maxColumn] = topicStats.Max;
                 row[meanColumn] = topicStats.Average;
@@ -493,14 +491,14 @@ public class EMDSNetWeaverBatchProcessor
 
             if (dqRow != null)
             {
-                dd = outputNode.DataQuality;
+                var dq = outputNode.DataQuality;
                 lock (fOutputDQTable)
                 {
-                    dqRow[fOutputDQColumnIndex[i]] = dd;
+                    dqRow[fOutputDQColumnIndex[i]] = dq;
                 }
 
                 if (fOutputStatsTable != null)
-                    outputStats[i].DQ.Accumulate(dd, weight);
+                    outputStats[i].DQ.Accumulate(dq, weight);
             }
         }
 
