@@ -86,7 +86,7 @@ public static class DecisionAnalyzer
         var leaves = new List<ValnevikHBlock>();
         var leafSeen = new HashSet<int>();
 
-        void Bdv(ValnevikHBlock b, double weight)
+        void AccumulateWeight(ValnevikHBlock b, double weight)
         {
             // A block reached through several parents (a shared sub-tree) accumulates the weight
             // of every path, so its global weight is the sum over all paths rather than the last
@@ -113,7 +113,7 @@ public static class DecisionAnalyzer
                     double pv = edgeOverride is not null && edgeOverride.TryGetValue(c.ChildBlockId, out double w)
                         ? w
                         : c.PVector;
-                    Bdv(child, weight * pv);
+                    AccumulateWeight(child, weight * pv);
                 }
             }
         }
@@ -121,7 +121,7 @@ public static class DecisionAnalyzer
         // Every level-0 block is treated as a root with weight 1, so several roots add up to a
         // total weight above 1.
         foreach (ValnevikHBlock r in model.Blocks.Where(b => b.Level == 0))
-            Bdv(r, 1.0);
+            AccumulateWeight(r, 1.0);
 
         // Leaves come out in traversal order, so they are sorted by level and then name to give
         // the same order in the result and in each option's contributions.
