@@ -415,7 +415,7 @@ public class EMDSNetWeaverBatchProcessor
                             ProcessRow(threadToProcess, rowToProcess);
                             // Progress may go down briefly because rows finish out of order. For
                             // example, with 200 rows, finishing row 49 reports 25.
-                            fEngine.Progress = Convert.ToInt32((rowToProcess + 1) * 100 / inputRows);
+                            fEngine.Progress = (rowToProcess + 1) * 100 / inputRows;
                         }
 
                         // The last work item to finish signals the wait; an empty input table
@@ -432,7 +432,7 @@ public class EMDSNetWeaverBatchProcessor
             {
                 ProcessRow(0, i);
                 // With zero rows the loop never runs, so there is no division by zero.
-                fEngine.Progress = Convert.ToInt32(100 * (i + 1) / nInputRows);
+                fEngine.Progress = 100 * (i + 1) / nInputRows;
             }
         }
     }
