@@ -581,8 +581,8 @@ namespace LanleVio
             };
             dtLevels.Columns.AddRange(dataColumns);
 
-            var ddd = g_Levels.GetList();
-            foreach (var theLevel in ddd)
+            var levels = g_Levels.GetList();
+            foreach (var theLevel in levels)
             {
                 var thisrow = dtLevels.NewRow();
                 thisrow["Name"] = theLevel.Name;
@@ -664,19 +664,18 @@ namespace LanleVio
                 thisrow["PrimaryScaleName"] = name;
 
                 var details = string.Empty;
-                var e = scale;
                 // Numeric scales are shown as their range, for example "[0 - 100]". Invariant
                 // culture keeps the decimal point independent of the machine locale.
-                if (e?.ScaleType == ScalesType.eST_Numeric)
+                if (scale?.ScaleType == ScalesType.eST_Numeric)
                 {
                     details =
-                        $"[{e.Min.ToString(CultureInfo.InvariantCulture)} - {e.Max.ToString(CultureInfo.InvariantCulture)}]";
+                        $"[{scale.Min.ToString(CultureInfo.InvariantCulture)} - {scale.Max.ToString(CultureInfo.InvariantCulture)}]";
                 }
-                else if (e?.ScaleType == ScalesType.eST_Verbal)
+                else if (scale?.ScaleType == ScalesType.eST_Verbal)
                 {
                     // Verbal items are joined with "|", and the trailing separator is removed.
                     // Items Low, Med and High give "Low|Med|High".
-                    foreach (var t in e.ScaleItems) details = details + t.Item + "|";
+                    foreach (var t in scale.ScaleItems) details = details + t.Item + "|";
                     details = details.Substring(0, details.Length - 1);
                 }
 
@@ -766,15 +765,14 @@ namespace LanleVio
                             name = g_Scales.error.ErrorNumber != 0 ? "Not Found" : scale.Name;
                             thisrow["PrimaryScaleName"] = name;
 
-                            var e = scale;
-                            if (e.ScaleType == ScalesType.eST_Numeric)
+                            if (scale.ScaleType == ScalesType.eST_Numeric)
                             {
                                 details =
-                                    $"[{e.Min.ToString(CultureInfo.InvariantCulture)} - {e.Max.ToString(CultureInfo.InvariantCulture)}]";
+                                    $"[{scale.Min.ToString(CultureInfo.InvariantCulture)} - {scale.Max.ToString(CultureInfo.InvariantCulture)}]";
                             }
-                            else if (e.ScaleType == ScalesType.eST_Verbal)
+                            else if (scale.ScaleType == ScalesType.eST_Verbal)
                             {
-                                foreach (var t in e.ScaleItems) details = details + t.Item + "|";
+                                foreach (var t in scale.ScaleItems) details = details + t.Item + "|";
                                 details = details.Substring(0, details.Length - 1);
                             }
                         }
@@ -1001,12 +999,12 @@ namespace LanleVio
         /// </summary>
         public DataTable RetrieveLLCriteria()
         {
-            var mtntermal = new DataTable("LLCriteria");
+            var llCriteriaTable = new DataTable("LLCriteria");
             if (!IsModelLoaded)
             {
                 const string MethodName = "RetrieveAltRawRatings";
                 error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercModelNotloadedS1, MethodName);
-                return mtntermal;
+                return llCriteriaTable;
             }
 
             error = new EMDSErrorInfo();
@@ -1036,11 +1034,11 @@ namespace LanleVio
                     new DataColumn("ScaleDetails", typeof(string))
                 };
 
-                mtntermal.Columns.AddRange(dtColumns);
+                llCriteriaTable.Columns.AddRange(dtColumns);
                 var thelist = g_LLCriteria.GetList_LowestLevelCriteria();
                 foreach (var thisCrit in thelist)
                 {
-                    var thisrow = mtntermal.NewRow();
+                    var thisrow = llCriteriaTable.NewRow();
                     thisrow[thisLLCriterion.xmltag_LLIndex] = thisCrit.LLIndex;
                     thisrow[thisLLCriterion.xmltag_LCName] = thisCrit.LCName;
                     thisrow[thisLLCriterion.xmltag_HBIndex] = thisCrit.HBIndex;
@@ -1069,30 +1067,29 @@ namespace LanleVio
                     thisrow["PrimaryScaleName"] = name;
 
                     var details = string.Empty;
-                    var e = scale;
-                    if (e.ScaleType == ScalesType.eST_Numeric)
+                    if (scale.ScaleType == ScalesType.eST_Numeric)
                     {
                         details =
-                            $"[{e.Min.ToString(CultureInfo.InvariantCulture)} - {e.Max.ToString(CultureInfo.InvariantCulture)}]";
+                            $"[{scale.Min.ToString(CultureInfo.InvariantCulture)} - {scale.Max.ToString(CultureInfo.InvariantCulture)}]";
                     }
-                    else if (e.ScaleType == ScalesType.eST_Verbal)
+                    else if (scale.ScaleType == ScalesType.eST_Verbal)
                     {
-                        foreach (var t in e.ScaleItems) details = details + t.Item + "|";
+                        foreach (var t in scale.ScaleItems) details = details + t.Item + "|";
                         details = details.Substring(0, details.Length - 1);
                     }
 
                     thisrow["ScaleDetails"] = details;
 
 
-                    mtntermal.Rows.Add(thisrow);
+                    llCriteriaTable.Rows.Add(thisrow);
                 }
 
-                return mtntermal;
+                return llCriteriaTable;
             }
             catch (Exception ex1)
             {
                 error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercMethodFailedEx, ex1);
-                return mtntermal;
+                return llCriteriaTable;
             }
         }
 
@@ -1455,24 +1452,24 @@ namespace LanleVio
                             $"There is no column in the supplied alternatives data table corresponding to the input for Lowest criterion {missingHblockName}.  According to the Mapping Table, the DB field should be {fieldname}./n";
                 }
 
-                var thisHBColumnCount = 0;
-                var thisKeyCounn = 0;
+                var displayColumnCount = 0;
+                var keyColumnCount = 0;
                 var thisDbFieldDisplay = g_MappingTable.DbFieldDisplay;
                 var thisDbFieldKey = g_MappingTable.DbFieldKey;
                 foreach (DataColumn thisCol2 in InputDataTable.Columns)
                 {
                     var thiscolumnname = thisCol2.ColumnName;
                     if (thiscolumnname.Equals(thisDbFieldDisplay, StringComparison.CurrentCultureIgnoreCase))
-                        thisHBColumnCount++;
+                        displayColumnCount++;
                     if (thiscolumnname.Equals(thisDbFieldKey, StringComparison.CurrentCultureIgnoreCase))
-                        thisKeyCounn++;
+                        keyColumnCount++;
                 }
 
                 // Both the display column and the key column must be present at least once.
-                if (thisHBColumnCount == 0)
+                if (displayColumnCount == 0)
                     stMessage = stMessage + "The display field is missing.  According to the Mapping Table is should be " +
                                 thisDbFieldDisplay + "./n";
-                if (thisKeyCounn == 0)
+                if (keyColumnCount == 0)
                     stMessage = stMessage + "The Key field is missing.  According to the Mapping Table is should be " +
                                 thisDbFieldKey + "./n";
 
@@ -1590,18 +1587,18 @@ namespace LanleVio
                 // This walks DtPVs and DtContributions in step while their HBlockIDs match. On a
                 // mismatch it falls back to a full scan of DtContributions. A DtPVs row without an
                 // HBlockID advances the contributions cursor without writing a score.
-                var rowtomdofy = 0;
+                var contributionsRowIndex = 0;
                 foreach (DataRow dr in g_XResults.DtPVs.Rows)
                 {
                     if (!(dr["HBlockID"] is DBNull))
                     {
                         if (Convert.ToInt32(dr["HBlockID"], CultureInfo.InvariantCulture) ==
-                            Convert.ToInt32(g_XResults.DtContributions.Rows[rowtomdofy]["HBlockID"],
+                            Convert.ToInt32(g_XResults.DtContributions.Rows[contributionsRowIndex]["HBlockID"],
                                 CultureInfo.InvariantCulture))
                         {
                             dr["PriorityScores"] =
-                                g_XResults.DtContributions.Rows[rowtomdofy]["DecisionScore"];
-                            rowtomdofy++;
+                                g_XResults.DtContributions.Rows[contributionsRowIndex]["DecisionScore"];
+                            contributionsRowIndex++;
                         }
                         else
                         {
@@ -1615,7 +1612,7 @@ namespace LanleVio
                     }
                     else
                     {
-                        rowtomdofy++;
+                        contributionsRowIndex++;
                     }
                 }
 
@@ -1768,17 +1765,17 @@ namespace LanleVio
                     g_XResults.DtPVs.Columns.Add(new DataColumn("PriorityScores", Type.GetType("System.Double")));
                 }
 
-                var rowtomdofy = 0;
+                var contributionsRowIndex = 0;
                 foreach (DataRow dr in g_XResults.DtPVs.Rows)
                 {
                     if (!(dr["HBlockID"] is DBNull))
                     {
                         if (Convert.ToInt32(dr["HBlockID"], CultureInfo.InvariantCulture) ==
-                            Convert.ToInt32(g_XResults.DtContributions.Rows[rowtomdofy]["HBlockID"], CultureInfo.InvariantCulture))
+                            Convert.ToInt32(g_XResults.DtContributions.Rows[contributionsRowIndex]["HBlockID"], CultureInfo.InvariantCulture))
                         {
                             dr["PriorityScores"] =
-                                g_XResults.DtContributions.Rows[rowtomdofy]["DecisionScore"];
-                            rowtomdofy++;
+                                g_XResults.DtContributions.Rows[contributionsRowIndex]["DecisionScore"];
+                            contributionsRowIndex++;
                         }
                         else
                         {
@@ -1791,7 +1788,7 @@ namespace LanleVio
                     }
                     else
                     {
-                        rowtomdofy++;
+                        contributionsRowIndex++;
                     }
                 }
 
@@ -1917,7 +1914,7 @@ namespace LanleVio
 
                 error = new EMDSErrorInfo();
 
-                var theResults = new ColResults();
+                ColResults theResults;
                 string resulttype;
                 if (g_CalParamaters.UseExternalAlternatives)
                 {
@@ -1969,7 +1966,7 @@ namespace LanleVio
             }
 
             error = new EMDSErrorInfo();
-            var theResults = new ColResults();
+            ColResults theResults;
             var resulttype = string.Empty;
             if (g_CalParamaters.UseExternalAlternatives)
             {
@@ -2074,7 +2071,7 @@ namespace LanleVio
             error = new EMDSErrorInfo();
             var
                 stMessage = string.Empty; // confirm first block is low cirtierion -- o.w. check level
-            var firstLowestCriterionHBlocked = g_HBlocks.GetList_LowestCriteria()[0].HbLockId;
+            var firstLowestCriterionHBlockId = g_HBlocks.GetList_LowestCriteria()[0].HbLockId;
             try
             {
                 if (!g_HBlocks.GetCriterion(ReferenceLCriterionHBLockID).IsLowestCriterion)
@@ -2090,7 +2087,7 @@ namespace LanleVio
 
             if (stMessage != string.Empty)
             {
-                ReferenceLCriterionHBLockID = firstLowestCriterionHBlocked;
+                ReferenceLCriterionHBLockID = firstLowestCriterionHBlockId;
                 error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercMethodInvalidparamsS3,
                     "RetrieveContributions", stMessage, "Parameters have been set to defaults.");
             }
@@ -2168,11 +2165,11 @@ namespace LanleVio
             var dtConfigured = new DataTable(NameofTable);
             try
             {
-                var macounter = new[]
+                var leadingColumns = new[]
                 {
                     new DataColumn(RowsName, typeof(string)), new DataColumn(nameCol2Use, typeof(int))
                 };
-                dtConfigured.Columns.AddRange(macounter);
+                dtConfigured.Columns.AddRange(leadingColumns);
                 foreach (var thisBlock2 in ColList)
                 {
                     var colname = thisBlock2.Name;
