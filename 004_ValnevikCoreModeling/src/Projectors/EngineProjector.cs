@@ -46,14 +46,14 @@ public sealed class EngineProjector : IEngineProjector
                 $"Failed to load model into calculation engine: {engine.Error?.ErrorDescription}");
 
         // Names of the lowest-level criteria for this session.
-        var leafHBlockIds = ImmutableArray.ToImmutableArray(
+        var lowestCriteriaNames = ImmutableArray.ToImmutableArray(
             engine.RetrieveLowestCriteria()
                   .Rows.Cast<DataRow>()
                   .Select(r => r["Name"]?.ToString() ?? r[0]?.ToString() ?? "")
                   .Where(s => !string.IsNullOrWhiteSpace(s)));
 
         return Task.FromResult<EngineProjection>(
-            new EngineProjection(engine, model, leafHBlockIds));
+            new EngineProjection(engine, model, lowestCriteriaNames));
     }
 
     public Task<ValnevikCalculationResult> MapResultsAsync(
@@ -118,7 +118,6 @@ public sealed class EngineProjector : IEngineProjector
             // Fall through to the stored-score fallback below.
         }
 
-        await Task.CompletedTask;
         return FromStoredScores(model,
             "Showing the decision scores stored in the model. This model's alternatives are scored externally, so there are no live ratings for the engine to recompute — the stored values are the authored results and are expected here.");
     }
