@@ -34,28 +34,28 @@ namespace NetWeaver2.Engine
         {
             if (Ignore)
                 return -1;
-            double a1, a = -1;
+            double childDissatisfaction, dissatisfaction = -1;
             if (ItsBoss() != null)
-                a = ItsBoss().DataDissatisfaction();
+                dissatisfaction = ItsBoss().DataDissatisfaction();
             // Children are consulted only while the boss's own dissatisfaction is below 1.
-            if (a < 1)
+            if (dissatisfaction < 1)
             {
                 if (fChosenChild == null) 
-                    a1 = base.DataDissatisfaction();
+                    childDissatisfaction = base.DataDissatisfaction();
                 else
                 {
-                    int c1 = ArgCount();
+                    int defaultIndex = ArgCount();
                     // If the chosen child is the one just past the arguments, the base calculation
                     // is used.
-                    if (c1 < ChildrenCount() && fChildren[c1] == fChosenChild) 
-                        a1 = base.DataDissatisfaction();
+                    if (defaultIndex < ChildrenCount() && fChildren[defaultIndex] == fChosenChild) 
+                        childDissatisfaction = base.DataDissatisfaction();
                     else 
-                        a1 = fChosenChild.DataDissatisfaction();
+                        childDissatisfaction = fChosenChild.DataDissatisfaction();
                 }
-                if (a1 > a)
-                    a = a1;
+                if (childDissatisfaction > dissatisfaction)
+                    dissatisfaction = childDissatisfaction;
             }
-            return a;
+            return dissatisfaction;
         }
 
         public override double Evaluate()
@@ -76,10 +76,10 @@ namespace NetWeaver2.Engine
 
                     if ( fChildren != null ) 
 				    {
-					    int c1, c = GetBestArg(out double fQ);
+					    int c1, c = GetBestArg(out double bestArgValue);
 
-					    // A best argument with quality below 1 counts as no choice.
-					    if (fQ < 1)
+					    // A best argument whose value is below 1 counts as no choice.
+					    if (bestArgValue < 1)
 						    c = -1;
 
 					    int n = ChildrenCount();
@@ -100,7 +100,7 @@ namespace NetWeaver2.Engine
 					    }
 					    // With a weak or absent choice, children 0 to m are all evaluated, capped
 					    // at the child count.
-					    if ((fChosenChild == null) || (fQ < 1)) 
+					    if ((fChosenChild == null) || (bestArgValue < 1)) 
 					    {
 						    if (n > m + 1)
 							    n = m + 1;
