@@ -31,7 +31,7 @@ public static class HeadToHeadBreakdown
 
         double ContribAt(int altId, int blockId)
         {
-            if (!contribByAlt.TryGetValue(altId, out Dictionary<int, double> leaf))
+            if (!contribByAlt.TryGetValue(altId, out Dictionary<int, double> contributionsByBlock))
             {
                 return 0;
             }
@@ -39,7 +39,7 @@ public static class HeadToHeadBreakdown
             double sum = 0;
             foreach (int lid in LeafIdsUnder(byId, blockId))
             {
-                if (leaf.TryGetValue(lid, out double v))
+                if (contributionsByBlock.TryGetValue(lid, out double v))
                 {
                     sum += v;
                 }
@@ -106,7 +106,7 @@ public static class HeadToHeadBreakdown
         }
 
         int? cur = leafId;
-        var sawDepth = false;
+        var sawLevelBelow = false;
         while (cur.HasValue)
         {
             if (!parentOf.TryGetValue(cur.Value, out int pid))
@@ -119,14 +119,14 @@ public static class HeadToHeadBreakdown
             ValnevikHBlock p = byId[pid];
             if (p.Level == level + 1)
             {
-                sawDepth = true;
+                sawLevelBelow = true;
             }
 
             if (p.Level == level)
             {
                 // The first ancestor at the chart level decides; a level+1 ancestor seen on the
                 // way means it is not a skip.
-                return !sawDepth;
+                return !sawLevelBelow;
             }
 
             cur = pid;
