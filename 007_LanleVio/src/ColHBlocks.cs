@@ -86,7 +86,6 @@ namespace LanleVio
             int i = 0;
             try
             {
-                var newHbLock = new ClsHBlock();
                 // SelectSingleNode returns null when the count node is absent. Reading InnerText
                 // then throws into the catch below, and no blocks are loaded. The count is only
                 // reported; the loop below reads every HBlock node whatever the count says.
@@ -99,9 +98,9 @@ namespace LanleVio
 
                 // The XPath starts with "//", so it matches HBlock elements anywhere in the owning
                 // document, not only the children of this node.
-                foreach (XmlNode dr in xmlHBlocksNode.SelectNodes(XmltagColHBlocksHBlocksTag))
+                foreach (XmlNode hblockNode in xmlHBlocksNode.SelectNodes(XmltagColHBlocksHBlocksTag))
                 {
-                    ClsHBlock aCriterion = new ClsHBlock(dr);
+                    ClsHBlock aCriterion = new ClsHBlock(hblockNode);
                     // The first block that fails to parse or to calculate its priority vectors
                     // stops the load. Blocks read before it stay in the list, and Error holds that
                     // block's error.
@@ -349,7 +348,6 @@ namespace LanleVio
             string classname = this.GetType().FullName;
             if (classname != null)
             {
-                string MethodName = classname;
                 Error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercNoError);
                 List<ClsHBlock> sortedlevelcriteria = new List<ClsHBlock>();
                 List<ClsHBlock> levelcriteria;
@@ -373,7 +371,7 @@ namespace LanleVio
                 }
                 else
                 {
-                    Error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercScaleLevelNotFoundS2, MethodName, levelIndex.ToString());
+                    Error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercScaleLevelNotFoundS2, classname, levelIndex.ToString());
                     // Any other level returns null and sets Error, so callers must check for null.
                     return null;
                 }
@@ -498,8 +496,8 @@ namespace LanleVio
             {
                 // The climb always follows the first parent, so in a hierarchy with several links
                 // only one path is taken.
-                int child = currentcrit.GetFirstParent_HBLockID();
-                return (Walk_GetNonPhantomAncestor(child, hierarchy));
+                int parentId = currentcrit.GetFirstParent_HBLockID();
+                return (Walk_GetNonPhantomAncestor(parentId, hierarchy));
             }
         }
     }
