@@ -35,9 +35,9 @@ namespace NetWeaver2.Engine
                 double dqopRef = 0; // Reference for dataQuality
                 double opTot = 0;  // denominator for weighted averaging
                 double opMin = Double.MaxValue;
-                DNode mindn = null;
+                DNode minChild = null;
                 bool fatal = false;
-                bool maxvalted = false;
+                bool hasUnknownChild = false;
                 if (fChildren != null)
                 {
                     if (fChildren != null)
@@ -56,7 +56,7 @@ namespace NetWeaver2.Engine
                             if (d < opMin)
                             {
                                 opMin = d;
-                                mindn = dn;
+                                minChild = dn;
                             }
                             opTot += w;
                             // Any child at exactly -1 makes the AND fatal. Unless FullEvaluate is
@@ -80,7 +80,7 @@ namespace NetWeaver2.Engine
                             }
                             else
                             {
-                                maxvalted = true;
+                                hasUnknownChild = true;
                             }
                         }
                     }
@@ -88,7 +88,7 @@ namespace NetWeaver2.Engine
                     {
                         fValue = -1;
                     }
-                    else if (maxvalted)
+                    else if (hasUnknownChild)
                     {
                         fValue = Double.MaxValue;
                         fDataQuality = 0.0;
@@ -106,8 +106,8 @@ namespace NetWeaver2.Engine
                         if (DSession.AndNodeCalcMethod == 1)
                         {
                             fValue = opMin;
-                            if (mindn != null)
-                                fDataQuality = mindn.DataQuality;
+                            if (minChild != null)
+                                fDataQuality = minChild.DataQuality;
                         }
                         else
                         {

@@ -33,26 +33,26 @@ namespace NetWeaver2.Engine
             DNode c;
             double[] calcValues = null;
             double[] weights = null;
-            double mn = Double.MaxValue;
+            double extreme = Double.MaxValue;
             // Data quality starts at 1 and is lowered to the worst quality among the children that
             // are used.
             fDataQuality = 1.0;
             int len = ChildrenCount();
             if (len == 0)
                 return;
-            bool maxvalted = false;  // max value flag
+            bool hasUnknownChild = false;  // a child returned the Double.MaxValue marker
             // j counts the valid values collected so far, so only indices below j in calcValues
             // and weights hold data.
             int j = 0;
-            mn = Double.MaxValue;
+            extreme = Double.MaxValue;
             fDataQuality = 1.0;
             len = ChildrenCount();
             if (len == 0)
                 return;
-            maxvalted = false;
+            hasUnknownChild = false;
             j = 0;
-            NW_NodeCodes fcLocal = fFuncCode;
-            switch (fcLocal)
+            NW_NodeCodes funcCode = fFuncCode;
+            switch (funcCode)
             {
                 // Aggregates take any number of children. Ignored children are skipped, and a
                 // child returning the marker aborts the whole aggregate.
@@ -75,7 +75,7 @@ namespace NetWeaver2.Engine
                                 // AVENZ leaves zero values out of both the sum and the weights.
                                 // For example, values 0, 4 and 6 with weights of 1 average to 5,
                                 // not 3.33.
-                                if (d != 0 || fcLocal != NW_NodeCodes.__AVENZ)
+                                if (d != 0 || funcCode != NW_NodeCodes.__AVENZ)
                                 {
                                     calcValues[j] = d;
                                     weights[j] = dn.Weight();
@@ -84,40 +84,40 @@ namespace NetWeaver2.Engine
                             }
                             else
                             {
-                                maxvalted = true;
+                                hasUnknownChild = true;
                             }
                         }
                     }
                     // A single marker child, or no usable values, leaves fValue unchanged rather
                     // than giving a partial result.
-                    if (maxvalted || j == 0)
+                    if (hasUnknownChild || j == 0)
                         return;
-                    switch (fcLocal)
+                    switch (funcCode)
                     {
                         case NW_NodeCodes.__MIN:
                         {
-                            mn = calcValues[0];
+                            extreme = calcValues[0];
                             for (int i = 1; i < j; i++)
                             {
-                                if (calcValues[i] < mn)
+                                if (calcValues[i] < extreme)
                                 {
-                                    mn = calcValues[i];
+                                    extreme = calcValues[i];
                                 }
                             }
-                            fValue = mn;
+                            fValue = extreme;
                             break;
                         }
                         case NW_NodeCodes.__MAX:
                         {
-                            mn = calcValues[0];
+                            extreme = calcValues[0];
                             for (int i = 1; i < j; i++)
                             {
-                                if (calcValues[i] > mn)
+                                if (calcValues[i] > extreme)
                                 {
-                                    mn = calcValues[i];
+                                    extreme = calcValues[i];
                                 }
                             }
-                            fValue = mn;
+                            fValue = extreme;
                             break;
                         }
                         // Weighted mean, used for AVE and AVENZ. For example, values 2 and 4 with
@@ -170,7 +170,7 @@ namespace NetWeaver2.Engine
                         {
                             try
                             {
-                                switch (fcLocal)
+                                switch (funcCode)
                                 {
                                     case NW_NodeCodes.__COS:
                                     {
@@ -312,7 +312,7 @@ namespace NetWeaver2.Engine
                         {
                             try
                             {
-                                switch (fcLocal)
+                                switch (funcCode)
                                 {
                                     case NW_NodeCodes.__ATAN:
                                     {
@@ -352,7 +352,7 @@ namespace NetWeaver2.Engine
                     {
                         try
                         {
-                            switch (fcLocal)
+                            switch (funcCode)
                             {
                                 case NW_NodeCodes.__ATAN:
                                 {
