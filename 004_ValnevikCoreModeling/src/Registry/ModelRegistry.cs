@@ -314,10 +314,10 @@ VALUES($id,$m,$v,$blob,$sha,$sf,$schema,$tool,$toolv,$sum,$notes,$c,$by);";
             // Every open refuses a damaged file, for example a half-synced copy, by throwing
             // InvalidDataException. Reads and publishes never run against it.
             check.CommandText = "PRAGMA quick_check;";
-            string? check0 = check.ExecuteScalar() as string;
-            if (!string.Equals(check0, "ok", StringComparison.OrdinalIgnoreCase))
+            string? quickCheckResult = check.ExecuteScalar() as string;
+            if (!string.Equals(quickCheckResult, "ok", StringComparison.OrdinalIgnoreCase))
             {
-                throw new InvalidDataException($"Registry integrity check failed for '{_path}': {check0}");
+                throw new InvalidDataException($"Registry integrity check failed for '{_path}': {quickCheckResult}");
             }
         }
         return connection;
