@@ -67,13 +67,13 @@ namespace LanleVio
                     if (x > y2) x = y2;
                     if (x < y1) x = y1;
                     // tranform scale
-                    var bNegSlope = scale.Slope;
+                    var effectiveSlope = scale.Slope;
 
                     if (IsVFDefined)
                     {
-                        bNegSlope = VFSlope;
+                        effectiveSlope = VFSlope;
                     }
-                    if (bNegSlope == SlopeValues.eSV_Negative) // negative; not postive; dir = false
+                    if (effectiveSlope == SlopeValues.eSV_Negative) // negative; not postive; dir = false
                     {
                         y1 = y2;
                         y2 = scale.Min;
@@ -90,26 +90,26 @@ namespace LanleVio
                     // 0.75 before any reversal.
                     var y2 = scale.ScaleItems.Count - 1.0; 
 
-                    var nd = lstScaleItems.Find(delegate(clsScaleOrdinal x) { return x.Item == strValue; });
-                    if (nd == null)  // defaults to the mid point
+                    var matchingItem = lstScaleItems.Find(delegate(clsScaleOrdinal x) { return x.Item == strValue; });
+                    if (matchingItem == null)  // defaults to the mid point
                     {
                         return 0.5;
                     }
 
                     // note: cannot assume that all matrix elements are consecutive
-                    x = Convert.ToDouble( nd.Order , System.Globalization.CultureInfo.InvariantCulture);
+                    x = Convert.ToDouble( matchingItem.Order , System.Globalization.CultureInfo.InvariantCulture);
 
                     // tranform scale
-                    var type_dir = SlopeValues.eSV_Postive;
+                    var direction = SlopeValues.eSV_Postive;
                     if (IsVFDefined)
                     {
-                        type_dir = VFSlope;
+                        direction = VFSlope;
                     }
 
                     // The range is reversed when the scale slope equals the chosen direction, so a
                     // positive scale with the default positive direction maps the highest order to
                     // 0.
-                    if (scale.Slope == type_dir)
+                    if (scale.Slope == direction)
                     {
                         y1 = y2;
                         // Uses scale.Min as the lower end rather than 0, so a nonzero Min changes
@@ -155,14 +155,14 @@ namespace LanleVio
                     }
 
                     // negative > down-reverted slope
-                    var SwitchSlope = numericscale.Slope;
+                    var effectiveSlope = numericscale.Slope;
 
                     if (IsVFDefined)
                     {
-                        SwitchSlope = VFSlope;
+                        effectiveSlope = VFSlope;
                     }
 
-                    if (SwitchSlope == SlopeValues.eSV_Negative) // negative
+                    if (effectiveSlope == SlopeValues.eSV_Negative) // negative
                     {
                         x1 = x2;
                         x2 = numericscale.Min;
