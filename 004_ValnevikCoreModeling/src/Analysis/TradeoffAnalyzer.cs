@@ -42,7 +42,7 @@ public static class TradeoffAnalyzer
         if (refScale is null || refScale.BestValue == refScale.WorstValue) return null;
         // A reference with zero weight would divide every weight ratio by zero, so it yields no
         // result.
-        if (!weight.TryGetValue(referenceBlockId, out var baseW) || baseW <= 0) return null;   // nothing to move
+        if (!weight.TryGetValue(referenceBlockId, out var referenceWeight) || referenceWeight <= 0) return null;   // nothing to move
 
         var refX = BaselineX(refBlock.Id, refScale, mode, alternativeId, rawRating);            // reference baseline in its own units
         // The slope is taken as the forward difference over one unit from the baseline, so it
@@ -63,7 +63,7 @@ public static class TradeoffAnalyzer
             double? otherWeight = weight.TryGetValue(leaf.BlockId, out var wOther) ? wOther : null;
             // The weight ratio is reported for every row with a weight, including the reference
             // (always 1) and rows that get no Δx.
-            double? vOther = otherWeight is { } ow ? ow / baseW : null;
+            double? weightRatio = otherWeight is { } ow ? ow / referenceWeight : null;
             var otherScale = NumericScaleFor(block, scales);
 
             double? deltaX = null;
@@ -78,7 +78,7 @@ public static class TradeoffAnalyzer
                     // other criterion's value units: with weights 0.4 and 0.2 and a reference
                     // slope of 0.05, the other criterion must gain 0.4 / 0.2 * 0.05 = 0.1 of its
                     // own value.
-                    double gain = baseW / wo * rs;
+                    double gain = referenceWeight / wo * rs;
                     double before = ValueFunctionEvaluator.Evaluate(block.ValueFunction, otherScale.BestValue, otherScale.WorstValue, ox);
                     // The required value is inverted from the other baseline, so a curved value
                     // function gives a Δx that depends on where it starts. No row is produced when
@@ -91,7 +91,7 @@ public static class TradeoffAnalyzer
             rows.Add(new TradeoffRow(
                 leaf.BlockId, leaf.Name,
                 deltaX, otherScale?.Units, otherScale?.WorstValue, otherScale?.BestValue,
-                vOther, isRef));
+                weightRatio, isRef));
         }
         // The alternative id is kept only in Alternative mode, so a midpoint result never carries
         // a stray id.
