@@ -235,7 +235,7 @@ public class DNode : DDocumentObject
     public virtual double DataDissatisfaction()
     {
         double ans = -1.0;
-        double summa = 0.0, sbw = 0.0;
+        double weightSum = 0.0, weightedSum = 0.0;
         if (fChildren != null && !Ignore) {
             if (fChildren != null) {
                 foreach (DNode NNode in fChildren) {
@@ -245,15 +245,15 @@ public class DNode : DDocumentObject
                     double w = NNode.Weight();
                     if (w == 0.0)
                         continue;
-                    sbw += d * w;
-                    summa += w;
+                    weightedSum += d * w;
+                    weightSum += w;
                 }  // for
             }
         }
 
         // -1.0 means no data: it is returned for a leaf, an ignored node, or when no child
         // contributes.
-        if (summa != 0.0) ans = sbw / summa;
+        if (weightSum != 0.0) ans = weightedSum / weightSum;
         // Values just under 1 are snapped to exactly 1.0, so 0.9995 reports as 1.0.
         if (ans > 0.999) ans = 1.0;
         return ans;
@@ -397,8 +397,8 @@ public class DNode : DDocumentObject
 
     protected override DKnowledgeBase GetItsKnowledgeBase()
     {
-        var fdw = FindFirstDependent();
-        return fdw == null ? null : fdw.ItsKnowledgeBase;
+        var firstDependent = FindFirstDependent();
+        return firstDependent == null ? null : firstDependent.ItsKnowledgeBase;
     }  // GetItsKnowledgeBase
 
     public override string GetName()
@@ -439,8 +439,8 @@ public class DNode : DDocumentObject
 
     protected virtual TDbLinkInfo NearestDbLink()
     {
-        var fdw = FindFirstDependent();
-        return fdw != null ? fdw.DbLink : null;
+        var firstDependent = FindFirstDependent();
+        return firstDependent != null ? firstDependent.DbLink : null;
     }  // NearestDbLink
 
     protected void PostReadError(DLegacyStream stream, string theChunk, NW_LegacyCodes chunkType)
@@ -584,8 +584,8 @@ public class DNode : DDocumentObject
                 // comparing through its arguments even if its parent would not want Boolean
                 // children.
                 if (stream.FileVersion < 3) {
-                    var fdw = FindFirstDependent();
-                    if (fdw is DGoalNode)
+                    var firstDependent = FindFirstDependent();
+                    if (firstDependent is DGoalNode)
                         ((DVarHolderNode)child).CompareDirectly = false;
                 }
 
