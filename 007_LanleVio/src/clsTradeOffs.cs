@@ -161,7 +161,7 @@ namespace LanleVio
                     // into the trade-off.
                     ClsHBlock HblTarget = hblocks.Walk_GetNonPhantomAncestor(hblockTargetLc.HbLockId, hierarchy);
 
-                    ScalesType runtnyTyp = HblTarget.RatingsViewsCollection().PrimaryRatingsView(HblTarget.RatingsType).ScaleType;
+                    ScalesType targetScaleType = HblTarget.RatingsViewsCollection().PrimaryRatingsView(HblTarget.RatingsType).ScaleType;
                     clsScale targetscale = scales.GetScale(ScalesType.eST_Numeric, HblTarget.ScaleIndexNumeric);
 
                     clsLLCriterion lcriterionTarget = llcriteria.GetLCriterion_ByLLIndex(hblockTargetLc.LlIndex);
@@ -174,15 +174,15 @@ namespace LanleVio
                     
                     // For verbal ratings the units are replaced by the verbal scale name plus
                     // "(%)".
-                    if (runtnyTyp == ScalesType.eST_Verbal)
+                    if (targetScaleType == ScalesType.eST_Verbal)
                     {
-                        clsScale verbalscale = scales.GetScale(runtnyTyp, HblTarget.ScaleIndexVerbal);
+                        clsScale verbalscale = scales.GetScale(targetScaleType, HblTarget.ScaleIndexVerbal);
                         string vScaleName = verbalscale.Name;
                         tradeoff.TargetScaleUnits = vScaleName + "(%)";
                     }
                     else
                     {
-                        clsScale numericScale = scales.GetScale(runtnyTyp, HblTarget.ScaleIndexNumeric);
+                        clsScale numericScale = scales.GetScale(targetScaleType, HblTarget.ScaleIndexNumeric);
                     }
 
 
