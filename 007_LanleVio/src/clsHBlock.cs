@@ -151,10 +151,10 @@ namespace LanleVio
             if (scale.ScaleType == ScalesType.eST_Verbal)
             {
                 var items = scale.ScaleItems;
-                double dblInceptor = 0;
+                double dblRangeStart = 0;
                 // Verbal items are placed by Order over a span of Count - 1 steps. With 5 items,
                 // Order 3 gives 3 / 4 = 0.75 when the slope factor is 1.
-                double dblRange = scale.ScaleItems.Count - 1;
+                double dblRangeEnd = scale.ScaleItems.Count - 1;
                 var tempScaleItem = items.Find(x => x.Item == strValue);
                 // A text that matches no item gives the midpoint 0.5 instead of failing.
                 if (tempScaleItem == null)
@@ -167,12 +167,12 @@ namespace LanleVio
                 // rather than down to zero.
                 if (scale.Slope == SlopeValues.eSV_Negative)
                 {
-                    dblInceptor = dblRange;
-                    dblRange = scale.Min;
+                    dblRangeStart = dblRangeEnd;
+                    dblRangeEnd = scale.Min;
                 }
 
                 return Convert.ToDouble(scale.Slope, CultureInfo.InvariantCulture) *
-                       (dblResult - dblInceptor) / (dblRange - dblInceptor);
+                       (dblResult - dblRangeStart) / (dblRangeEnd - dblRangeStart);
             }
 
             Error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercNotYetImplementedS1, "ValueFunctions for pairwise");
@@ -186,7 +186,6 @@ namespace LanleVio
         /// </summary>
         public bool hrc_bLoadfromXMLNode(XmlNode xmlHbLock)
         {
-            var strType = GetType().FullName;
             try
 
             {
