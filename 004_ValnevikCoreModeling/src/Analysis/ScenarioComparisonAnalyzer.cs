@@ -63,9 +63,9 @@ public static class ScenarioComparisonAnalyzer
                 var analysis = analyses[s.Name];
                 // An alternative missing from a scenario's analysis gets score 0 here, and RankOf
                 // places it one past the last ranked entry.
-                var aa = analysis.Alternatives.FirstOrDefault(a => a.AlternativeId == alt.Id);
+                var altAnalysis = analysis.Alternatives.FirstOrDefault(a => a.AlternativeId == alt.Id);
                 var rank = RankOf(analysis.Alternatives, alt.Id);
-                scores.Add(new ScenarioAltScore(s.Name, aa?.Score ?? 0, rank));
+                scores.Add(new ScenarioAltScore(s.Name, altAnalysis?.Score ?? 0, rank));
             }
             alternatives.Add(new AlternativeScenarioRow(alt.Id, alt.Name, scores.ToImmutable()));
         }
