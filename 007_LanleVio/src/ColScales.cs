@@ -16,24 +16,24 @@ internal class colScales
     }
 
     /// <summary>
-    /// Loads numeric scales, then verbal scales; oTxt records which loop was running so the error
+    /// Loads numeric scales, then verbal scales; loopName records which loop was running so the error
     /// names the failing group.
     /// </summary>
     public colScales(XmlNode xmlScalesNode)
     {
         int iScaleCount = 0;
-        clsScale sCal = new();
-        string oTxt = "";
+        clsScale tagSource = new();
+        string loopName = "";
         try
         {
-            oTxt = "Numeric";
-            XmlNode nodeNumScales = xmlScalesNode.SelectSingleNode(sCal.xmltag_NumericScale + "s");
+            loopName = "Numeric";
+            XmlNode nodeNumScales = xmlScalesNode.SelectSingleNode(tagSource.xmltag_NumericScale + "s");
             // A missing plural node or count node throws and is recorded with the number of scales
             // already loaded.
-            int iScl = int.Parse(nodeNumScales.SelectSingleNode(sCal.xmltag_NumericScale + "Count").InnerText);
+            int iScl = int.Parse(nodeNumScales.SelectSingleNode(tagSource.xmltag_NumericScale + "Count").InnerText);
 
             Console.Write("There are " + iScl.ToString() + " Numeric scales in the model file.");
-            foreach (XmlNode scalenode in nodeNumScales.SelectNodes(sCal.xmltag_NumericScale))
+            foreach (XmlNode scalenode in nodeNumScales.SelectNodes(tagSource.xmltag_NumericScale))
             {
                 clsScale scl = new(ScalesType.eST_Numeric, scalenode);
                 if (scl.error.ErrorNumber != 0)
@@ -48,12 +48,12 @@ internal class colScales
                 prvListScales.Add(scl);
             }
 
-            oTxt = "Verbal";
-            XmlNode nodeVerbal = xmlScalesNode.SelectSingleNode(sCal.xmltag_VerbalScale + "s");
-            iScl = int.Parse(nodeVerbal.SelectSingleNode(sCal.xmltag_VerbalScale + "Count").InnerText);
+            loopName = "Verbal";
+            XmlNode nodeVerbal = xmlScalesNode.SelectSingleNode(tagSource.xmltag_VerbalScale + "s");
+            iScl = int.Parse(nodeVerbal.SelectSingleNode(tagSource.xmltag_VerbalScale + "Count").InnerText);
 
             Console.Write("There are " + iScl.ToString() + " Verbal scales in the model file.");
-            foreach (XmlNode vscalenode in nodeVerbal.SelectNodes(sCal.xmltag_VerbalScale))
+            foreach (XmlNode vscalenode in nodeVerbal.SelectNodes(tagSource.xmltag_VerbalScale))
             {
                 clsScale scl = new(ScalesType.eST_Verbal, vscalenode);
                 if (scl.error.ErrorNumber != 0)
@@ -67,11 +67,11 @@ internal class colScales
             }
 
             // This label is set after both loops, so no error message can name it.
-            oTxt = "Pairwise";
+            loopName = "Pairwise";
         }
         catch (Exception ex)
         {
-            error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercXmlLoadScalesErrorExC1, ex, iScaleCount.ToString() + " (" + oTxt + " Loop)");
+            error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercXmlLoadScalesErrorExC1, ex, iScaleCount.ToString() + " (" + loopName + " Loop)");
         }
     }
 
