@@ -441,35 +441,35 @@ namespace NetWeaver2.Engine
         //---------------
         protected void ReadChoices(DLegacyStream stream)
         {
-            string S;
-            string T;
+            string label;
+            string hint;
             do
             {
                 // Each line is one choice. Text between "<<" and ">>" goes into the third
                 // DChoiceItem argument and is removed from the label. For example, "High<<3>>"
-                // gives S = "High" and T = "3".
-                int with1;
-                string S2;
-                with1 = stream.ReadBuffer?.Length ?? 0;
-                if (with1 <= 0)
+                // gives label = "High" and hint = "3".
+                int bufferLength;
+                string line;
+                bufferLength = stream.ReadBuffer?.Length ?? 0;
+                if (bufferLength <= 0)
                 {
                     // Inside do-while, continue still runs the FindKeyWord condition, so empty
                     // lines are skipped without the loop stalling.
                     continue;
                 }
-                S2 = stream.ReadBuffer!;
-                if (!S2.Contains("<<") || !S2.Contains(">>"))
+                line = stream.ReadBuffer!;
+                if (!line.Contains("<<") || !line.Contains(">>"))
                 {
-                    S = S2;
-                    T = "";
+                    label = line;
+                    hint = "";
                 }
                 else
                 {
-                    var k = S2.IndexOf("<<") + 2;
-                    T = S2.Substring(k, S2.IndexOf(">>") - k);
-                    S = S2.Replace("<<" + T + ">>", "");
+                    var k = line.IndexOf("<<") + 2;
+                    hint = line.Substring(k, line.IndexOf(">>") - k);
+                    label = line.Replace("<<" + hint + ">>", "");
                 }
-                this.AddChoice(new DChoiceItem(S, "", T, false, NW_ArgumentOperators.EQ, false));
+                this.AddChoice(new DChoiceItem(label, "", hint, false, NW_ArgumentOperators.EQ, false));
             } while (stream.FindKeyWord() != NW_LegacyCodes._END);
         }
         //-------
