@@ -217,7 +217,7 @@ public sealed class IxrovikExporter : IIxrovikExporter
                     var defined = vf.IsDefined ? -1 : 0;
                     var curveType = vf.CurveType;
                     // An increasing value function writes -1 here, a declining one 0.
-                    var pos = vf.Slope == ValnevikValueSlope.Increasing ? -1 : 0;
+                    var positiveSlopeFlag = vf.Slope == ValnevikValueSlope.Increasing ? -1 : 0;
                     writer.WriteLine("      <ValueFunction>");
                     writer.WriteLine($"        <IsDefinedB>{defined}</IsDefinedB>");
                     writer.WriteLine("        <CurveParameters>");
@@ -232,7 +232,7 @@ public sealed class IxrovikExporter : IIxrovikExporter
                         writer.WriteLine("          </parameters>");
                     }
                     writer.WriteLine("        </CurveParameters>");
-                    writer.WriteLine($"        <IsPositiveSlopeB>{pos}</IsPositiveSlopeB>");
+                    writer.WriteLine($"        <IsPositiveSlopeB>{positiveSlopeFlag}</IsPositiveSlopeB>");
                     writer.WriteLine("      </ValueFunction>");
                 }
                 writer.WriteLine("      <AltRatings>");
