@@ -66,8 +66,8 @@ public class ClsMappingTable
     {
         Error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercNoError);
         int llccount = pLChblocks.Count;
-        int kf = 0;
-        int df = 0;
+        int keyFieldCount = 0;
+        int displayFieldCount = 0;
         string strErrrMsg = "";
         // DbFieldKey is unset when this runs and a string field starts as null, so this loop
         // always runs; the last key-flagged parameter wins.
@@ -97,13 +97,13 @@ public class ClsMappingTable
 
         // Overwrites the names found above with the last key and display columns among HBlock
         // parameters only, and returns their counts.
-        MappingTable = ConvertParametersToMappingTable(emdsValnevikParameters, ref kf, ref df, ref DbFieldKey, ref DbFieldDisplay);
+        MappingTable = ConvertParametersToMappingTable(emdsValnevikParameters, ref keyFieldCount, ref displayFieldCount, ref DbFieldKey, ref DbFieldDisplay);
         if (Error.ErrorNumber == 0)
         {
             HBlockIdLookUp = ValidateAgaintHierarchy(MappingTable, pLChblocks, ref strErrrMsg);
             // Complete only when every lowest-level criterion has a column and there is exactly
             // one key and one display field.
-            if (strErrrMsg == "" && kf == 1 && df == 1)
+            if (strErrrMsg == "" && keyFieldCount == 1 && displayFieldCount == 1)
             {
                 IsMappingTableComplete = true;
             }
@@ -115,22 +115,22 @@ public class ClsMappingTable
                     sErr = "Mapping table is incomplete -- " + strErrrMsg;
                 }
 
-                if (kf == 0)
+                if (keyFieldCount == 0)
                 {
                     sErr += "Mapping table has no unique Key field specified.";
                 }
 
-                if (kf > 1)
+                if (keyFieldCount > 1)
                 {
                     sErr += "Mapping table has more than one  unique Key field specified.";
                 }
 
-                if (df == 0)
+                if (displayFieldCount == 0)
                 {
                     sErr += "Mapping table has no display field specified.";
                 }
 
-                if (df > 1)
+                if (displayFieldCount > 1)
                 {
                     sErr += "Mapping table has more than one display field specified.";
                 }
@@ -177,12 +177,12 @@ public class ClsMappingTable
             dtMappingtable.Columns.Add(new DataColumn("DataSourcesFieldNames", System.Type.GetType("System.String")));
             dtMappingtable.Columns.Add(new DataColumn("DataRequirements", System.Type.GetType("System.String")));
             dtMappingtable.Columns.Add(new DataColumn("WorkflowTaskID", System.Type.GetType("System.Int32")));
-            int Kfc = 0;
-            int dfc = 0;
+            int keyFieldsFound = 0;
+            int displayFieldsFound = 0;
             foreach (EMDSParameter_VALNEVIK p in emdsValnevikParameters)
             {
                 // Only mapping-table parameters become rows; other parameter types are skipped.
-                if ((int)p.ParemType == (int)cdpparamtypes.cdppt_mappingtable)
+                if (p.ParemType == cdpparamtypes.cdppt_mappingtable)
                 {
                     DataRow dr = dtMappingtable.NewRow();
                     // The HBlock id fills both the key column and ModelFieldID, so
@@ -196,14 +196,14 @@ public class ClsMappingTable
                     dr[6] = p.IsKeyField;
                     if (p.IsKeyField)
                     {
-                        Kfc += 1;
+                        keyFieldsFound += 1;
                         keyFieldName = p.ColumnName;
                     }
 
                     dr[7] = p.IsDisplayField;
                     if (p.IsDisplayField)
                     {
-                        dfc += 1;
+                        displayFieldsFound += 1;
                         displayFieldName = p.ColumnName;
                     }
 
@@ -219,8 +219,8 @@ public class ClsMappingTable
 
             // Counts are written only on success; after an exception the caller keeps its earlier
             // values, zero in the constructor.
-            keyFieldCount = Kfc;
-            displayFieldCount = dfc;
+            keyFieldCount = keyFieldsFound;
+            displayFieldCount = displayFieldsFound;
         }
         catch (Exception ex)
         {
@@ -289,7 +289,7 @@ public class ClsMappingTable
         ClsResult r = new();
         try
         {
-            DataColumn[] pk =
+            DataColumn[] columns =
             {
                 new(TagOid, typeof(int)),
                 new(TagSourceTableName, typeof(string)),
@@ -305,7 +305,7 @@ public class ClsMappingTable
                 new(TagDataRequirements, typeof(string)),
                 new(TagWorkflowTaskDetailOid, typeof(int))
             };
-            ret.Columns.AddRange(pk);
+            ret.Columns.AddRange(columns);
             // Column 0 is the primary key, so row numbers must be unique: 0 and 1 for the
             // alternative fields, then 2 upward for criteria.
             ret.PrimaryKey = new DataColumn[] { ret.Columns[0] };
