@@ -13,7 +13,7 @@ namespace Valnevik.Core.Modeling.Importers;
 
 /// <summary>
 /// Importer for light <see cref="Valnevik.Ixrovik"/> .ixrovik files into the canonical <see cref="ValnevikModel"/>.
-/// PR2: Hierarchy + scale assignments + value-function extraction.
+/// Hierarchy + scale assignments + value-function extraction.
 /// </summary>
 public sealed class IxrovikImporter : IIxrovikImporter
 {
@@ -748,7 +748,7 @@ public sealed class IxrovikImporter : IIxrovikImporter
                     continue;
 
                 // A missing or unparsable flag becomes -1.
-                var isPositive = int.TryParse(vfEl.Element("IsPositiveSlopeB")?.Value, out var slopeFlag) ? slopeFlag : -1;
+                var positiveSlopeFlag = int.TryParse(vfEl.Element("IsPositiveSlopeB")?.Value, out var slopeFlag) ? slopeFlag : -1;
                 var curveParams = vfEl.Element("CurveParameters");
                 // A missing curvetype falls back to 9. That type gets neither points nor
                 // coefficients.
@@ -787,7 +787,7 @@ public sealed class IxrovikImporter : IIxrovikImporter
                 // When an LCName repeats, the last defined criterion wins.
                 result[name] = new ValnevikValueFunction(
                     IsDefined: true,
-                    Slope: isPositive == -1 ? ValnevikValueSlope.Increasing : ValnevikValueSlope.Declining,
+                    Slope: positiveSlopeFlag == -1 ? ValnevikValueSlope.Increasing : ValnevikValueSlope.Declining,
                     CurveType: curveType,
                     CustomPoints: points,
                     ExpReferenceX: a,
