@@ -162,13 +162,13 @@ namespace NetWeaver2.Engine
         }
 
         /// <summary>
-        /// Checks only slots 0 and 7, the same two lists that Init creates and that
-        /// ClearPendingChangeNotices empties.
+        /// Checks only the changed_data and changed_create slots, the same two lists that Init
+        /// creates and that ClearPendingChangeNotices empties.
         /// </summary>
         public static bool ChangeNoticesPending()
         {
-            if (fChangeLists[0].Count > 0) return true;
-      else if (fChangeLists[7].Count > 0) return true;
+            if (fChangeLists[(int)NW_ChangeType.changed_data].Count > 0) return true;
+      else if (fChangeLists[(int)NW_ChangeType.changed_create].Count > 0) return true;
             return false;
         }
 
@@ -180,8 +180,8 @@ namespace NetWeaver2.Engine
 
         public static void ClearPendingChangeNotices()
         {
-            fChangeLists[0].Clear();
-            fChangeLists[7].Clear();
+            fChangeLists[(int)NW_ChangeType.changed_data].Clear();
+            fChangeLists[(int)NW_ChangeType.changed_create].Clear();
         }
 
         internal static string GetCurrentLangCode()
@@ -271,8 +271,8 @@ namespace NetWeaver2.Engine
             // registrations are dropped.
             fKnowledgeBases = new DKnowledgeBaseList();
             fStreams        = new DStreamFileVersionList();
-            fChangeLists[0] = new TChangeList();
-            fChangeLists[7] = new TChangeList();
+            fChangeLists[(int)NW_ChangeType.changed_data] = new TChangeList();
+            fChangeLists[(int)NW_ChangeType.changed_create] = new TChangeList();
         }
 
         public static int KbCount()

@@ -287,8 +287,8 @@ namespace NetWeaver2.Engine
 
         public override void Changed(NW_ChangeType changeType)
         {
-            // Change type 0 is passed on but leaves the modified date as it is.
-            if (changeType != 0)
+            // A changed_data change is passed on but leaves the modified date as it is.
+            if (changeType != NW_ChangeType.changed_data)
                 fModifiedDate = TLannenoTime.LannenoNowUnix();
             
             base.Changed(changeType);
