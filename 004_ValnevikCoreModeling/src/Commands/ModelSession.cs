@@ -807,8 +807,7 @@ public sealed class ModelSession : IDisposable
     /// </summary>
     public IReadOnlyList<HistoryEntry> GetHistoryEntries()
     {
-        var entries = _service.History.GetAllAppliedEntries();
-        return entries;
+        return _service.History.GetAllAppliedEntries();
     }
 
     /// <summary>
