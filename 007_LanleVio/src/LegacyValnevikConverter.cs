@@ -522,14 +522,14 @@ public static class LegacyValnevikConverter
             raw = 0;
         }
 
-        if (raw > 8)
+        if (raw > PairwiseWeightMax)
         {
-            raw = 8;
+            raw = PairwiseWeightMax;
         }
 
-        if (raw < -8)
+        if (raw < PairwiseWeightMin)
         {
-            raw = -8;
+            raw = PairwiseWeightMin;
         }
 
         return raw;
@@ -651,11 +651,11 @@ public static class LegacyValnevikConverter
             bw.Write(hb.LinkedB);
             // ChildCount is written as stored, which can exceed 51, while only the 51 array slots
             // follow.
-            bw.Write((short)hb.ChildCount);
+            bw.Write(hb.ChildCount);
             // All arrays are written at full fixed length (51, 11 or 201 entries) so that every
             // record has the same size the reader expects.
             for (int i = 0; i <= MaxChildren; i++) bw.Write(hb.Children[i]);
-            bw.Write((short)hb.ParentCount);
+            bw.Write(hb.ParentCount);
             for (int i = 0; i <= MaxParents; i++) bw.Write(hb.Parents[i]);
             bw.Write(hb.LLIndex);
             bw.Write(hb.AltIndex);
@@ -767,8 +767,8 @@ public static class LegacyValnevikConverter
     /// </summary>
     private static char NumericToPc(int numeric)
     {
-        if (numeric > 8)  numeric = 8;
-        if (numeric < -8) numeric = -8;
+        if (numeric > PairwiseWeightMax)  numeric = PairwiseWeightMax;
+        if (numeric < PairwiseWeightMin) numeric = PairwiseWeightMin;
         return (char)(numeric + PairwiseWeightConvOffset);
     }
 
@@ -1521,21 +1521,21 @@ public static class LegacyValnevikConverter
                         // Check whether the bytes after a possible second string
                         // look like the start of the next alternative record.
                         long stringHeaderPos = start + AlternativeFixedBytes + 2 + 2;
-                        long maybe = stringHeaderPos;
+                        long nextRecordPos = stringHeaderPos;
                         if (maybePossibleStringLength2 > 0)
                         {
-                            maybe += maybePossibleStringLength2;
+                            nextRecordPos += maybePossibleStringLength2;
                         }
 
                         // The check only runs when a following record exists. If HBIndex looks
                         // plausible and LLCount is within 0..201, the two strings are taken as
                         // real and the compact layout wins.
-                        if (alternativeCount > 1 && maybe + 4 <= _br.BaseStream.Length)
+                        if (alternativeCount > 1 && nextRecordPos + 4 <= _br.BaseStream.Length)
                         {
-                            _br.BaseStream.Position = maybe;
-                            short l1 = _br.ReadInt16();
-                            short l2 = _br.ReadInt16();
-                            if (l1 >= -1 && l1 < 10000 && l2 >= 0 && l2 <= (MaxAlternatives + 1))
+                            _br.BaseStream.Position = nextRecordPos;
+                            short nextHBIndex = _br.ReadInt16();
+                            short nextLLCount = _br.ReadInt16();
+                            if (nextHBIndex >= -1 && nextHBIndex < 10000 && nextLLCount >= 0 && nextLLCount <= (MaxAlternatives + 1))
                             {
                                 return false;
                             }
