@@ -13,13 +13,13 @@ namespace LanleVio
 
         public List<ClsPriority> WeightsPriorities = new();
 
-        public ColPriorities() => Error = Error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercNoError);
+        public ColPriorities() => Error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercNoError);
 
         public ColPriorities(enPreferenceTechnique preftechnique, DataTable subCriteria)
         {
             // create from a data table from the structures file
 
-            Error = Error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercNoError);
+            Error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercNoError);
             var strVerbalValue = string.Empty;
 
             // Rows are looked up by ChildCounter 0 to n-1, so the counters must run contiguously
@@ -101,8 +101,6 @@ namespace LanleVio
 
             try
             {
-                _ = WeightsPriorities.Count;
-
                 foreach (var priority in WeightsPriorities)
                     if (priority.ChildCounter != targetChildCounter)
                     {
