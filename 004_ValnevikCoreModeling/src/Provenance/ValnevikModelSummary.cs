@@ -178,7 +178,7 @@ public static class ValnevikModelSummary
     /// Constructs the engine itself and summarises a .valnevik file from disk.
     /// Throws InvalidOperationException if the engine cannot load the file.
     /// </summary>
-    public static string BuildFromFile(string modelPath, string schemaVersion = "6")
+    public static string BuildFromFile(string modelPath, string schemaVersion = Registry.RegistryPublisher.ValnevikSchemaVersion)
     {
         // Unlike RunCalculationAsync, a load failure here is thrown rather than falling back to
         // anything.
