@@ -39,7 +39,7 @@ namespace JalveLia.DotNetHelpers
         /// </summary>
         public static double UnixToDateTime(long ut)
         {
-            return ut / 86400d + 25569;
+            return ut / (double)SECS_PER_DAY + UNIX_TIME_OFFSET;
         }
     }
 }

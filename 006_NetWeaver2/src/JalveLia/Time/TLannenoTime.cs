@@ -7,9 +7,9 @@ namespace JalveLia.Time
     {
         public static uint LannenoNowUnix()
         {
-            // 25569 is the OLE date of the Unix epoch, so days since then times 86400 gives Unix
-            // seconds.
-            uint result = (uint)Convert.ToInt32(System.Math.Truncate((LannenoNowUTC() - 25569) * 86400));
+            // UNIX_TIME_OFFSET (25569) is the OLE date of the Unix epoch, so days since then times
+            // SECS_PER_DAY gives Unix seconds.
+            uint result = (uint)Convert.ToInt32(System.Math.Truncate((LannenoNowUTC() - DateUtils.UNIX_TIME_OFFSET) * DateUtils.SECS_PER_DAY));
             return result;
         }
 
@@ -40,7 +40,7 @@ namespace JalveLia.Time
                 System.Diagnostics.Debug.WriteLine(E.Message);
             }
 
-            uint result = (uint)Convert.ToInt32(System.Math.Truncate((d - 25569) * 86400));
+            uint result = (uint)Convert.ToInt32(System.Math.Truncate((d - DateUtils.UNIX_TIME_OFFSET) * DateUtils.SECS_PER_DAY));
             return result;
         }
 
