@@ -61,8 +61,7 @@ namespace LanleVio
         {
             // Only the parameterless constructor sets the error explicitly to the no-error code;
             // the XML constructor relies on the field initializer unless loading fails.
-            EMDSErrorInfo noErr = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercNoError);
-            this.error = noErr;
+            this.error = ValnevikErrors.GetEmdsErrorInfo(EnValnevikErrCodes.CercNoError);
         }
 
         /// <summary> Initializes a new instance of the <see cref="clsHierarchy"/> class. </summary>
