@@ -208,9 +208,6 @@ namespace LanleVio
         
         public bool hrc_bLoadfromXMLNode(XmlNode xmlLLCriterion)
         {
-            // dummy line to suppress warnings
-            var hin_TypeName = this.GetType().FullName;
-
             try
             {
                 LLIndex = XMLFunctions.xmlGet_IntbyToken(xmlLLCriterion, xmltag_LLIndex);

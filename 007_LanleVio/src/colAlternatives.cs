@@ -84,7 +84,6 @@ internal class ColAlternatives
     {
         try
         {
-            int iAlts = dtAlts.Rows.Count;
             // Row order sets AltCounter, so the first row becomes counter 0.
             for (int i = 0; i < dtAlts.Rows.Count; i++)
             {
