@@ -436,7 +436,7 @@ namespace NetWeaver2.Engine
       Int32 aBossID = stream.ReadInt();
       if (aBossID != 0)
       {
-        fBoss = (DBossNode)ItsKnowledgeBase.GetNodeFromID(aBossID);
+        fBoss = ItsKnowledgeBase.GetNodeFromID(aBossID);
         if (fBoss != null)
           fBoss.AddProxy(this);
       }
