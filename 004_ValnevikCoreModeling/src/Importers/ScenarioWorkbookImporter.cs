@@ -59,7 +59,7 @@ public static class ScenarioWorkbookImporter
 
         // Falls back to the first sheet when none is named Scenarios; a workbook with no sheets
         // makes First throw.
-        var ws = wb.Worksheets.FirstOrDefault(w => string.Equals(w.Name, "Scenarios", StringComparison.OrdinalIgnoreCase))
+        var ws = wb.Worksheets.FirstOrDefault(w => string.Equals(w.Name, Exporters.ScenarioWorkbookExporter.SheetName, StringComparison.OrdinalIgnoreCase))
                  ?? wb.Worksheets.First();
 
         // ---- 3. Find the header row (first row with "Criterion" in A) ---
@@ -167,8 +167,8 @@ public static class ScenarioWorkbookImporter
         ImmutableArray<string>.Builder warnings,
         ImmutableArray<string>.Builder errors)
     {
-        const string Sep = "::";
-        const string Baseline = "Baseline";
+        const string Sep = Exporters.ScenarioWorkbookExporter.HeaderSeparator;
+        const string Baseline = Exporters.ScenarioWorkbookExporter.BaselineScenarioName;
         var columns = new List<ScenarioColumn>();
         int lastCol = ws.LastColumnUsed()?.ColumnNumber() ?? 1;
 
