@@ -35,29 +35,29 @@ internal static class ValnevikInputValidation
         var mappings = ReadMappings(mappingTable, descriptors, input);
         // Mapped columns become object-typed in the copy. This lets a cell take a DBNull, a
         // clamped double or a text default, whatever the source column type.
-        var valid = CopyForValidation(input, mappings.Select(mapping => mapping.SourceColumn));
+        var working = CopyForValidation(input, mappings.Select(mapping => mapping.SourceColumn));
         var errors = new List<string>();
-        int missing = 0, unknownNominal = 0, invalidOrdinal = 0;
+        int unratedCount = 0, unknownCount = 0, offScaleCount = 0;
 
         foreach (var mapping in mappings)
         {
             var descriptor = descriptors[mapping.ModelField];
-            for (int row = 0; row < valid.Rows.Count; row++)
+            for (int rowIndex = 0; rowIndex < working.Rows.Count; rowIndex++)
             {
-                var item = valid.Rows[row];
-                var value = item[mapping.SourceColumn];
+                var row = working.Rows[rowIndex];
+                var value = row[mapping.SourceColumn];
                 // Blank cells are handled before the scale checks. A default written by the
                 // missing policy is not checked again against the scale.
                 if (IsMissing(value))
                 {
-                    missing++;
+                    unratedCount++;
                     ApplyMissingPolicy(
-                        item,
+                        row,
                         mapping.SourceColumn,
                         descriptor,
                         settings.Unrated,
                         "unrated",
-                        row,
+                        rowIndex,
                         errors);
                     continue;
                 }
@@ -68,45 +68,45 @@ internal static class ValnevikInputValidation
                         string text = Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty;
                         if (!verbal.Items.Contains(text, StringComparer.Ordinal))
                         {
-                            unknownNominal++;
+                            unknownCount++;
                             ApplyMissingPolicy(
-                                item,
+                                row,
                                 mapping.SourceColumn,
                                 descriptor,
                                 settings.Unknown,
                                 $"unknown value '{text}'",
-                                row,
+                                rowIndex,
                                 errors);
                         }
                         break;
                     case NumericScale numeric:
                         if (!TryConvertDouble(value, out double number))
                         {
-                            invalidOrdinal++;
+                            offScaleCount++;
                             // A non-numeric value is only cleared under TreatAsUnrated. Under
                             // every other policy, including WindowToScaleLimits, it is reported as
                             // an error, because it has no number to clamp.
                             if (settings.OffScale == ValnevikOffScalePolicy.TreatAsUnrated)
-                                item[mapping.SourceColumn] = DBNull.Value;
+                                row[mapping.SourceColumn] = DBNull.Value;
                             else
-                                errors.Add($"row {row + 1}, column '{mapping.SourceColumn}': value '{value}' is not numeric and cannot be compared with model criterion '{mapping.ModelField}'");
+                                errors.Add($"row {rowIndex + 1}, column '{mapping.SourceColumn}': value '{value}' is not numeric and cannot be compared with model criterion '{mapping.ModelField}'");
                             continue;
                         }
                         // Both limits are inclusive. NaN and infinities were already turned away
                         // by TryConvertDouble.
                         if (number < numeric.Minimum || number > numeric.Maximum)
                         {
-                            invalidOrdinal++;
+                            offScaleCount++;
                             switch (settings.OffScale)
                             {
                                 case ValnevikOffScalePolicy.RaiseError:
-                                    errors.Add($"row {row + 1}, column '{mapping.SourceColumn}': value {number.ToString(CultureInfo.InvariantCulture)} is outside [{numeric.Minimum.ToString(CultureInfo.InvariantCulture)}, {numeric.Maximum.ToString(CultureInfo.InvariantCulture)}] for model criterion '{mapping.ModelField}'");
+                                    errors.Add($"row {rowIndex + 1}, column '{mapping.SourceColumn}': value {number.ToString(CultureInfo.InvariantCulture)} is outside [{numeric.Minimum.ToString(CultureInfo.InvariantCulture)}, {numeric.Maximum.ToString(CultureInfo.InvariantCulture)}] for model criterion '{mapping.ModelField}'");
                                     break;
                                 case ValnevikOffScalePolicy.TreatAsUnrated:
-                                    item[mapping.SourceColumn] = DBNull.Value;
+                                    row[mapping.SourceColumn] = DBNull.Value;
                                     break;
                                 case ValnevikOffScalePolicy.WindowToScaleLimits:
-                                    item[mapping.SourceColumn] = Math.Clamp(number, numeric.Minimum, numeric.Maximum);
+                                    row[mapping.SourceColumn] = Math.Clamp(number, numeric.Minimum, numeric.Maximum);
                                     break;
                             }
                         }
@@ -128,7 +128,7 @@ internal static class ValnevikInputValidation
         // Column types are keyed by source column name, ignoring case, to match how mappings were
         // collected.
         var targetTypes = mappings.ToDictionary(mapping => mapping.SourceColumn, mapping => descriptors[mapping.ModelField], StringComparer.OrdinalIgnoreCase);
-        return new ValnevikValidationResult(ConvertValidatedColumnTypes(valid, targetTypes), settings, missing, unknownNominal, invalidOrdinal);
+        return new ValnevikValidationResult(ConvertValidatedColumnTypes(working, targetTypes), settings, unratedCount, unknownCount, offScaleCount);
     }
 
     private static List<FieldMapping> ReadMappings(
