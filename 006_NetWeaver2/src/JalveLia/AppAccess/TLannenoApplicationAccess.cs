@@ -23,8 +23,7 @@ namespace JalveLia.AppAccess
     /// </summary>
     public static bool ShellExecute(string command, string fileName, string parameters, string path, int showCmd)
     {
-      bool ok = false;
-      return ok;
+      return false;
     }
 
   }

@@ -82,8 +82,7 @@ namespace JalveLia.TranslatedText
 
         private int GetTranslationCount()
         {
-            int result = fTranslations != null ? fTranslations.Count : 0;
-            return result;
+            return fTranslations != null ? fTranslations.Count : 0;
         }
 
         private SortedDictionary<string, object> GetTranslations()
@@ -98,8 +97,7 @@ namespace JalveLia.TranslatedText
 
         private bool ResolveLanguageIndex(string lang)
         {
-            bool result = !string.IsNullOrEmpty(lang) && fTranslations != null && fTranslations.ContainsKey(lang.ToLower());
-            return result;
+            return !string.IsNullOrEmpty(lang) && fTranslations != null && fTranslations.ContainsKey(lang.ToLower());
         }
 
         protected void SetTranslation_(string lang, object value)

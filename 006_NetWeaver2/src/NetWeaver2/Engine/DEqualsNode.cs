@@ -30,8 +30,7 @@ namespace NetWeaver2.Engine
         return -1.0;
       else
       {
-        Double result = xLeft <= xRight ? ramp(xRight - xLeft, xFuzzy) : ramp(xLeft - xRight, xFuzzy);
-        return result;
+        return xLeft <= xRight ? ramp(xRight - xLeft, xFuzzy) : ramp(xLeft - xRight, xFuzzy);
       }
     }
 

@@ -58,8 +58,7 @@ internal class DNullNode : DNode
     public override double Weight()
     {
         // Without children the weight is neutral, 1.0.
-        double weight = fChildren == null ? 1.0 : fChildren[0].Weight();
-        return weight;
+        return fChildren == null ? 1.0 : fChildren[0].Weight();
     }
 
 

@@ -99,40 +99,35 @@ namespace DorroDex.JalveLia.Stream
         /// </summary>
         public static double ReadDateTime(this System.IO.Stream stream)
         {
-            double result = StreamExt.ReadDouble(stream);
-            return result;
+            return StreamExt.ReadDouble(stream);
         }
 
         public static int ReadInt(this System.IO.Stream stream)
         {
             byte[] b = new byte[4];
             stream.Read(b, 0, 4);
-            int r = BitConverter.ToInt32(b, 0);
-            return r;
+            return BitConverter.ToInt32(b, 0);
         }
 
         public static uint ReadUInt(this System.IO.Stream stream)
         {
             byte[] b = new byte[4];
             stream.Read(b, 0, 4);
-            uint r = BitConverter.ToUInt32(b, 0);
-            return r;
+            return BitConverter.ToUInt32(b, 0);
         }
 
         public static ushort ReadWord(this System.IO.Stream stream)
         {
             byte[] b = new byte[2];
             stream.Read(b, 0, 2);
-            ushort r = BitConverter.ToUInt16(b, 0);
-            return r;
+            return BitConverter.ToUInt16(b, 0);
         }
 
         public static char ReadWideChar(this System.IO.Stream stream)
         {
             byte[] b = new byte[2];
             stream.Read(b, 0, 2);
-            char r = BitConverter.ToChar(b, 0);
-            return r;
+            return BitConverter.ToChar(b, 0);
         }
 
         public static bool ReadBool(this System.IO.Stream stream)
@@ -154,8 +149,7 @@ namespace DorroDex.JalveLia.Stream
         {
             byte[] b = new byte[8];
             stream.Read(b, 0, 8);
-            double r = BitConverter.ToDouble(b, 0);
-            return r;
+            return BitConverter.ToDouble(b, 0);
         }
 
         /// <summary>
