@@ -1144,30 +1144,28 @@ namespace NetWeaverCLI
                 }
             }
 
-            var kb = engine;
-
             // Output tables filled by EMDS for each row, keyed by RowID.
-            var focusDt = new DataTable("output");
-            focusDt.Columns.Add(new DataColumn("RowID", typeof(int)));
+            var outputDt = new DataTable("output");
+            outputDt.Columns.Add(new DataColumn("RowID", typeof(int)));
             foreach (var (_, resultColumn, _) in outputMappings)
             {
-                focusDt.Columns.Add(new DataColumn(resultColumn, typeof(double)));
+                outputDt.Columns.Add(new DataColumn(resultColumn, typeof(double)));
             }
 
-            var dqucpyDt = focusDt.Clone();
-            dqucpyDt.TableName = "output dd";
+            var dissatisfactionDt = outputDt.Clone();
+            dissatisfactionDt.TableName = "output dd";
 
-            var dataQualityDt = focusDt.Clone();
+            var dataQualityDt = outputDt.Clone();
             dataQualityDt.TableName = "output data quality";
 
             var inputQualityDt = new DataTable("input data quality");
 
-            var outputParameters = BuildOutputParameters(kb, outputMappings);
+            var outputParameters = BuildOutputParameters(engine, outputMappings);
             var directStringInputBindings = BuildDirectStringInputBindings(inputParameters, inputData);
             var boundInputParameters = BuildBoundInputParameters(inputParameters, directStringInputBindings);
             // Only the bound parameters are registered, matching the set given to InitDataBindings
             // below.
-            if (!kb.UpdateEMDSParameters(boundInputParameters))
+            if (!engine.UpdateEMDSParameters(boundInputParameters))
             {
                 throw new InvalidOperationException("UpdateEMDSParameters failed before NetWeaver row processing began.");
             }
@@ -1177,7 +1175,7 @@ namespace NetWeaverCLI
             foreach (EMDSParameter p in boundInputParameters) initParameters.Add(p);
             initParameters.AddRange(outputParameters);
 
-            var error = kb.InitDataBindings(initParameters);
+            var error = engine.InitDataBindings(initParameters);
             if (error != null && error.ErrorNumber != 0)
             {
                 throw new InvalidOperationException(
@@ -1185,14 +1183,14 @@ namespace NetWeaverCLI
             }
 
             // Add 1 placeholder row per table
-            focusDt.Rows.Add(focusDt.NewRow());
-            dqucpyDt.Rows.Add(dqucpyDt.NewRow());
+            outputDt.Rows.Add(outputDt.NewRow());
+            dissatisfactionDt.Rows.Add(dissatisfactionDt.NewRow());
             dataQualityDt.Rows.Add(dataQualityDt.NewRow());
             inputQualityDt.Rows.Add(inputQualityDt.NewRow());
 
             // Build DataRows list: [1101]=source data, [1105]=output, [1106]=output dd, [1107]=output data quality, [1102]=input data quality
-            var inputRow = focusDt.Rows[0];
-            var dqucpyRow = dqucpyDt.Rows[0];
+            var outputRow = outputDt.Rows[0];
+            var dissatisfactionRow = dissatisfactionDt.Rows[0];
             var dataQualityRow = dataQualityDt.Rows[0];
             var inputQualityRow = inputQualityDt.Rows[0];
 
@@ -1215,19 +1213,19 @@ namespace NetWeaverCLI
                 }
 
                 // Clear all output placeholder rows before each iteration
-                foreach (DataColumn col in focusDt.Columns) inputRow[col] = DBNull.Value;
-                foreach (DataColumn col in dqucpyDt.Columns) dqucpyRow[col] = DBNull.Value;
+                foreach (DataColumn col in outputDt.Columns) outputRow[col] = DBNull.Value;
+                foreach (DataColumn col in dissatisfactionDt.Columns) dissatisfactionRow[col] = DBNull.Value;
                 foreach (DataColumn col in dataQualityDt.Columns) dataQualityRow[col] = DBNull.Value;
                 foreach (DataColumn col in inputQualityDt.Columns) inputQualityRow[col] = DBNull.Value;
 
-                inputRow["RowID"] = rowId;
-                dqucpyRow["RowID"] = rowId;
+                outputRow["RowID"] = rowId;
+                dissatisfactionRow["RowID"] = rowId;
                 dataQualityRow["RowID"] = rowId;
 
                 var bindingRows = new DataRowDictionary();
                 bindingRows.Add(1101, row);           // source data
-                bindingRows.Add(1105, inputRow);      // output
-                bindingRows.Add(1106, dqucpyRow);     // output dd
+                bindingRows.Add(1105, outputRow);      // output
+                bindingRows.Add(1106, dissatisfactionRow);     // output dd
                 bindingRows.Add(1107, dataQualityRow); // output data quality
                 bindingRows.Add(1102, inputQualityRow); // input data quality
 
@@ -1236,12 +1234,12 @@ namespace NetWeaverCLI
                     // String inputs are pushed directly before ProcessRow because they were
                     // removed from the bound parameters; without this call those variables would
                     // keep the previous row's value.
-                    ApplyDirectStringInputs(kb, row, directStringInputBindings);
+                    ApplyDirectStringInputs(engine, row, directStringInputBindings);
 
                     // The engine reports row failures through the returned error object rather
                     // than by throwing; a non-zero number is recorded but the outputs are still
                     // copied, so a row can carry both an error and values.
-                    var rowError = kb.ProcessRow(bindingRows, 1.0);
+                    var rowError = engine.ProcessRow(bindingRows, 1.0);
                     if (rowError != null && rowError.ErrorNumber != 0)
                     {
                         resultRow["RowErrorNumber"] = rowError.ErrorNumber;
@@ -1250,15 +1248,15 @@ namespace NetWeaverCLI
 
                     foreach (var (_, resultColumn, dissatisfactionColumn) in outputMappings)
                     {
-                        if (focusDt.Columns.Contains(resultColumn))
+                        if (outputDt.Columns.Contains(resultColumn))
                         {
-                            var outVal = inputRow[resultColumn];
+                            var outVal = outputRow[resultColumn];
                             resultRow[resultColumn] = outVal == DBNull.Value ? (object)DBNull.Value : outVal;
                         }
 
-                        if (dqucpyDt.Columns.Contains(resultColumn))
+                        if (dissatisfactionDt.Columns.Contains(resultColumn))
                         {
-                            var outVal = dqucpyRow[resultColumn];
+                            var outVal = dissatisfactionRow[resultColumn];
                             resultRow[dissatisfactionColumn] = outVal == DBNull.Value ? (object)DBNull.Value : outVal;
                         }
                     }
