@@ -1188,7 +1188,7 @@ namespace NetWeaverCLI
             dataQualityDt.Rows.Add(dataQualityDt.NewRow());
             inputQualityDt.Rows.Add(inputQualityDt.NewRow());
 
-            // Build DataRows list: [1101]=source data, [1105]=output, [1106]=output dd, [1107]=output data quality, [1102]=input data quality
+            // Build DataRows list keyed by EMDSTableTypes: input=source data, results_normalized=output, results_dd=output dd, results_dq=output data quality, input_dq=input data quality
             var outputRow = outputDt.Rows[0];
             var dissatisfactionRow = dissatisfactionDt.Rows[0];
             var dataQualityRow = dataQualityDt.Rows[0];
@@ -1223,11 +1223,11 @@ namespace NetWeaverCLI
                 dataQualityRow["RowID"] = rowId;
 
                 var bindingRows = new DataRowDictionary();
-                bindingRows.Add(1101, row);           // source data
-                bindingRows.Add(1105, outputRow);      // output
-                bindingRows.Add(1106, dissatisfactionRow);     // output dd
-                bindingRows.Add(1107, dataQualityRow); // output data quality
-                bindingRows.Add(1102, inputQualityRow); // input data quality
+                bindingRows.Add((int)EMDSTableTypes.input, row);           // source data
+                bindingRows.Add((int)EMDSTableTypes.results_normalized, outputRow);      // output
+                bindingRows.Add((int)EMDSTableTypes.results_dd, dissatisfactionRow);     // output dd
+                bindingRows.Add((int)EMDSTableTypes.results_dq, dataQualityRow); // output data quality
+                bindingRows.Add((int)EMDSTableTypes.input_dq, inputQualityRow); // input data quality
 
                 try
                 {
