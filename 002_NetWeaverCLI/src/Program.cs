@@ -1251,13 +1251,13 @@ namespace NetWeaverCLI
                         if (outputDt.Columns.Contains(resultColumn))
                         {
                             var outVal = outputRow[resultColumn];
-                            resultRow[resultColumn] = outVal == DBNull.Value ? (object)DBNull.Value : outVal;
+                            resultRow[resultColumn] = outVal;
                         }
 
                         if (dissatisfactionDt.Columns.Contains(resultColumn))
                         {
                             var outVal = dissatisfactionRow[resultColumn];
-                            resultRow[dissatisfactionColumn] = outVal == DBNull.Value ? (object)DBNull.Value : outVal;
+                            resultRow[dissatisfactionColumn] = outVal;
                         }
                     }
                 }
