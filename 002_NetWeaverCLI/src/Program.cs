@@ -918,7 +918,7 @@ namespace NetWeaverCLI
             {
                 // Timing uses wall-clock time and includes model loading, input decoding and row
                 // processing.
-                var sw = DateTime.Now;
+                var startTime = DateTime.Now;
                 NetWeaverEngine? engine = null;
 
                 if (!string.IsNullOrEmpty(request.ModelFilePath))
@@ -1002,7 +1002,7 @@ namespace NetWeaverCLI
                 // Process the data
                 DataTable outputData = ProcessWithNetWeaver(engine, inputData, request.Parameters, outputMappings);
 
-                var processingTime = (DateTime.Now - sw).TotalMilliseconds;
+                var processingTime = (DateTime.Now - startTime).TotalMilliseconds;
                 var errorRows = SummarizeRowErrors(outputData);
                 int usefulOutputRows = CountRowsWithAnyOutputValue(outputData, outputMappings);
 
