@@ -2826,15 +2826,15 @@ namespace NetWeaverCLI
                 return dataTable; // Empty table if not array
             }
 
-            // Get first element to infer schema
-            var firstElement = jsonData.EnumerateArray().ToList();
-            if (firstElement.Count == 0)
+            // Collect all row elements; an empty array gives an empty table
+            var rowElements = jsonData.EnumerateArray().ToList();
+            if (rowElements.Count == 0)
             {
                 return dataTable;
             }
 
             // Build columns from every row, starting with the first row's keys
-            foreach (var rowElement in firstElement)
+            foreach (var rowElement in rowElements)
             {
                 foreach (var prop in rowElement.EnumerateObject())
                 {
@@ -2844,7 +2844,7 @@ namespace NetWeaverCLI
             }
 
             // Build rows
-            foreach (var rowElement in firstElement)
+            foreach (var rowElement in rowElements)
             {
                 var row = dataTable.NewRow();
                 foreach (var prop in rowElement.EnumerateObject())
