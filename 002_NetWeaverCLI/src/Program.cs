@@ -1456,8 +1456,7 @@ namespace NetWeaverCLI
                 return (0, new EMDSParameters(), unresolvedInputs);
             }
 
-            // 1001 selects the model's input parameter list from the engine.
-            EMDSParameters inputParameters = engine.RetrieveParameters(1001, null);
+            EMDSParameters inputParameters = engine.RetrieveParameters(NetWeaverEngine.InputParameterList, null);
             var boundParameters = new EMDSParameters();
             var seenTargets = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
@@ -2569,9 +2568,9 @@ namespace NetWeaverCLI
             }
 
             var topicParameter = new EMDSParameter_NWTopic(goal);
-            // 1007 asks the engine for the parameters under the given topic; only simple variables
+            // Asks the engine for the parameters under the given topic; only simple variables
             // that resolve in the model are kept, each name once.
-            foreach (EMDSParameter parameter in engine.RetrieveParameters(1007, topicParameter.AsXElement))
+            foreach (EMDSParameter parameter in engine.RetrieveParameters(NetWeaverEngine.TopicParameterList, topicParameter.AsXElement))
             {
                 if (!string.Equals(parameter.modelTopicType, "DSimpleVarNode", StringComparison.OrdinalIgnoreCase))
                 {
