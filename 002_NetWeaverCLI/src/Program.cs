@@ -1483,7 +1483,6 @@ namespace NetWeaverCLI
                     // The matched parameter object itself is rebound to the source column; the
                     // first parameter whose normalised name matches wins.
                     parameter.ColumnName = sourceColumn;
-                    parameter.modelTopicName = parameter.modelTopicName;
                     parameter.IsInput = true;
                     parameter.IsOutput = false;
                     boundParameters.Add(parameter);
