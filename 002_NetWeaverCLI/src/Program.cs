@@ -133,7 +133,7 @@ namespace NetWeaverCLI
                         // Marking each goal dirty forces a fresh evaluation rather than returning
                         // a cached value from before the inputs were applied.
                         goal.SetDirty(true);
-                        ((DNode)goal).Evaluate();
+                        goal.Evaluate();
                     }
                     catch { }
                 }
@@ -147,7 +147,7 @@ namespace NetWeaverCLI
                 // trimming are skipped.
                 void Collect(DNode node)
                 {
-                    string name = ((DHierarchicalObject)node).GetName()?.Trim() ?? string.Empty;
+                    string name = node.GetName()?.Trim() ?? string.Empty;
                     if (name.Length == 0 || nodeValues.ContainsKey(name)) return;
                     double v = ReadNodeValue(node);
                     bool display;
@@ -279,7 +279,7 @@ namespace NetWeaverCLI
 
                     List<Dictionary<string, object?>> docs = ExtractDocItems(node);
                     string hint;
-                    try { hint = ((DNode)node).GetHint() ?? string.Empty; }
+                    try { hint = node.GetHint() ?? string.Empty; }
                     catch { hint = string.Empty; }
                     string hyperlink;
                     try { hyperlink = node.HasHyperLink() ? (node.GetHyperLink() ?? "") : ""; }
@@ -397,13 +397,13 @@ namespace NetWeaverCLI
                 var entry = new Dictionary<string, object?>
                 {
                     ["id"] = nodes.Count,
-                    ["name"] = ((DHierarchicalObject)node).GetName() ?? string.Empty,
-                    ["type"] = ((object)node).GetType().Name,
+                    ["name"] = node.GetName() ?? string.Empty,
+                    ["type"] = node.GetType().Name,
                     ["label"] = GetNodeLabel(node),
                     ["hint"] = ReadNodeHint(node),
                     ["children"] = new List<int>(),
                     ["connection"] = connection,
-                    ["db_field"] = dbFieldByVar.TryGetValue(((DHierarchicalObject)node).GetName() ?? string.Empty, out string? dbField) ? dbField : null
+                    ["db_field"] = dbFieldByVar.TryGetValue(node.GetName() ?? string.Empty, out string? dbField) ? dbField : null
                 };
                 if (includeValues)
                 {
@@ -497,9 +497,9 @@ namespace NetWeaverCLI
         {
             try
             {
-                if (((DProxyNode)(object)child).ItsBoss().ConditionalIgnore)
+                if (((DProxyNode)child).ItsBoss().ConditionalIgnore)
                     return "conditional";
-                if (((DProxyNode)(object)child).ItsBoss().PersistentIgnore)
+                if (((DProxyNode)child).ItsBoss().PersistentIgnore)
                     return "persistent";
             }
             catch { }
@@ -509,7 +509,7 @@ namespace NetWeaverCLI
         private static string GetNodeLabel(DNode node)
         {
             // Labels are chosen by runtime type name; unrecognised types use the node's own name.
-            return ((object)node).GetType().Name switch
+            return node.GetType().Name switch
             {
                 "DOrNode" => "OR",
                 "DAndNode" => "AND",
@@ -532,7 +532,7 @@ namespace NetWeaverCLI
                 "DSorNode" => "SOR",
                 "DCoordinatePairNode" => "xy",
                 "DFuncNode" => GetFuncNodeLabel(node as DFuncNode),
-                _ => ((DHierarchicalObject)node).GetName() ?? string.Empty
+                _ => node.GetName() ?? string.Empty
             };
         }
 
@@ -1639,12 +1639,12 @@ namespace NetWeaverCLI
             for (int i = 0; i < engine.KB.GoalCount(); i++)
             {
                 DGoalNode goal = engine.KB.GetGoal(i);
-                if (((DBossNode)goal).PersistentIgnore || ((DBossNode)goal).ConditionalIgnore)
+                if (goal.PersistentIgnore || goal.ConditionalIgnore)
                 {
                     continue;
                 }
 
-                string topicName = ((DHierarchicalObject)goal).GetName();
+                string topicName = goal.GetName();
                 if (selectedTopics.Count > 0 && !selectedTopics.Contains(NormalizeName(topicName)))
                 {
                     continue;
@@ -1928,9 +1928,9 @@ namespace NetWeaverCLI
                     var goal = engine.KB.GetGoal(i);
                     goals.Add(new
                     {
-                        name = ((DHierarchicalObject)goal).GetName(),
-                        type = ((object)goal).GetType().Name,
-                        persistent_ignore = ((DBossNode)goal).PersistentIgnore || ((DBossNode)goal).ConditionalIgnore
+                        name = goal.GetName(),
+                        type = goal.GetType().Name,
+                        persistent_ignore = goal.PersistentIgnore || goal.ConditionalIgnore
                     });
                 }
 
@@ -1940,9 +1940,9 @@ namespace NetWeaverCLI
                     var variable = engine.KB.GetVar(i);
                     variables.Add(new
                     {
-                        name = ((DHierarchicalObject)variable).GetName(),
-                        type = ((object)variable).GetType().Name,
-                        persistent_ignore = ((DBossNode)variable).PersistentIgnore || ((DBossNode)variable).ConditionalIgnore
+                        name = variable.GetName(),
+                        type = variable.GetType().Name,
+                        persistent_ignore = variable.PersistentIgnore || variable.ConditionalIgnore
                     });
                 }
 
@@ -2059,7 +2059,7 @@ namespace NetWeaverCLI
                 {
                     nodes.Add(new Dictionary<string, object?>
                     {
-                        ["name"] = ((DHierarchicalObject)n).GetName(),
+                        ["name"] = n.GetName(),
                         ["type"] = type,
                         ["persistent_ignore"] = n.PersistentIgnore,
                         ["conditional_ignore"] = n.ConditionalIgnore
@@ -2272,19 +2272,19 @@ namespace NetWeaverCLI
             for (int i = 0; i < engine.KB.GroupCount(); i++)
             {
                 DGoalGroupNode group = engine.KB.GetGroup(i);
-                AddTopic(((DHierarchicalObject)group).GetName(), ((DBossNode)group).PersistentIgnore || ((DBossNode)group).ConditionalIgnore);
+                AddTopic(group.GetName(), group.PersistentIgnore || group.ConditionalIgnore);
             }
 
             for (int i = 0; i < engine.KB.GoalCount(); i++)
             {
                 DGoalNode goal = engine.KB.GetGoal(i);
-                AddTopic(((DHierarchicalObject)goal).GetName(), ((DBossNode)goal).PersistentIgnore || ((DBossNode)goal).ConditionalIgnore);
+                AddTopic(goal.GetName(), goal.PersistentIgnore || goal.ConditionalIgnore);
             }
 
             for (int i = 0; i < engine.KB.CalcCount(); i++)
             {
                 DCalcedVarNode calc = engine.KB.GetCalc(i);
-                AddTopic(((DHierarchicalObject)calc).GetName(), ((DBossNode)calc).PersistentIgnore || ((DBossNode)calc).ConditionalIgnore);
+                AddTopic(calc.GetName(), calc.PersistentIgnore || calc.ConditionalIgnore);
             }
 
             topics.Sort((a, b) => string.Compare((string)a["id"]!, (string)b["id"]!, StringComparison.Ordinal));
@@ -2294,9 +2294,9 @@ namespace NetWeaverCLI
             for (int i = 0; i < engine.KB.VarCount(); i++)
             {
                 DSimpleVarNode variable = engine.KB.GetVar(i);
-                if (((DBossNode)variable).PersistentIgnore || ((DBossNode)variable).ConditionalIgnore) continue;
+                if (variable.PersistentIgnore || variable.ConditionalIgnore) continue;
 
-                string name = (((DHierarchicalObject)variable).GetName() ?? string.Empty).Trim();
+                string name = (variable.GetName() ?? string.Empty).Trim();
                 if (string.IsNullOrEmpty(name)) continue;
 
                 // Variable names whose slugs collide keep the first one.
@@ -2369,11 +2369,11 @@ namespace NetWeaverCLI
             {
                 var group = engine.KB.GetGroup(i);
                 var antList = new DBossNodeList();
-                ((DNode)group).CollectAntecedents(antList, 1, true);
+                group.CollectAntecedents(antList, 1, true);
 
                 foreach (var an in antList)
                 {
-                    if (((DBossNode)an).PersistentIgnore || ((DBossNode)an).ConditionalIgnore)
+                    if (an.PersistentIgnore || an.ConditionalIgnore)
                     {
                         continue;
                     }
@@ -2383,7 +2383,7 @@ namespace NetWeaverCLI
                     {
                         ID = currentId,
                         ParentID = 0,
-                        Name = ((DHierarchicalObject)an).GetName()!,
+                        Name = an.GetName()!,
                         IsGoal = true
                     });
 
@@ -2397,7 +2397,7 @@ namespace NetWeaverCLI
         static void GatherListChildren(int parentId, DBossNode node, List<object> fullTree, ref int nextId)
         {
             var children = new DBossNodeList();
-            ((DNode)node).CollectAntecedents(children, 2, true);
+            node.CollectAntecedents(children, 2, true);
             // The node is removed from its own antecedent list so the recursion does not revisit
             // it endlessly.
             children.Remove(node);
@@ -2410,7 +2410,7 @@ namespace NetWeaverCLI
                     continue;
                 }
 
-                if (((DBossNode)c).PersistentIgnore || ((DBossNode)c).ConditionalIgnore)
+                if (c.PersistentIgnore || c.ConditionalIgnore)
                 {
                     continue;
                 }
@@ -2420,7 +2420,7 @@ namespace NetWeaverCLI
                 {
                     ID = currentId,
                     ParentID = parentId,
-                    Name = ((DHierarchicalObject)c).GetDisplayName()!,
+                    Name = c.GetDisplayName()!,
                     IsGoal = false
                 });
 
@@ -2580,8 +2580,8 @@ namespace NetWeaverCLI
                 if (retrievedNode != null &&
                     !relevantVars.Any(existing => ((string)existing["name"]!).Equals(parameter.modelTopicName, StringComparison.OrdinalIgnoreCase)))
                 {
-                    bool persistentIgnore = ((DBossNode)retrievedNode).PersistentIgnore;
-                    bool conditionalIgnore = ((DBossNode)retrievedNode).ConditionalIgnore;
+                    bool persistentIgnore = retrievedNode.PersistentIgnore;
+                    bool conditionalIgnore = retrievedNode.ConditionalIgnore;
                     relevantVars.Add(new Dictionary<string, object?>
                     {
                         ["name"] = parameter.modelTopicName,
@@ -2604,8 +2604,8 @@ namespace NetWeaverCLI
             for (int i = 0; i < engine.KB.GroupCount(); i++)
             {
                 var group = engine.KB.GetGroup(i);
-                if (((DHierarchicalObject)group).GetName()!.Equals(nodeName, StringComparison.OrdinalIgnoreCase) ||
-                    ((DHierarchicalObject)group).GetDisplayName()!.Equals(nodeName, StringComparison.OrdinalIgnoreCase))
+                if (group.GetName()!.Equals(nodeName, StringComparison.OrdinalIgnoreCase) ||
+                    group.GetDisplayName()!.Equals(nodeName, StringComparison.OrdinalIgnoreCase))
                 {
                     return group;
                 }
@@ -2614,8 +2614,8 @@ namespace NetWeaverCLI
             for (int i = 0; i < engine.KB.GoalCount(); i++)
             {
                 var goal = engine.KB.GetGoal(i);
-                if (((DHierarchicalObject)goal).GetName()!.Equals(nodeName, StringComparison.OrdinalIgnoreCase) ||
-                    ((DHierarchicalObject)goal).GetDisplayName()!.Equals(nodeName, StringComparison.OrdinalIgnoreCase))
+                if (goal.GetName()!.Equals(nodeName, StringComparison.OrdinalIgnoreCase) ||
+                    goal.GetDisplayName()!.Equals(nodeName, StringComparison.OrdinalIgnoreCase))
                 {
                     return goal;
                 }
