@@ -64,13 +64,11 @@ public static class DistributionDensity
             max = Math.Min(max, center + span);
             if (u.HasLower)
             {
-                // Lower and Upper are min/maxed together, so reversed bounds still narrow the
-                // range correctly.
-                min = Math.Max(min, u.HasUpper ? Math.Min(u.Lower, u.Upper) : u.Lower);
+                min = Math.Max(min, LowerBound(u));
             }
             if (u.HasUpper)
             {
-                max = Math.Min(max, u.HasLower ? Math.Max(u.Lower, u.Upper) : u.Upper);
+                max = Math.Min(max, UpperBound(u));
             }
         }
 
@@ -202,6 +200,12 @@ public static class DistributionDensity
         return b > c ? 2.0 * (b - x) / ((b - a) * (b - c)) : 0;
     }
 
+    // With both bounds set they are min/maxed together, so reversed bounds still cut correctly;
+    // a bound set alone is used as it is (the unset one is NaN and would make Min/Max NaN).
+    private static double LowerBound(ValnevikUncertainty u) => u.HasUpper ? Math.Min(u.Lower, u.Upper) : u.Lower;
+
+    private static double UpperBound(ValnevikUncertainty u) => u.HasLower ? Math.Max(u.Lower, u.Upper) : u.Upper;
+
     private static double PdfNormal(ValnevikUncertainty u, double x)
     {
         double s = Math.Max(u.StdDev, 1e-9);
@@ -209,8 +213,8 @@ public static class DistributionDensity
         double f = Math.Exp(-0.5 * z * z) / (s * Math.Sqrt(2 * Math.PI));
         // Density is truncated to the bounds but not renormalised, so its height stays the plain
         // normal value.
-        if ((u.HasLower || u.HasUpper) && (x < (u.HasLower ? (u.HasUpper ? Math.Min(u.Lower, u.Upper) : u.Lower) : double.NegativeInfinity)
-            || x > (u.HasUpper ? (u.HasLower ? Math.Max(u.Lower, u.Upper) : u.Upper) : double.PositiveInfinity)))
+        if ((u.HasLower || u.HasUpper) && (x < (u.HasLower ? LowerBound(u) : double.NegativeInfinity)
+            || x > (u.HasUpper ? UpperBound(u) : double.PositiveInfinity)))
         {
             return 0;
         }
@@ -229,8 +233,8 @@ public static class DistributionDensity
         double z = (Math.Log(x) - u.Mean) / s;
         double f = Math.Exp(-0.5 * z * z) / (x * s * Math.Sqrt(2 * Math.PI));
         // Without a lower bound the cutoff is 0, matching the x <= 0 guard above.
-        if ((u.HasLower || u.HasUpper) && (x < (u.HasLower ? (u.HasUpper ? Math.Min(u.Lower, u.Upper) : u.Lower) : 0)
-            || x > (u.HasUpper ? (u.HasLower ? Math.Max(u.Lower, u.Upper) : u.Upper) : double.PositiveInfinity)))
+        if ((u.HasLower || u.HasUpper) && (x < (u.HasLower ? LowerBound(u) : 0)
+            || x > (u.HasUpper ? UpperBound(u) : double.PositiveInfinity)))
         {
             return 0;
         }
