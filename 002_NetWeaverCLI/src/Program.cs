@@ -1250,14 +1250,12 @@ namespace NetWeaverCLI
                     {
                         if (outputDt.Columns.Contains(resultColumn))
                         {
-                            var outVal = outputRow[resultColumn];
-                            resultRow[resultColumn] = outVal;
+                            resultRow[resultColumn] = outputRow[resultColumn];
                         }
 
                         if (dissatisfactionDt.Columns.Contains(resultColumn))
                         {
-                            var outVal = dissatisfactionRow[resultColumn];
-                            resultRow[dissatisfactionColumn] = outVal;
+                            resultRow[dissatisfactionColumn] = dissatisfactionRow[resultColumn];
                         }
                     }
                 }
