@@ -1,4 +1,6 @@
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Text;
 using DorroDex.JalveLia.Stream;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
@@ -192,5 +194,33 @@ public class KnowledgeBaseTests
         s.Equation().ReadChunk(legacy, NW_LegacyCodes._CONST);
         Assert.Equal(NW_NodeCodes.__PI, s.Equation().GetChild(0).ClassID());
         Assert.Equal(3.141592654, s.Evaluate());
+    }
+
+    [Fact]
+    public void OpensAKnowledgeBaseFromAGzippedStream()
+    {
+        var file = new MemoryStream();
+        using (var gzip = new GZipStream(file, CompressionMode.Compress, true))
+        {
+            Stream save = gzip;
+            Build().SaveKbToStream(ref save);
+        }
+        var loaded = DSession.OpenKnowledgeBaseFromCompressedStream(new MemoryStream(file.ToArray()));
+        Row(loaded, 3, 8, 1);
+        Assert.Equal(0.76, Eval(loaded, "G"), 10);
+    }
+
+    [Fact]
+    public void SortsNodesOnValueInBothDirections()
+    {
+        var kb = Build();
+        Row(kb, 7, 1, 3);
+        var list = new DBossNodeList();
+        foreach (var name in new[] { "b", "a", "c" })
+            list.Add(kb.GetNamedObject(name));
+        list.SortOnValueAscending();
+        Assert.Equal(new[] { "b", "c", "a" }, list.Select(n => n.GetName()));
+        list.SortOnValueDescending();
+        Assert.Equal(new[] { "a", "c", "b" }, list.Select(n => n.GetName()));
     }
 }

@@ -176,7 +176,7 @@ namespace JalveLia.XML
             try
             {
                 FillStringList(xml);
-                result = string.Join(",", xml);
+                result = string.Join(Environment.NewLine, xml);
             }
             finally
             {

@@ -26,13 +26,11 @@ namespace NetWeaver2.Engine
         //---------------
         public void SortOnValueAscending()
         {
-            // R - L puts larger values first, so this comparer orders from high to low despite the
-            // method name. The descending version below does the reverse.
             this.Sort((T L, T R) =>
             {
                 // Each comparison calls Evaluate, which recomputes dirty nodes. A "no value" node
                 // (double.MaxValue) sorts as the largest value.
-                double diff = R.Evaluate() - L.Evaluate();
+                double diff = L.Evaluate() - R.Evaluate();
                 return ((diff > 0.0d) ? (1) : ((diff < 0.0d) ? (-1) : 0));
             });
         }
@@ -41,7 +39,7 @@ namespace NetWeaver2.Engine
         {
             this.Sort((T L, T R) =>
             {
-                double diff = L.Evaluate() - R.Evaluate();
+                double diff = R.Evaluate() - L.Evaluate();
                 return ((diff > 0.0d) ? (1) : ((diff < 0.0d) ? (-1) : 0));
             });
         }

@@ -281,8 +281,8 @@ namespace NetWeaver2.Engine
         }
 
         /// <summary>
-        /// Returns null if reading fails. The output buffer is sized from the length of the input
-        /// stream, and a single Read call fills it.
+        /// Returns null if reading fails. The decompressed content is copied whole into the output
+        /// stream, which is rewound for reading.
         /// </summary>
         public static MemoryStream DeCompress(GZipStream ms)
         {
@@ -291,15 +291,12 @@ namespace NetWeaver2.Engine
              MemoryStream  outms = null;
            try
            {                    // create a buffer
-              byte[] buffer = new byte[ms.Length];
-
-            // create a Decompression stream 
-              GZipStream decompress = new GZipStream(ms, CompressionMode.Decompress);
-              decompress.Read(buffer, 0, buffer.Length); // decompress the stream
-              decompress.Close(); // close the decompress stream
-                                // create an output memory stream 
-                                        // using the content of 'buffer'
-              outms = new MemoryStream(buffer);
+              MemoryStream buffer = new MemoryStream();
+              ms.CopyTo(buffer); // decompress the stream
+              ms.Close(); // close the decompress stream
+              buffer.Position = 0;
+                                // the output memory stream holds the content of 'buffer'
+              outms = buffer;
            }
            catch (Exception e)
            {
@@ -330,7 +327,7 @@ namespace NetWeaver2.Engine
 
                         // create a GZip stream using our input stream
           GZipStream gZipStream = new GZipStream(zippedStream,
-                                 CompressionLevel.Optimal);
+                                 CompressionMode.Decompress);
                                 // use the GZipStream to expand the content of 
                                 // the input stream
           outputStream = DeCompress(gZipStream);

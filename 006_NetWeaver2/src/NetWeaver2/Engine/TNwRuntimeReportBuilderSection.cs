@@ -124,23 +124,23 @@ internal class TNwRuntimeReportBuilderSection : TNwRuntimeSection
 				// flags give each boundary to exactly one class.
 				item.propTitle.AsWideString = title + " - " + "Class High";
 				item.propMaxValue.AsFloat = 1;
-				item.propMaxIncludeData.AsBoolean = true;
+				item.propMaxIncludeValue.AsBoolean = true;
 				item.propMinValue.AsFloat = 0.5;
-				item.propMinIncludeData.AsBoolean = false;
+				item.propMinIncludeValue.AsBoolean = false;
 
 				item = ( TNwRuntimeReportItem )fItems[1];
 				item.propTitle.AsWideString = title + " - " + "Class Moderate";
 				item.propMaxValue.AsFloat = 0.5;
-				item.propMaxIncludeData.AsBoolean = true;
+				item.propMaxIncludeValue.AsBoolean = true;
 				item.propMinValue.AsFloat = -0.5;
-				item.propMinIncludeData.AsBoolean = true;
+				item.propMinIncludeValue.AsBoolean = true;
 
 				item = ( TNwRuntimeReportItem )fItems[2];
 				item.propTitle.AsWideString = title + " - " + "Class Low";
 				item.propMaxValue.AsFloat = -0.5;
-				item.propMaxIncludeData.AsBoolean = false;
+				item.propMaxIncludeValue.AsBoolean = false;
 				item.propMinValue.AsFloat = -1;
-				item.propMinIncludeData.AsBoolean = true;
+				item.propMinIncludeValue.AsBoolean = true;
 			}
 
 			if ( n == 5 )
@@ -151,37 +151,37 @@ internal class TNwRuntimeReportBuilderSection : TNwRuntimeSection
 				// above it include their max, and classes below it include their min.
 				item.propTitle.AsWideString = title + " - " + "Class Very High";
 				item.propMaxValue.AsFloat = 1;
-				item.propMaxIncludeData.AsBoolean = true;
+				item.propMaxIncludeValue.AsBoolean = true;
 				item.propMinValue.AsFloat = 0.67;
-				item.propMinIncludeData.AsBoolean = false;
+				item.propMinIncludeValue.AsBoolean = false;
 
 				item = ( TNwRuntimeReportItem )fItems[1];
 				item.propTitle.AsWideString = title + " - " + "Class High";
 				item.propMaxValue.AsFloat = 0.67;
-				item.propMaxIncludeData.AsBoolean = true;
+				item.propMaxIncludeValue.AsBoolean = true;
 				item.propMinValue.AsFloat = 0.33;
-				item.propMinIncludeData.AsBoolean = false;
+				item.propMinIncludeValue.AsBoolean = false;
 
 				item = ( TNwRuntimeReportItem )fItems[2];
 				item.propTitle.AsWideString = title + " - " + "Class Moderate";
 				item.propMaxValue.AsFloat = 0.33;
-				item.propMaxIncludeData.AsBoolean = true;
+				item.propMaxIncludeValue.AsBoolean = true;
 				item.propMinValue.AsFloat = -0.33;
-				item.propMinIncludeData.AsBoolean = true;
+				item.propMinIncludeValue.AsBoolean = true;
 
 				item = ( TNwRuntimeReportItem )fItems[3];
 				item.propTitle.AsWideString = title + " - " + "Class Low";
 				item.propMaxValue.AsFloat = -0.33;
-				item.propMaxIncludeData.AsBoolean = false;
+				item.propMaxIncludeValue.AsBoolean = false;
 				item.propMinValue.AsFloat = -0.67;
-				item.propMinIncludeData.AsBoolean = true;
+				item.propMinIncludeValue.AsBoolean = true;
 
 				item = ( TNwRuntimeReportItem )fItems[4];
 				item.propTitle.AsWideString = title + " - " + "Class Very Low";
 				item.propMaxValue.AsFloat = -0.67;
-				item.propMaxIncludeData.AsBoolean = false;
+				item.propMaxIncludeValue.AsBoolean = false;
 				item.propMinValue.AsFloat = -1;
-				item.propMinIncludeData.AsBoolean = true;
+				item.propMinIncludeValue.AsBoolean = true;
 			}
 		}
 	}

@@ -65,21 +65,21 @@ namespace NetWeaver2.Engine
                     sumItem = fItems[0] as TNwRuntimeSummaryItem;
                     sumItem.propTitle.AsWideString = Title + " - " + "Class High";
                     sumItem.propMaxValue.AsFloat = 1.0;
-                    sumItem.propMaxIncludeData.AsBoolean = true;
+                    sumItem.propMaxIncludeValue.AsBoolean = true;
                     sumItem.propMinValue.AsFloat = 0.5;
-                    sumItem.propMinIncludeData.AsBoolean = false;
+                    sumItem.propMinIncludeValue.AsBoolean = false;
                     sumItem = fItems[1] as TNwRuntimeSummaryItem;
                     sumItem.propTitle.AsWideString = Title + " - " + "Class Moderate";
                     sumItem.propMaxValue.AsFloat = 0.5;
-                    sumItem.propMaxIncludeData.AsBoolean = true;
+                    sumItem.propMaxIncludeValue.AsBoolean = true;
                     sumItem.propMinValue.AsFloat = -0.5;
-                    sumItem.propMinIncludeData.AsBoolean = true;
+                    sumItem.propMinIncludeValue.AsBoolean = true;
                     sumItem = fItems[2] as TNwRuntimeSummaryItem;
                     sumItem.propTitle.AsWideString = Title + " - " + "Class Low";
                     sumItem.propMaxValue.AsFloat = -0.5;
-                    sumItem.propMaxIncludeData.AsBoolean = false;
+                    sumItem.propMaxIncludeValue.AsBoolean = false;
                     sumItem.propMinValue.AsFloat = -1.0;
-                    sumItem.propMinIncludeData.AsBoolean = true;
+                    sumItem.propMinIncludeValue.AsBoolean = true;
                 }
                 // Five bands split -1..1 at ±0.67 and ±0.33. Each edge goes to the band nearer
                 // zero, for example 0.33 counts as Moderate and 0.67 as High.
@@ -89,33 +89,33 @@ namespace NetWeaver2.Engine
                     sumItem = fItems[0] as TNwRuntimeSummaryItem;
                     sumItem.propTitle.AsWideString = Title + " - " + "Class Very High";
                     sumItem.propMaxValue.AsFloat = 1.0;
-                    sumItem.propMaxIncludeData.AsBoolean = true;
+                    sumItem.propMaxIncludeValue.AsBoolean = true;
                     sumItem.propMinValue.AsFloat = 0.67;
-                    sumItem.propMinIncludeData.AsBoolean = false;
+                    sumItem.propMinIncludeValue.AsBoolean = false;
                     sumItem = fItems[1] as TNwRuntimeSummaryItem;
                     sumItem.propTitle.AsWideString = Title + " - " + "Class High";
                     sumItem.propMaxValue.AsFloat = 0.67;
-                    sumItem.propMaxIncludeData.AsBoolean = true;
+                    sumItem.propMaxIncludeValue.AsBoolean = true;
                     sumItem.propMinValue.AsFloat = 0.33;
-                    sumItem.propMinIncludeData.AsBoolean = false;
+                    sumItem.propMinIncludeValue.AsBoolean = false;
                     sumItem = fItems[2] as TNwRuntimeSummaryItem;
                     sumItem.propTitle.AsWideString = Title + " - " + "Class Moderate";
                     sumItem.propMaxValue.AsFloat = 0.33;
-                    sumItem.propMaxIncludeData.AsBoolean = true;
+                    sumItem.propMaxIncludeValue.AsBoolean = true;
                     sumItem.propMinValue.AsFloat = -0.33;
-                    sumItem.propMinIncludeData.AsBoolean = true;
+                    sumItem.propMinIncludeValue.AsBoolean = true;
                     sumItem = fItems[3] as TNwRuntimeSummaryItem;
                     sumItem.propTitle.AsWideString = Title + " - " + "Class Low";
                     sumItem.propMaxValue.AsFloat = -0.33;
-                    sumItem.propMaxIncludeData.AsBoolean = false;
+                    sumItem.propMaxIncludeValue.AsBoolean = false;
                     sumItem.propMinValue.AsFloat = -0.67;
-                    sumItem.propMinIncludeData.AsBoolean = true;
+                    sumItem.propMinIncludeValue.AsBoolean = true;
                     sumItem = fItems[4] as TNwRuntimeSummaryItem;
                     sumItem.propTitle.AsWideString = Title + " - " + "Class Very Low";
                     sumItem.propMaxValue.AsFloat = -0.67;
-                    sumItem.propMaxIncludeData.AsBoolean = false;
+                    sumItem.propMaxIncludeValue.AsBoolean = false;
                     sumItem.propMinValue.AsFloat = -1.0;
-                    sumItem.propMinIncludeData.AsBoolean = true;
+                    sumItem.propMinIncludeValue.AsBoolean = true;
                 }
             }
         }
